@@ -1,0 +1,11 @@
+using System;
+
+namespace MIMELIO.Net.Discovery
+{
+	[Serializable]
+	public class LanDiscoveryMessage
+	{
+		public string ApplicationId;
+		public string ClientVersion;
+	}
+}

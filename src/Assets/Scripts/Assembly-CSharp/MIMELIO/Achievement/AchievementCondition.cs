@@ -1,0 +1,10 @@
+namespace MIMELIO.Achievement
+{
+	public class AchievementCondition
+	{
+		public virtual bool IsEarned()
+		{
+			return false;
+		}
+	}
+}

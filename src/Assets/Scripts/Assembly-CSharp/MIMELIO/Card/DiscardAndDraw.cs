@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using MIMELIO.Data;
+using MIMELIO.Flow;
+
+namespace MIMELIO.Card
+{
+	public class DiscardAndDraw : ActionSpecial
+	{
+		public DiscardAndDraw(int minCards, int maxCards)
+		{
+			this._minCards = minCards;
+			this._maxCards = maxCards;
+		}
+
+		public override void AfterUse(PlayerCardId actionCard, MIMELIO.Data.TargetCard targetCard, TargetRow row, int slot)
+		{
+			GameState gameState = Session.Instance.GameState;
+			int num;
+			int num2;
+			gameState.FindOwnerOfDeck(Session.Instance.GameState.ActiveCharacterId, out num, out num2);
+			CharacterId characterId = gameState.GetCharacterId(num, num2);
+			List<PlayerCardId> handForCharacterId = gameState.GetHandForCharacterId(characterId);
+			int num3 = 0;
+			List<PlayerCardId> list = new List<PlayerCardId>();
+			for (int i = 0; i < handForCharacterId.Count; i++)
+			{
+				PlayerCardId item = handForCharacterId[i];
+				list.Add(item);
+				num3++;
+			}
+			if (num3 < this._minCards)
+			{
+				return;
+			}
+			MIMELIO.Flow.PlayState.DiscardAndDrawCards state = new MIMELIO.Flow.PlayState.DiscardAndDrawCards(this._minCards, this._maxCards);
+			PlaySequencer.Instance.StageState(state);
+		}
+
+		private readonly int _minCards;
+
+		private readonly int _maxCards;
+	}
+}

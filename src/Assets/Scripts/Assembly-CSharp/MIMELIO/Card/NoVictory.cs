@@ -1,0 +1,9 @@
+namespace MIMELIO.Card
+{
+	public class NoVictory : ActionSpecial
+	{
+		public NoVictory()
+		{
+		}
+	}
+}

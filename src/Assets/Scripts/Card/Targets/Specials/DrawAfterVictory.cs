@@ -1,0 +1,28 @@
+using MIMELIO.Data;
+using MIMELIO.Flow;
+
+namespace MIMELIO.Card
+{
+    public class DrawAfterVictory : TargetSpecial
+    {
+        public DrawAfterVictory(int numberOfCards)
+        {
+            NumberOfCards = numberOfCards;
+        }
+
+        public int NumberOfCards
+        {
+            get;
+            private set;
+        }
+
+        public override void OnRemove()
+        {
+            Session s = Session.Instance;
+            GameState gameState = s.GameState;
+            if (gameState.InShowdown) return;
+
+            PlaySequencer.Instance.StageState(new PlayState.DrawCards(gameState.ActivePlayerIdx, gameState.ActiveCharacterIdx, NumberOfCards));
+        }
+    }
+}

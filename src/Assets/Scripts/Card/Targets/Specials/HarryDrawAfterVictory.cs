@@ -1,0 +1,28 @@
+using MIMELIO.Data;
+using MIMELIO.Flow;
+
+namespace MIMELIO.Card
+{
+    public class HarryDrawAfterVictory : TargetSpecial
+    {
+        public HarryDrawAfterVictory(int numberOfCards)
+        {
+            NumberOfCards = numberOfCards;
+        }
+
+        public int NumberOfCards
+        {
+            get;
+            private set;
+        }
+
+        public override void OnRemove()
+        {
+            GameState gameState = Session.Instance.GameState;
+            if (gameState.InShowdown) return;
+
+            PlaySequencer.Instance.StageState(
+                new PlayState.DrawCards(CharacterId.HarryDresden, NumberOfCards));
+        }
+    }
+}

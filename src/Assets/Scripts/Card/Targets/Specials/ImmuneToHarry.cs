@@ -1,0 +1,9 @@
+namespace MIMELIO.Card
+{
+    public class ImmuneToHarry : TargetSpecial
+    {
+        public ImmuneToHarry()
+        {
+        }
+    }
+}

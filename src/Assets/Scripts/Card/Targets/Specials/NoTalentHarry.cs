@@ -1,0 +1,9 @@
+namespace MIMELIO.Card
+{
+    public class NoTalentHarry : TargetSpecial
+    {
+        public NoTalentHarry()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MIMELIO.Card
+{
+    public class RollToUseTalent : TargetSpecial
+    {
+        public RollToUseTalent()
+        {
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using UnityEngine;
+
+
+namespace MIMELIO.Card
+{
+	public class InnerDemon : Stunt
+	{
+		public InnerDemon()
+		{
+			// n/a
+		}
+		
+		public bool CanBePlayedBy(CharacterId characterId)
+		{
+			Session global = Session.Instance;
+			Data.GameState gameState = Session.Instance.GameState;
+			
+			return Gameplay.PlayerActionHelper.CanDrawCards(characterId);
+		}
+		
+		public bool IsAutomatic
+		{
+			get { return true; }
+		}
+		
+		public Flow.PlayStateNode CreatePlayState(CharacterId characterId = CharacterId.ThomasRaith)
+		{
+			return new Flow.PlayState.PlayInnerDemon(characterId);
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+
+namespace MIMELIO.Card
+{
+	public class AgnosticKnight : Talent
+	{
+		public AgnosticKnight()
+		{
+			// n/a
+		}
+		
+		public bool RequiresReady
+		{
+			get { return false; }
+		}
+		
+		public bool CanBePlayed
+		{
+			get
+			{
+				Data.GameState gameState = Session.Instance.GameState;
+				return gameState.AvailableFate < 13;
+			}
+		}
+		
+		public Flow.PlayStateNode CreatePlayState()
+		{
+			return new Flow.PlayState.UseTalentAgnosticKnight();
+		}
+	}
+}

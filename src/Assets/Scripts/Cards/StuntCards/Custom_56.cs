@@ -1,0 +1,37 @@
+using UnityEngine;
+
+
+namespace MIMELIO.Card
+{
+	public class SawedOffShotgun : Talent
+	{
+		public SawedOffShotgun()
+		{
+			// n/a
+		}
+		
+		public bool RequiresReady
+		{
+			get { return false; }
+		}
+		
+		public bool CanBePlayed
+		{
+			get
+			{
+				Data.GameState gameState = Session.Instance.GameState;
+				bool result = true;
+				result &= gameState.FoesRemaining > 0;
+				Data.TargetState targetState, adjacentTargetState;
+				result &= Flow.PlayState.UseOneDamageTalent.FindTargets(TargetType.Foe, true, CharacterId.ThomasRaith, 1, out targetState, out adjacentTargetState);
+				return result;
+			}
+		}
+		
+		public Flow.PlayStateNode CreatePlayState()
+		{
+			return new Flow.PlayState.UseOneDamageTalent(CharacterId.ThomasRaith,
+				true, TargetType.Foe);
+		}
+	}
+}

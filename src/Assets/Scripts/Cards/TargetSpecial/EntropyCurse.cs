@@ -1,0 +1,12 @@
+using UnityEngine;
+
+
+namespace MIMELIO.Card
+{
+	public class EntropyCurse : TargetSpecial
+	{
+		public EntropyCurse()
+		{
+		}
+	}
+}

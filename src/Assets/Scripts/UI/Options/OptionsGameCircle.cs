@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace MIMELIO.UI.OptionsSection
+{
+	public class OptionsGameCircle : MonoBehaviour {
+
+	}
+}

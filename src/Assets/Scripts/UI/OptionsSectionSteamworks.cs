@@ -1,0 +1,11 @@
+namespace MIMELIO.UI.OptionsSection
+{
+    using UnityEngine;
+    using TMPro;
+
+    public class OptionsSteamworks : MonoBehaviour
+    {
+        [SerializeField]
+        private TextMeshProUGUI _profileName;
+    }
+}

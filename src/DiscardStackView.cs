@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace MIMELIO.View
+{
+    public class DiscardStackView : CardStackView
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace MIMELIO.Card {
+    public class MichaelsDoubt : TargetSpecial {
+        public MichaelsDoubt() {
+        }
+    }
+}

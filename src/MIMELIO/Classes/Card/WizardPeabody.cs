@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace MIMELIO.Card {
+    public class WizardPeabody : TargetSpecial {
+        public WizardPeabody() {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MIMELIO.Data {
+    public class AdvantageCard : TargetCard {
+        public AdvantageCard(int id, Card.TargetSpecial special) : base(id, TargetType.Advantage, special) {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace MIMELIO
+{
+    [Serializable]
+    public class SupportedLanguage
+    {
+        public String DisplayName;
+        public String Locale;
+    }
+}
