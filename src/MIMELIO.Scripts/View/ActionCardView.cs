@@ -52,13 +52,13 @@ namespace MIMELIO.View
             var card = deck.Cards[id];
             switch (card.Type)
             {
-                case MIMELIO.Data.ActionType.Attack:
+                case ActionType.Attack:
                     typeName = LocalizationManager.GetString(StringDomain.UI, "Cards-Attack");
                     break;
-                case MIMELIO.Data.ActionType.Investigate:
+                case ActionType.Investigate:
                     typeName = LocalizationManager.GetString(StringDomain.UI, "Cards-Investigate");
                     break;
-                case MIMELIO.Data.ActionType.Overcome:
+                case ActionType.Overcome:
                     typeName = LocalizationManager.GetString(StringDomain.UI, "Cards-Overcome");
                     if (card.ShowDefaultDescription)
                     {
@@ -72,7 +72,7 @@ namespace MIMELIO.View
                         }
                     }
                     break;
-                case MIMELIO.Data.ActionType.TakeAdvantage:
+                case ActionType.TakeAdvantage:
                     typeName = LocalizationManager.GetString(StringDomain.UI, "Cards-Take-Advantage");
                     if (card.ShowDefaultDescription)
                     {
@@ -88,7 +88,7 @@ namespace MIMELIO.View
 
             if (card.Special != null)
             {
-                if (card.Type != MIMELIO.Data.ActionType.Overcome || !(card.Special is MIMELIO.Card.ActOnRow))
+                if (card.Type != ActionType.Overcome || !(card.Special is MIMELIO.Card.ActOnRow))
                 {
                     desc = ((int)card.SpecialSlot >= 0 ? "★ " : string.Empty) + desc + LocalizationManager.GetString(StringDomain.CharDeck, cardKey + "-Desc");
                 }

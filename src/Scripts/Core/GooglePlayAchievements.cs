@@ -61,7 +61,7 @@ namespace MIMELIO.Core
         {
         }
 
-        void OnAchievementUnlock(Achievement achievement)
+        void OnAchievementUnlock(Data.Achievement achievement)
         {
             if (!string.IsNullOrEmpty(achievement.GooglePlayId) && Social.localUser.authenticated && !_achievementStatus[achievement.GooglePlayId])
             {

@@ -10,6 +10,8 @@ using MIMELIO.Expansions;
 
 namespace MIMELIO.ShopScreen
 {
+	using Product = MIMELIO.Expansions.Product;
+
 	/// <summary>
 	/// The main screen manager for the Shop Screen.
 	/// </summary>

@@ -1,3 +1,4 @@
+using MIMELIO.AssetList;
 using MIMELIO.Core;
 using MIMELIO.Data;
 using MIMELIO.Sound;

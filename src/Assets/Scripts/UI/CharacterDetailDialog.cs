@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using TMPro;
 
 using MIMELIO;
-using MIMELIO.Assets;
+using MIMELIO.AssetList;
 using MIMELIO.Flow;
 using MIMELIO.Local;
 using MIMELIO.Data;

@@ -7,7 +7,7 @@ using MIMELIO.Gameplay;
 using MIMELIO.Flow.ViewState;
 using MIMELIO.Net.Payload;
 
-using MessageCardDeckId = MIMELIO.Net.Payload.CardDeckId;
+using MessageCardDeckId = MIMELIO.Data.PlayerCardId;
 
 namespace MIMELIO.Flow.PlayState
 {

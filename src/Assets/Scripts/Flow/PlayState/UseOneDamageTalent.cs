@@ -1,7 +1,7 @@
 using UnityEngine;
 using MIMELIO.Data;
 using MIMELIO.Flow.ViewState;
-using CharacterId = MIMELIO.Data.CharacterId;
+using CharacterId = MIMELIO.CharacterId;
 
 namespace MIMELIO.Flow.PlayState
 {

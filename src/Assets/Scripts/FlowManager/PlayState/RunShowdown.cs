@@ -26,14 +26,14 @@ namespace MIMELIO.Flow.PlayState
 			for(int i = 0; i < 6; ++i)
 			{
 				TargetState ts = gameState.GetTargetState(TargetRow.Upper, i);
-				if(ts != null && showdown.DetermineRollableStatus(ts) == Showdown.RollableStatus.Rollable)
+				if(ts != null && showdown.DetermineRollableStatus(ts) == RollableStatus.Rollable)
 				{
 					hasRollableTargets = true;
 					break;
 				}
 
 				ts = gameState.GetTargetState(TargetRow.Lower, i);
-				if(ts != null && showdown.DetermineRollableStatus(ts) == Showdown.RollableStatus.Rollable)
+				if(ts != null && showdown.DetermineRollableStatus(ts) == RollableStatus.Rollable)
 				{
 					hasRollableTargets = true;
 					break;

@@ -1,4 +1,3 @@
-using MIMELIO.Character;
 using MIMELIO.Core;
 using MIMELIO.Data;
 using MIMELIO.Flow.ViewState;

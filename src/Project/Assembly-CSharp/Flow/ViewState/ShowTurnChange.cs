@@ -24,7 +24,7 @@ public class ShowTurnChange : ViewStateNode {
         GameState state = session.GameState;
         PlayScreenManager play = PlayScreenManager.Instance;
 
-        MainButton passButton = FindMainButton();
+        HeroButton passButton = FindMainButton();
         passButton.CounterValue = 0;
 
         if (state.IsLocalGame) {

@@ -3,7 +3,6 @@ using MIMELIO.Gameplay;
 using MIMELIO.Gameplay.Logic;
 using MIMELIO.Gameplay.CardEffect;
 using MIMELIO.Net;
-using MIMELIO.Util;
 using MIMELIO.Local;
 using MIMELIO.UI;
 

@@ -1,7 +1,6 @@
 using MIMELIO.Local;
 using MIMELIO.Net;
 using MIMELIO.UI;
-using MIMELIO.Util;
 
 namespace MIMELIO.Flow.ViewState
 {

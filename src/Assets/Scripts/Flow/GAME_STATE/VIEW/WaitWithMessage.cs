@@ -1,6 +1,5 @@
 using MIMELIO.Data;
 using MIMELIO.Net;
-using MIMELIO.Util;
 using MIMELIO.UI;
 using MIMELIO.Core;
 

@@ -1,0 +1,10 @@
+// Where Table.ShowPromptButton places the prompt button.
+namespace MIMELIO.UI
+{
+    public enum PromptButtonPosition
+    {
+        Top,
+        Middle,
+        Bottom
+    }
+}

@@ -1,0 +1,126 @@
+// Stand-in for UnityEngine.Events (Unity engine): UnityEvent and UnityAction, events that call their listeners in order.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
+
+	// Listeners held in order; Invoke calls a snapshot so listeners may add or remove others while it runs.
+	[Serializable]
+	public abstract class UnityEventBase
+	{
+		private readonly List<Delegate> _listeners = new List<Delegate>();
+
+		protected void Add(Delegate call)
+		{
+			if (call != null)
+			{
+				_listeners.Add(call);
+			}
+		}
+
+		protected void Remove(Delegate call)
+		{
+			int i = _listeners.FindIndex(d => Equals(d, call));
+			if (i >= 0)
+			{
+				_listeners.RemoveAt(i);
+			}
+		}
+
+		protected Delegate[] Snapshot()
+		{
+			return _listeners.ToArray();
+		}
+
+		public void RemoveAllListeners()
+		{
+			_listeners.Clear();
+		}
+
+		public int GetListenerCount()
+		{
+			return _listeners.Count;
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		public void AddListener(UnityAction call) { Add(call); }
+		public void RemoveListener(UnityAction call) { Remove(call); }
+
+		public void Invoke()
+		{
+			foreach (Delegate d in Snapshot())
+			{
+				((UnityAction)d)();
+			}
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0> call) { Add(call); }
+		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
+
+		public void Invoke(T0 arg0)
+		{
+			foreach (Delegate d in Snapshot())
+			{
+				((UnityAction<T0>)d)(arg0);
+			}
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0, T1> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0, T1> call) { Add(call); }
+		public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
+
+		public void Invoke(T0 arg0, T1 arg1)
+		{
+			foreach (Delegate d in Snapshot())
+			{
+				((UnityAction<T0, T1>)d)(arg0, arg1);
+			}
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0, T1, T2> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0, T1, T2> call) { Add(call); }
+		public void RemoveListener(UnityAction<T0, T1, T2> call) { Remove(call); }
+
+		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
+		{
+			foreach (Delegate d in Snapshot())
+			{
+				((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
+			}
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0, T1, T2, T3> call) { Add(call); }
+		public void RemoveListener(UnityAction<T0, T1, T2, T3> call) { Remove(call); }
+
+		public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
+		{
+			foreach (Delegate d in Snapshot())
+			{
+				((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3);
+			}
+		}
+	}
+}
