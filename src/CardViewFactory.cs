@@ -5,6 +5,7 @@ using MIMELIO.Core;
 using MIMELIO.Data;
 using MIMELIO.Card;
 using MIMELIO.UI;
+using CardBackType = MIMELIO.DeckType;
 
 namespace MIMELIO.View
 {

@@ -71,12 +71,12 @@ namespace MIMELIO.View
             Flip(ShowBack, flipEnd, true, interruptible);
         }
 
-        public void FlipToFrontImmediate(Action flipEnd, bool interruptible = false)
+        public void FlipToFrontImmediate(Action flipEnd, bool interruptible = false, bool playSound = true)
         {
             Flip(ShowFront, flipEnd, false, interruptible);
         }
 
-        public void FlipToBackImmediate(Action flipEnd, bool interruptible = false)
+        public void FlipToBackImmediate(Action flipEnd, bool interruptible = false, bool playSound = true)
         {
             Flip(ShowBack, flipEnd, false, interruptible);
         }

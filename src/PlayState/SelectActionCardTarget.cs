@@ -1,4 +1,5 @@
 using MIMELIO.Data;
+using MIMELIO.Gameplay;
 using MIMELIO.UI;
 using MIMELIO.Local;
 using MIMELIO.Net.Payload;

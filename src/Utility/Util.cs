@@ -21,7 +21,7 @@ namespace MIMELIO.Gameplay
 		/// based on the value.
 		/// </summary>
 		/// <param name="roll">The dice roll.</param>
-		public static string ConvertRollToString(List<int> roll)
+		public static string ConvertRollToString(this List<int> roll)
 		{
 			if (roll.Count == 0)
 			{

@@ -137,7 +137,7 @@ namespace MIMELIO.View
             FlyTo(Slot, parentToHome, duration, tween, sendToFront, callback);
         }
 
-        public void FlyTo(RectTransform destination, bool parentToDestination = true, float duration = 0.75f, LeanTweenType tween = LeanTweenType.linear, bool sendToFront = false, Action<CardView, RectTransform> callback = null)
+        public void FlyTo(RectTransform destination, bool raycast = true, float duration = 0.75f, LeanTweenType easeType = LeanTweenType.linear, bool popToTop = false, Action<CardView, RectTransform> onFinish = null)
         {
             var cardRT = transform as RectTransform;
             var dur = Mathf.Max(AppManager.Instance.AnimationScale * duration, 0.05f);
@@ -146,7 +146,7 @@ namespace MIMELIO.View
             targetRotation = targetRotation < -180.0f ? targetRotation + 360.0f : targetRotation;
             ShadowEnabled = true;
             transform.SetParent(FlyingCardSpace.Instance.FlyingCardLayer, true);
-            if(sendToFront)
+            if(popToTop)
             {
                 transform.SetAsLastSibling();
             }
@@ -155,22 +155,22 @@ namespace MIMELIO.View
                 transform.SetAsFirstSibling();
             }
             LeanTween.cancel(gameObject);
-            LeanTween.move(cardRT, FitPositionToDestination(destination), dur).setEase(tween);
+            LeanTween.move(cardRT, FitPositionToDestination(destination), dur).setEase(easeType);
             LeanTween.rotate(cardRT, targetRotation, dur);
-            LeanTween.scale(cardRT, FitScaleToDestination(destination), dur).setEase(tween);
-            if(callback != null || parentToDestination)
+            LeanTween.scale(cardRT, FitScaleToDestination(destination), dur).setEase(easeType);
+            if(onFinish != null || raycast)
             {
                 LeanTween.delayedCall(gameObject, dur, () =>
                 {
-                    if(parentToDestination)
+                    if(raycast)
                     {
                         cardRT.SetParent(destination, true);
                         cardRT.localPosition = Vector3.zero;
                     }
 
-                    if(callback != null)
+                    if(onFinish != null)
                     {
-                        callback(this, destination);
+                        onFinish(this, destination);
                     }
                 });
             }

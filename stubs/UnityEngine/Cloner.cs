@@ -140,6 +140,29 @@ namespace UnityEngine
 			}
 		}
 
+		// Unity's serializer leaves no serialized string, array, list or [Serializable] class field of a new component null.
+		internal static void InitSerializedFields(object obj, int depth)
+		{
+			for (Type t = obj.GetType(); t != null && !IsEngineBase(t) && !IsStubType(t); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(Fields))
+				{
+					Type ft = f.FieldType;
+					if (f.IsNotSerialized || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))
+						|| f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(ft) || !IsSerializable(ft, 0) || ft.IsValueType)
+					{
+						continue;
+					}
+					object value = ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : depth < 7 ? CreateInstance(ft) : null;
+					f.SetValue(obj, value);
+					if (value != null && !ft.IsArray && !(value is IList) && !(value is string))
+					{
+						InitSerializedFields(value, depth + 1);
+					}
+				}
+			}
+		}
+
 		private static bool IsSerializable(Type t, int depth)
 		{
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t))

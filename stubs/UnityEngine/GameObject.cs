@@ -105,6 +105,7 @@ namespace UnityEngine
 				}
 			}
 			Component c = (Component)Activator.CreateInstance(componentType, true);
+			Cloner.InitSerializedFields(c, 0);
 			c._gameObject = this;
 			_components.Add(c);
 			Lifecycle.ComponentAdded(c);

@@ -397,7 +397,7 @@ namespace MIMELIO.Core
 		}
 
 		public Sprite
-		GetSquarePortrait(CharacterId characterId, List<int> variants)
+		GetSquarePortrait(CharacterId characterId, List<int> variants = null)
 		{
 			if (characterId == CharacterId.Undefined) {
 				return _emptyCharacterPortrait;
@@ -418,7 +418,7 @@ namespace MIMELIO.Core
 		}
 
 		public Sprite
-		GetCirclePortrait(CharacterId characterId, List<int> variants)
+		GetCirclePortrait(CharacterId characterId, List<int> variants = null)
 		{
 			if (characterId == CharacterId.Undefined) {
 				return _emptyCharacterPortrait;

@@ -65,6 +65,8 @@ namespace MIMELIO.Data
         public List<int> LockedActionCardRangeRoll = new List<int>();
         public List<int> LockedActionCardTargetRoll = new List<int>();
 
+        public const int MaxTargetSlots = 6;
+
         [SerializeField]
         List<TargetState> TargetRow0 = new List<TargetState>(6);
         [SerializeField]
@@ -595,7 +597,7 @@ namespace MIMELIO.Data
             return protect;
         }
 
-        public bool CanTargetBeDamagedByEffect(TargetState targetState, CharacterId characterId, int currentDamage, int damageToApply)
+        public bool CanTargetBeDamagedByEffect(TargetState targetState, CharacterId characterId, int currentDamage, int damageToApply = 1)
         {
             if (!CanAffectTarget(targetState))
             {
@@ -826,7 +828,7 @@ namespace MIMELIO.Data
             return null;
         }
 
-        public CharacterId GetCharacterId(int playerIdx, int characterIdx)
+        public CharacterId GetCharacterId(int playerIdx, int characterIdx = 0)
         {
             if (playerIdx < 0)
                 return CharacterId.Undefined;

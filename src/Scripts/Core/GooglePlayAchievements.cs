@@ -51,7 +51,7 @@ namespace MIMELIO.Core
                         {
                             _achievementStatus[achievement.id] = achievement.completed;
                         }
-                        Core.Achievements.Instance.OnAchieved = OnAchievementUnlock;
+                        MIMELIO.Achievements.Instance.OnAchieved = OnAchievementUnlock;
                     }
                 });
             }

@@ -6,6 +6,7 @@ namespace MIMELIO.UI
 	using MIMELIO.Core;
 	using MIMELIO.Data;
 	using MIMELIO.Flow;
+	using PlayState = MIMELIO.Flow.PlayState;
 	using MIMELIO.TutorialScreen;
 
 	using UnityEngine;

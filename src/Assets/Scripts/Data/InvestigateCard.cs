@@ -10,9 +10,9 @@ public class InvestigateCard: ActionCard {
     int effect,
     int effectDice,
     int range,
-    int rangeDice,
+    int rangeDice = 0,
     ActionSpecial special = null,
-    MIMELIO.SpecialSlot specialSlot = MIMELIO.SpecialSlot.None
+    MIMELIO.SpecialSlot type = MIMELIO.SpecialSlot.None
   ): base(
     id,
     ActionType.Investigate,
@@ -21,7 +21,7 @@ public class InvestigateCard: ActionCard {
     range,
     rangeDice,
     special,
-    specialSlot
+    type
   ) {
     Damage = effect;
     DamageDice = effectDice;

@@ -10,7 +10,7 @@ public class OvercomeCard: ActionCard {
     int range,
     int rangeDice,
     ActionSpecial special = null,
-    MIMELIO.SpecialSlot specialSlot = MIMELIO.SpecialSlot.None
+    MIMELIO.SpecialSlot type = MIMELIO.SpecialSlot.None
   ): base(
     id,
     ActionType.Overcome,
@@ -19,7 +19,7 @@ public class OvercomeCard: ActionCard {
     range,
     rangeDice,
     special,
-    specialSlot
+    type
   ) {
   }
 }

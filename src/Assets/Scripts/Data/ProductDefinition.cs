@@ -5,6 +5,7 @@ public class ProductDefinition {
   public bool Enabled = false;
   public string InternalId;
   public string HiddenAchievementId;
+  public string QuataNiaId;
   public string GooglePlayId;
   public string MacAppStoreId;
   public string AppleAppStoreId;

@@ -102,10 +102,10 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQAQ",
                     GameCircleId = "mimelio-apprentice-beginnersmind",
                     GameCenterId = "grp.com.quatania.mimelio.apprentice.beginnersmind",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBook {BookId = BookId.StormFront},
-                        new Achievement.RequireDefeatedFoe {Foe = 8}
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.StormFront},
+                        new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 8}
                     }
                 };
             BeginnersMind = beginnersMind;
@@ -118,11 +118,11 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQDg",
                     GameCircleId = "mimelio-warden-bloodisthicker",
                     GameCenterId = "grp.com.quatania.mimelio.warden.bloodisthickerthanwater",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBook {BookId = BookId.BloodRites},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.ThomasRaith},
-                        new Achievement.RequireDefeatedFoe {Foe = 8}
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.BloodRites},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.ThomasRaith},
+                        new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 8}
                     }
                 };
             BloodIsThickerThanWater = bloodIsThickerThanWater;
@@ -135,11 +135,11 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQFA",
                     GameCircleId = "mimelio-greycouncil-crossedswords",
                     GameCenterId = "grp.com.quatania.mimelio.greycouncil.crossedswords",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBook {BookId = BookId.SmallFavor},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.MichaelCarpenter},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.Sanya}
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.SmallFavor},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.MichaelCarpenter},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.Sanya}
                     }
                 };
             CrossedSwords = crossedSwords;
@@ -152,12 +152,12 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQEQ",
                     GameCircleId = "mimelio-warden-howfetching",
                     GameCenterId = "grp.com.quatania.mimelio.warden.howfetching",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBook {BookId = BookId.ProvenGuilty},
-                        new Achievement.RequireDefeatedFoe {Foe = 8},
-                        new Achievement.RequireDefeatedFoe {Foe = 9},
-                        new Achievement.RequireDefeatedFoe {Foe = 10}
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.ProvenGuilty},
+                        new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 8},
+                        new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 9},
+                        new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 10}
                     }
                 };
             HowFetching = hetching;
@@ -170,11 +170,11 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQBA",
                     GameCircleId = "mimelio-apprentice-itsamiracle",
                     GameCenterId = "grp.com.quatania.mimelio.apprentice.itsamiracle",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.MichaelCarpenter},
-                        new Achievement.RequireBook {BookId = BookId.GravePeril},
-                        new Achievement.RequireTakeAtLeastNumAdvantages {NumAdvantages = -1}
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.MichaelCarpenter},
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.GravePeril},
+                        new MIMELIO.Achievement.RequireTakeAtLeastNumAdvantages {NumAdvantages = -1}
                     }
                 };
             ItsAMiracle = itsAMiracle;
@@ -187,9 +187,9 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQDQ",
                     GameCircleId = "mimelio-journeyman-iwanttobealone",
                     GameCenterId = "grp.com.quatania.mimelio.journeyman.iwanttobealone",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireNumberOfPlayers {NumberOfPlayers = 1}
+                        new MIMELIO.Achievement.RequireNumberOfPlayers {NumberOfPlayers = 1}
                     }
                 };
             IWantToBeAlone = iWantToBeAlone;
@@ -202,13 +202,13 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQAw",
                     GameCircleId = "mimelio-apprentice-jointhepack",
                     GameCenterId = "grp.com.quatania.mimelio.apprentice.jointhepack",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.BillyAndGeorgia},
-                        new Achievement.RequireBook {BookId = BookId.FoolMoon},
-                        new Achievement.RequireDefeatedFoe {Foe = 6},
-                        new Achievement.RequireDefeatedFoe {Foe = 9},
-                        new Achievement.RequireSolvedCase {Case = 3}
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.BillyAndGeorgia},
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.FoolMoon},
+                        new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 6},
+                        new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 9},
+                        new MIMELIO.Achievement.RequireSolvedCase {Case = 3}
                     }
                 };
             JoinThePack = joinThePack;
@@ -221,12 +221,12 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQBg",
                     GameCircleId = "mimelio-apprentice-justhetwoofus",
                     GameCenterId = "grp.com.quatania.mimelio.apprentice.justthetwoofus",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireNumberOfPlayers {NumberOfPlayers = 2},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.HarryDresden},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.KarrinMurphy},
-                        new Achievement.RequireCharacterPair {Character1 = CharacterId.HarryDresden, Character2 = CharacterId.KarrinMurphy}
+                        new MIMELIO.Achievement.RequireNumberOfPlayers {NumberOfPlayers = 2},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.HarryDresden},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.KarrinMurphy},
+                        new MIMELIO.Achievement.RequireCharacterPair {Character1 = CharacterId.HarryDresden, Character2 = CharacterId.KarrinMurphy}
                     }
                 };
             JustTheTwoOfUs = justTheTwoOfUs;
@@ -239,11 +239,11 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQEg",
                     GameCircleId = "mimelio-warden-mutualrespect",
                     GameCenterId = "grp.com.quatania.mimelio.warden.mutualrespect",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireNumberOfPlayers {NumberOfPlayers = 3},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.ThomasRaith},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.WaldoButters}
+                        new MIMELIO.Achievement.RequireNumberOfPlayers {NumberOfPlayers = 3},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.ThomasRaith},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.WaldoButters}
                     }
                 };
             MutualRespect = mutualRespect;
@@ -256,13 +256,13 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQFg",
                     GameCircleId = "mimelio-greycouncil-newfalllineup",
                     GameCenterId = "grp.com.quatania.mimelio.greycouncil.newfalllineup",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireNumberOfPlayers {NumberOfPlayers = 5},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.MollyCarpenter},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.Sanya},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.AnastasiaLuccio},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.CarlosRamirez}
+                        new MIMELIO.Achievement.RequireNumberOfPlayers {NumberOfPlayers = 5},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.MollyCarpenter},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.Sanya},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.AnastasiaLuccio},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.CarlosRamirez}
                     }
                 };
             NewFallLineup = newFallLineup;
@@ -275,10 +275,10 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQBQ",
                     GameCircleId = "mimelio-apprentice-onehonestcop",
                     GameCenterId = "grp.com.quatania.mimelio.apprentice.onehonestcop",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.KarrinMurphy},
-                        new Achievement.RequireNumCharacterWins
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.KarrinMurphy},
+                        new MIMELIO.Achievement.RequireNumCharacterWins
                         {
                             CharacterId = CharacterId.KarrinMurphy,
                             NumWins = 3
@@ -295,9 +295,9 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQEA",
                     GameCircleId = "mimelio-warden-overachiever",
                     GameCenterId = "grp.com.quatania.mimelio.warden.overachiever",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBeforeShowdown()
+                        new MIMELIO.Achievement.RequireBeforeShowdown()
                     }
                 };
             Overachiever = overachiever;
@@ -310,10 +310,10 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQEw",
                     GameCircleId = "mimelio-greycouncil-psychiclink",
                     GameCenterId = "grp.com.quatania.mimelio.greycouncil.psychiclink",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBook {BookId = BookId.WhiteNight},
-                        new Achievement.RequireNoTabletalk()
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.WhiteNight},
+                        new MIMELIO.Achievement.RequireNoTabletalk()
                     }
                 };
             PsychicLink = psychicLink;
@@ -326,10 +326,10 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQAg",
                     GameCircleId = "mimelio-apprentice-pulitzerprize",
                     GameCenterId = "grp.com.quatania.mimelio.apprentice.pulitzerprize",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.SusanRodriguez},
-                        new Achievement.RequireSolveAtLeastCases {NumCases = -1}
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.SusanRodriguez},
+                        new MIMELIO.Achievement.RequireSolveAtLeastCases {NumCases = -1}
                     }
                 };
             PulitzerPrize = pulitzerPrize;
@@ -342,10 +342,10 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQCA",
                     GameCircleId = "mimelio-journeyman-smilesofasummer",
                     GameCenterId = "grp.com.quatania.mimelio.journeyman.smilesofasummerknight",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBook {BookId = BookId.SummerKnight},
-                        new Achievement.RequireDefeatedFoe {Foe = 7}
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.SummerKnight},
+                        new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 7}
                     }
                 };
             SmilesOfASummerKnight = smilesOfASummerKnight;
@@ -358,14 +358,14 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQCw",
                     GameCircleId = "mimelio-journeyman-thegangisallhere",
                     GameCenterId = "grp.com.quatania.mimelio.journeyman.thegangisallhere",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireNumberOfPlayers {NumberOfPlayers = 5},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.HarryDresden},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.KarrinMurphy},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.SusanRodriguez},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.MichaelCarpenter},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.BillyAndGeorgia}
+                        new MIMELIO.Achievement.RequireNumberOfPlayers {NumberOfPlayers = 5},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.HarryDresden},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.KarrinMurphy},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.SusanRodriguez},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.MichaelCarpenter},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.BillyAndGeorgia}
                     }
                 };
             TheGangIsAllHere = theGangIsAllHere;
@@ -378,9 +378,9 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQFw",
                     GameCircleId = "mimelio-greycouncil-theonlyway",
                     GameCenterId = "grp.com.quatania.mimelio.greycouncil.theonlywaytobesure",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireDefeatAtLeastFoes {NumFoes = -1}
+                        new MIMELIO.Achievement.RequireDefeatAtLeastFoes {NumFoes = -1}
                     }
                 };
             TheOnlyWayToBeSure = theOnlyWayToBeSure;
@@ -393,11 +393,11 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQFQ",
                     GameCircleId = "mimelio-greycouncil-thesorcerersapprentice",
                     GameCenterId = "grp.com.quatania.mimelio.greycouncil.thesorcereresapprentice",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBook {BookId = BookId.WhiteNight},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.MollyCarpenter},
-                        new Achievement.RequireSolveAtLeastCases {NumCases = -1}
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.WhiteNight},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.MollyCarpenter},
+                        new MIMELIO.Achievement.RequireSolveAtLeastCases {NumCases = -1}
                     }
                 };
             TheSorcerersApprentice = theSorcerersApprentice;
@@ -410,10 +410,10 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQCg",
                     GameCircleId = "mimelio-journeyman-tothedeath",
                     GameCenterId = "grp.com.quatania.mimelio.journeyman.tothedeath",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBook {BookId = BookId.DeathMasks},
-                        new Achievement.RequireDefeatedFoe {Foe = 6}
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.DeathMasks},
+                        new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 6}
                     }
                 };
             ToTheDeath = toTheDeath;
@@ -426,9 +426,9 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQDA",
                     GameCircleId = "mimelio-journeyman-wellthatwasrandom",
                     GameCenterId = "grp.com.quatania.mimelio.journeyman.wellthatwasrandom",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBook {BookId = BookId.SideJobs}
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.SideJobs}
                     }
                 };
             WellThatWasRandom = wellThatWasRandom;
@@ -441,9 +441,9 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQCQ",
                     GameCircleId = "mimelio-journeyman-weshallovercome",
                     GameCenterId = "grp.com.quatania.mimelio.journeyman.weshallovercome",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireOvercomeNumObstacles {NumObstacles = 3}
+                        new MIMELIO.Achievement.RequireOvercomeNumObstacles {NumObstacles = 3}
                     }
                 };
             WeShallOvercome = weShallOvercome;
@@ -456,10 +456,10 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQGA",
                     GameCircleId = "mimelio-greycouncil-youareready",
                     GameCenterId = "grp.com.quatania.mimelio.greycouncil.youarereadyforwhatistocome",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBook {BookId = BookId.TurnCoat},
-                        new Achievement.RequireBeforeShowdown()
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.TurnCoat},
+                        new MIMELIO.Achievement.RequireBeforeShowdown()
                     }
                 };
             YouAreReadyForWhatsToCome = whatIsToCome;
@@ -472,17 +472,17 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQBw",
                     GameCircleId = "mimelio-journeyman-youdontknow",
                     GameCenterId = "grp.com.quatania.mimelio.journeyman.youdontknowthethingsihaveseen",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBookInSet
+                        new MIMELIO.Achievement.RequireBookInSet
                         {
                             Books = new[] {BookId.StormFront, BookId.FoolMoon, BookId.GravePeril, BookId.SummerKnight, BookId.DeathMasks}
                         },
-                        new Achievement.RequireNumBookWins {BookId = BookId.StormFront, NumWins = 1},
-                        new Achievement.RequireNumBookWins {BookId = BookId.FoolMoon, NumWins = 1},
-                        new Achievement.RequireNumBookWins {BookId = BookId.GravePeril, NumWins = 1},
-                        new Achievement.RequireNumBookWins {BookId = BookId.SummerKnight, NumWins = 1},
-                        new Achievement.RequireNumBookWins {BookId = BookId.DeathMasks, NumWins = 1}
+                        new MIMELIO.Achievement.RequireNumBookWins {BookId = BookId.StormFront, NumWins = 1},
+                        new MIMELIO.Achievement.RequireNumBookWins {BookId = BookId.FoolMoon, NumWins = 1},
+                        new MIMELIO.Achievement.RequireNumBookWins {BookId = BookId.GravePeril, NumWins = 1},
+                        new MIMELIO.Achievement.RequireNumBookWins {BookId = BookId.SummerKnight, NumWins = 1},
+                        new MIMELIO.Achievement.RequireNumBookWins {BookId = BookId.DeathMasks, NumWins = 1}
                     }
                 };
             YouDontKnowTheThingsIHaveSeen = youDontKnowTheThingsIHaveSeen;
@@ -495,11 +495,11 @@ namespace MIMELIO.Data
                     GooglePlayId = "CgkIiqe20soDEAIQDw",
                     GameCircleId = "mimelio-warden-youvehadevery",
                     GameCenterId = "grp.com.quatania.mimelio.warden.youvehadeveryadvantageinlife",
-                    Conditions = new Achievement.AchievementCondition[]
+                    Conditions = new MIMELIO.Achievement.AchievementCondition[]
                     {
-                        new Achievement.RequireBook {BookId = BookId.DeadBeat},
-                        new Achievement.RequireCharacter {CharacterId = CharacterId.WaldoButters},
-                        new Achievement.RequireTakeAtLeastNumAdvantages {NumAdvantages = -1}
+                        new MIMELIO.Achievement.RequireBook {BookId = BookId.DeadBeat},
+                        new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.WaldoButters},
+                        new MIMELIO.Achievement.RequireTakeAtLeastNumAdvantages {NumAdvantages = -1}
                     }
                 };
             YouveHadEveryAdvantageInLife = youveHadEveryAdvantageInLife;

@@ -173,7 +173,7 @@ namespace MIMELIO.Net
         /// <summary>
         /// Look for servers.
         /// </summary>
-        public bool DiscoverServers(string gameId, int[] books, int min_players, int max_players)
+        public bool DiscoverServers(string gameId, int[] books, int min_players = 2, int max_players = 5)
         {
             _isClient = true;
             _discoverRequestInfo = new DiscoverRequestInfo {

@@ -63,6 +63,17 @@ namespace MIMELIO.Net
             InetDirectServer.Instance.Log += GameLog.NetworkLog;
         }
 
+        public NetBridge(int localPlayerIdx, string[] playerNames)
+        {
+            _playerNames = playerNames;
+            _serverMode = false;
+            _localPlayerIdx = localPlayerIdx;
+            broadcast += InetDirectClient.Instance.SendMessage;
+            InetDirectClient.Instance.OnReceiveFromServer += ReceiveIncomingMessage;
+            InetDirectClient.Instance.OnDisconnected += OnClientDisconnected;
+            InetDirectClient.Instance.Log += GameLog.NetworkLog;
+        }
+
         static uint _serialNumber = 0;
 
         uint EnqueueOutgoingMessage(MessageId id, int toAddress, string payload)

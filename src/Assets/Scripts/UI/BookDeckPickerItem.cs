@@ -4,6 +4,7 @@ using TMPro;
 using MIMELIO.Core;
 using MIMELIO.Data;
 using MIMELIO.View;
+using CardType = MIMELIO.TargetType;
 
 namespace MIMELIO.UI
 {

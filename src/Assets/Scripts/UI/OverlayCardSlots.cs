@@ -48,7 +48,7 @@ namespace MIMELIO.UI
             }
         }
 
-        public void AssignCard( CardView card, int slotIndex )
+        public void AssignCard( CardView card, int slotIndex = 0 )
         {
             RectTransform slot = _slots[slotIndex];
             RectTransform cardRT = (RectTransform)card.transform;

@@ -52,11 +52,11 @@ namespace MIMELIO.Flow.PlayState
                     ViewSequencer.Instance.EnqueueState(new PromptSelectCharacters(StringDomain.UI,
                                                                                    "Play-Select-Character-Title",
                                                                                    "Play-Pick-Character-Draw-Card",
-                                                                                   minCharacterCount: 1,
-                                                                                   maxCharacterCount: _numberOfCards,
+                                                                                   minSelections: 1,
+                                                                                   maxSelections: _numberOfCards,
                                                                                    includeSelf: _includeSelf,
-                                                                                   emptyValid: true,
-                                                                                   canCancel: false));
+                                                                                   selectPlayers: true,
+                                                                                   canCancel: false, filter: null));
                 }
                 else
                 {

@@ -1,3 +1,4 @@
+using MIMELIO.Core;
 using MIMELIO.Data;
 using MIMELIO.Flow.ViewState;
 using MIMELIO.Gameplay;

@@ -6,6 +6,8 @@ using MIMELIO.Data;
 using MIMELIO.Flow;
 using MIMELIO.Net;
 using MIMELIO.Net.Payload;
+using PlayState = MIMELIO.Flow.PlayState;
+using ViewState = MIMELIO.Flow.ViewState;
 using UnityEngine;
 
 namespace MIMELIO.Gameplay

@@ -16,7 +16,7 @@ namespace MIMELIO.Flow.ViewState
 
         private float Duration = 0.75f;
 
-        public MoveCard(TargetRow fromRow, int fromSlot, TargetRow toRow, int toSlot, bool swap)
+        public MoveCard(TargetRow fromRow, int fromSlot, TargetRow toRow, int toSlot, bool swap = false)
         {
             _fromRow = fromRow;
             _fromSlot = fromSlot;

@@ -7,8 +7,8 @@ namespace MIMELIO.Data
     /// </summary>
     public class TakeAdvantageCard : ActionCard
     {
-        public TakeAdvantageCard(int id, int fps, int fpDice, int range, int rangeDice, ActionSpecial special = null, SpecialSlot specialSlot = SpecialSlot.None)
-            : base(id, ActionType.TakeAdvantage, fps, fpDice, range, rangeDice, special, specialSlot)
+        public TakeAdvantageCard(int id, int fps, int fpDice, int range, int rangeDice, ActionSpecial special = null, SpecialSlot type = SpecialSlot.None)
+            : base(id, ActionType.TakeAdvantage, fps, fpDice, range, rangeDice, special, type)
         {
         }
     }

@@ -26,7 +26,7 @@ public class ShowDetailCard : ViewStateNode {
         _stunt = stunt;
     }
     
-    public ShowDetailCard(TargetState targetCard, bool front) {
+    public ShowDetailCard(TargetState targetCard, bool front = true) {
         _targetCard = targetCard;
         _front = front;
     }

@@ -18,11 +18,11 @@ namespace MIMELIO.Flow.ViewState
         private readonly bool _canCancel;
         private readonly Func<PlayerCardId, bool> _customFilter;
 
-        public PromptDrawFromDiscardToHand( int playerIdx, int characterIdx, int numCards )
+        public PromptDrawFromDiscardToHand( int playerIdx, int characterIdx, int maxCardsToPick )
         {
             _playerIdx = playerIdx;
             _characterIdx = characterIdx;
-            _numCards = numCards;
+            _numCards = maxCardsToPick;
             _customFilter = null;
             _canCancel = false;
         }

@@ -9,11 +9,11 @@ namespace MIMELIO.Card
 			this._optional = false;
 		}
 
-		public DamageOneAdjacent(TargetType targetType, int damageAmount, bool optional = false)
+		public DamageOneAdjacent(TargetType targetType, int damageAmount, bool allowActSelf = false)
 		{
 			this._adjacentTargetType = targetType;
 			this._damage = damageAmount;
-			this._optional = optional;
+			this._optional = allowActSelf;
 		}
 
 		public override void SelectTarget(int playerIdx, CharacterId deckId, int cardId, bool ignoreFateCost)

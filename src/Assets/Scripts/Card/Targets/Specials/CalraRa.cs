@@ -1,4 +1,6 @@
 using MIMELIO.Flow;
+using ViewState = MIMELIO.Flow.ViewState;
+using PlayState = MIMELIO.Flow.PlayState;
 using MIMELIO.Data;
 
 namespace MIMELIO.Card

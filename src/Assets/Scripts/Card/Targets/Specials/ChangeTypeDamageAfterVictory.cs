@@ -6,7 +6,7 @@ namespace MIMELIO.Card
         private readonly int _adjustment;
         private readonly bool _all;
 
-        public ChangeTypeDamageAfterVictory(TargetType type, int adjustment, bool all)
+        public ChangeTypeDamageAfterVictory(TargetType type, int adjustment, bool all = false)
         {
             _targetType = type;
             _adjustment = adjustment;

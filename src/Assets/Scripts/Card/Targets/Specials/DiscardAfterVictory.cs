@@ -1,6 +1,7 @@
 using MIMELIO.Data;
 using MIMELIO.Gameplay;
 using MIMELIO.Flow;
+using PlayState = MIMELIO.Flow.PlayState;
 using UnityEngine;
 
 namespace MIMELIO.Card

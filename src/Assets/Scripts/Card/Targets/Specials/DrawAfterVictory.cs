@@ -1,5 +1,6 @@
 using MIMELIO.Data;
 using MIMELIO.Flow;
+using PlayState = MIMELIO.Flow.PlayState;
 
 namespace MIMELIO.Card
 {

@@ -1,5 +1,6 @@
 using MIMELIO.Data;
 using MIMELIO.Flow;
+using PlayState = MIMELIO.Flow.PlayState;
 using MIMELIO.Gameplay;
 
 namespace MIMELIO.Card

@@ -1,4 +1,5 @@
 using MIMELIO.Flow;
+using PlayState = MIMELIO.Flow.PlayState;
 using MIMELIO.Data;
 using UnityEngine;
 

@@ -1,5 +1,6 @@
 using MIMELIO.Data;
 using MIMELIO.Flow;
+using ViewState = MIMELIO.Flow.ViewState;
 
 namespace MIMELIO.Card
 {

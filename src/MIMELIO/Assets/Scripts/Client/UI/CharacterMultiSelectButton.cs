@@ -1,5 +1,7 @@
 using UnityEngine;
 using MIMELIO;
+using MIMELIO.Core;
+using MIMELIO.Data;
 using UnityEngine.UI;
 using TMPro;
 

@@ -12,6 +12,7 @@ namespace MIMELIO
         Any = 6,
         Enemy = Foe,
         Neutral = Advantage,
-        Home = Advantage
+        Home = Advantage,
+        Count = 4
     }
 }

@@ -18,18 +18,18 @@ namespace MIMELIO.Data
         public float Delay;
         public Color HighlightColor = Color.white;
 
-        public TutorialStep(string key, bool showButton = false, string highlightElement = null, string enableElement = null, TutorialTrigger trigger = TutorialTrigger.None)
+        public TutorialStep(string key = null, bool displayMessage = false, string highlightElement = null, string enableElement = null, TutorialTrigger triggeredBy = TutorialTrigger.None)
         {
             this.MessageKey = key;
-            this.ContinueButton = showButton;
+            this.ContinueButton = displayMessage;
             this.HighlightElement = highlightElement;
             this.EnableElement = enableElement;
-            Trigger = trigger;
+            Trigger = triggeredBy;
         }
 
         public static TutorialStep SelectBookCard(string element, float delay = 0)
         {
-            var step = new TutorialStep("Select", false, element, element, trigger: TutorialTrigger.Select);
+            var step = new TutorialStep("Select", false, element, element, triggeredBy: TutorialTrigger.Select);
             step.MessagePosition = TutorialMessagePos.Bottom;
             step.Delay = delay;
             // inject the name in
@@ -42,7 +42,7 @@ namespace MIMELIO.Data
 
         public static TutorialStep SelectHandCard(string element, float delay = 0)
         {
-            var step = new TutorialStep("Select", false, element, element, trigger: TutorialTrigger.Select);
+            var step = new TutorialStep("Select", false, element, element, triggeredBy: TutorialTrigger.Select);
             step.Delay = delay;
             // inject the name in
             step.SubArgs = new[]
@@ -54,7 +54,7 @@ namespace MIMELIO.Data
 
         public static TutorialStep ZoomBookCard(string key, string element)
         {
-            var step = new TutorialStep(key, false, element, element, trigger: TutorialTrigger.Zoom);
+            var step = new TutorialStep(key, false, element, element, triggeredBy: TutorialTrigger.Zoom);
             step.MessagePosition = TutorialMessagePos.Bottom;
             step.DisableAnyInput = true;
             return step;
@@ -62,14 +62,14 @@ namespace MIMELIO.Data
 
         public static TutorialStep ZoomHandCard(string key, string element)
         {
-            var step = new TutorialStep(key, false, element, element, trigger: TutorialTrigger.Zoom);
+            var step = new TutorialStep(key, false, element, element, triggeredBy: TutorialTrigger.Zoom);
             step.DisableAnyInput = true;
             return step;
         }
 
         public static TutorialStep Wait(float duration)
         {
-            return new TutorialStep(null, trigger: TutorialTrigger.ElapsedTime) { Delay = duration };
+            return new TutorialStep(null, triggeredBy: TutorialTrigger.ElapsedTime) { Delay = duration };
         }
     }
 

@@ -17,7 +17,7 @@ namespace MIMELIO.UI
 {
     public class Table : MonoBehaviour
     {
-        public enum CloseButtonType { Cancel, SkipOptional, Done, None };
+        public enum CloseButtonType { Cancel, SkipOptional, Done, None, MandatoryTarget, OptionalTarget };
 
         private const float RawDeterminationTime = 0.5f;   // delay of how long the raw determination sequence is in seconds
 
@@ -249,7 +249,7 @@ namespace MIMELIO.UI
             ViewSequencer.Instance.DispatchMessage(new CancelHandCard());
         }
 
-        public void FocusHandCard(CharacterId deckId, int cardId, bool skipFateRolls)
+        public void FocusHandCard(CharacterId deckId, int cardId, bool skipFateRolls = false)
         {
             // Ignore if there's already a selected card
             if (_selectedCard != null)
@@ -1036,6 +1036,7 @@ namespace MIMELIO.UI
                 break;
 
             case CloseButtonType.SkipOptional:
+            case CloseButtonType.OptionalTarget:
                 ShowPromptButton("Button-No-Thanks", new SkipOptional(), position);
                 break;
 
