@@ -19,17 +19,7 @@ namespace MIMELIO.Example
 	{
 		public static int Main()
 		{
-			SceneManager.BuildScene = (scene, mode) =>
-			{
-				if (scene.name == GameModule.GetName(GameModule.Id.Core))
-				{
-					BuildCoreScene();
-				}
-			};
-
-			new GameObject("Bootstrap").AddComponent<Bootstrap>();
-			string startScene = GameScreen.GetName(GameScreen.Id.StartMenu);
-			if (EngineLoop.RunUntil(() => SceneManager.GetSceneByName(startScene).isLoaded, 600) < 0)
+			if (!StartCore())
 			{
 				Console.Error.WriteLine("The start menu was not reached.");
 				return 1;
@@ -51,8 +41,24 @@ namespace MIMELIO.Example
 			return EngineLoop.Exceptions.Count == 0 ? 0 : 1;
 		}
 
+		// Wakes Bootstrap and runs the player loop until the screen wrangler has loaded the start menu.
+		public static bool StartCore()
+		{
+			SceneManager.BuildScene = (scene, mode) =>
+			{
+				if (scene.name == GameModule.GetName(GameModule.Id.Core))
+				{
+					BuildCoreScene();
+				}
+			};
+
+			new GameObject("Bootstrap").AddComponent<Bootstrap>();
+			string startScene = GameScreen.GetName(GameScreen.Id.StartMenu);
+			return EngineLoop.RunUntil(() => SceneManager.GetSceneByName(startScene).isLoaded, 600) >= 0;
+		}
+
 		// Runs the player loop and the session, as PlayScreenManager.Update does, until the play state waits for the player.
-		private static bool RunUntilState<T>(Session session)
+		public static bool RunUntilState<T>(Session session)
 		{
 			if (EngineLoop.RunUntil(() => { session.Update(); return PlaySequencer.Instance.CurrentState is T; }, 6000) < 0)
 			{
@@ -63,7 +69,7 @@ namespace MIMELIO.Example
 		}
 
 		// What the setup screen does when the player starts a solo game.
-		private static Session StartSoloGame(BookId book, CharacterId first, CharacterId second)
+		public static Session StartSoloGame(BookId book, CharacterId first, CharacterId second)
 		{
 			SetupOptions setup = AppManager.Instance.Options.SetupOptions;
 			setup.GameType = GameType.Solitaire;

@@ -179,7 +179,6 @@ public static class LeanTween
 	private static LeanTweenRunner _runner;
 
 	// Number of tweens still running (for tests).
-	public static int tweensRunning => _tweens.Count;
 
 	public static LTDescr alpha(RectTransform rectTrans, float to, float time)
 	{

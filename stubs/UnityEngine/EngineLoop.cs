@@ -92,6 +92,7 @@ namespace UnityEngine
 			Coroutines.Clear();
 			Invoker.Clear();
 			Time.Reset();
+			UnityEngine.SceneManagement.SceneManager.Reset();
 			Exceptions.Clear();
 		}
 

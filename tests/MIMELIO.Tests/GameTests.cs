@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Billing;
+using MIMELIO.Core;
+using MIMELIO.Data;
+using MIMELIO.Example;
+using MIMELIO.Expansions;
+using MIMELIO.Flow;
+using MIMELIO.Flow.PlayState;
+using MIMELIO.Net.Payload;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MIMELIO.Tests
+{
+	// Each test starts the game as the program does: Bootstrap, the Core scene, the start menu.
+	public class GameTests : IDisposable
+	{
+		private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "mimelio-tests-" + Guid.NewGuid().ToString("N"));
+
+		public GameTests()
+		{
+			Directory.CreateDirectory(_dataPath);
+			Environment.SetEnvironmentVariable("MIMELIO_DATA_PATH", _dataPath);
+			StoreStandIn.ResetForTest();
+			EngineLoop.Reset();
+		}
+
+		public void Dispose()
+		{
+			EngineLoop.Reset();
+			StoreStandIn.ResetForTest();
+			Directory.Delete(_dataPath, true);
+		}
+
+		[Fact]
+		public void StartReachesTheStartMenuWithOptionsStringsAndOnlyTheFreeDecks()
+		{
+			Assert.True(Program.StartCore());
+			Assert.Equal(GameScreen.Id.StartMenu, ScreenWrangler.Instance.ActiveScreen);
+			Assert.True(File.Exists(Path.Combine(_dataPath, "options.json")));
+			Assert.Equal("Storm Front", LocalizationManager.GetString(StringDomain.BookDeck, "SF-Title"));
+			Assert.Equal("[*-???-*]", LocalizationManager.GetString(StringDomain.UI, "no such key"));
+
+			bool[] permitted = AppManager.Instance.LocalCharacterPermissions;
+			for (int i = 0; i < StaticData.CharacterDecks.Length; i++)
+			{
+				CharacterDeck deck = StaticData.CharacterDecks[i];
+				bool free = deck != null && deck.Enabled && deck.Products.Contains(Product.Id.MIMELIO);
+				Assert.Equal(free, permitted[i]);
+			}
+			Assert.Contains(true, permitted);
+			Assert.Contains(false, permitted);
+		}
+
+		[Fact]
+		public void OptionsSavedAreLoadedAndAppliedAtTheNextStart()
+		{
+			var saved = new Options { MusicVolume = 0.25f, SoundOn = false };
+			File.WriteAllText(Path.Combine(_dataPath, "options.json"), JsonUtility.ToJson(saved));
+
+			Assert.True(Program.StartCore());
+			Assert.Equal(0.25f, AppManager.Instance.Options.MusicVolume);
+			Assert.False(AppManager.Instance.Options.SoundOn);
+
+			AppManager.Instance.Options.EffectVolume = 0.125f;
+			AppManager.Instance.SaveOptions();
+			var reread = new Options();
+			JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(_dataPath, "options.json")), reread);
+			Assert.Equal(0.125f, reread.EffectVolume);
+		}
+
+		[Fact]
+		public void PurchasesGoUnpaidAndLeaveExpansionDecksLocked()
+		{
+			Assert.True(Program.StartCore());
+			string failed = null;
+			PurchaseManager.Instance.PurchaseFailed.AddListener((id, reason) => failed = reason);
+			PurchaseManager.Instance.StartPurchase(Product.GetTagForId(Product.Id.Exp1));
+
+			Assert.Equal(StoreStandIn.UnpaidReason, failed);
+			Assert.False(PurchaseManager.Instance.OwnsProduct(Product.Id.Exp1));
+			Assert.True(AppManager.Instance.IsAuthorized(new[] { Product.Id.MIMELIO }));
+			Assert.False(AppManager.Instance.IsAuthorized(new[] { Product.Id.Exp1 }));
+
+			StoreStandIn.GrantForTest(Product.GetTagForId(Product.Id.Exp1));
+			Assert.True(AppManager.Instance.IsAuthorized(new[] { Product.Id.Exp1 }));
+		}
+
+		[Fact]
+		public void SoloGameDealsBothRowsAndHandsThenHandsTheFirstTurnToTheChosenCharacter()
+		{
+			Dictionary<string, int> first = PlaySoloToFirstTurn(new Turn(0, 2));
+			GameState state = Session.Instance.GameState;
+
+			Assert.Equal(0, state.ActivePlayerIdx);
+			Assert.Equal(2, state.ActiveCharacterIdx);
+			Assert.Equal(12, first.Count(entry => entry.Key.StartsWith("row") && entry.Value >= 0));
+			foreach (Character character in state.Players[0].Characters)
+			{
+				Assert.NotEmpty(character.Hand);
+				Assert.Equal(character.Hand.Count, character.Hand.Distinct().Count());
+			}
+
+			// The same seed lays the same table.
+			AppManager.Instance.DestroySession();
+			Assert.Equal(first, PlaySoloToFirstTurn(new Turn(0, 2)));
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		private static Dictionary<string, int> PlaySoloToFirstTurn(Turn firstTurn)
+		{
+			if (AppManager.Instance == null)
+			{
+				Assert.True(Program.StartCore());
+			}
+			Session session = Program.StartSoloGame(BookId.StormFront, CharacterId.KarrinMurphy, CharacterId.ThomasRaith);
+			Assert.True(Program.RunUntilState<PreGamePlanning>(session));
+			session.Bridge.BroadcastMessage(new FirstTurn(firstTurn));
+			Assert.True(Program.RunUntilState<PlayerTurn>(session));
+
+			var table = new Dictionary<string, int>();
+			for (int row = 0; row < 2; row++)
+			{
+				for (int i = 0; i < 6; i++)
+				{
+					TargetState target = session.GameState.GetTargetState(row, i);
+					table["row" + row + "/" + i] = target == null ? -1 : target.CardId;
+				}
+			}
+			table["fate"] = session.GameState.AvailableFate;
+			return table;
+		}
+	}
+}
