@@ -112,6 +112,25 @@ namespace MIMELIO.Tests
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 
+		[Fact]
+		public void PassingCostsOneFateAndHandsTheTurnToTheNextInTurnOrder()
+		{
+			PlaySoloToFirstTurn(new Turn(0, 1));
+			Session session = Session.Instance;
+			GameState state = session.GameState;
+			int fate = state.AvailableFate;
+			int turnIdx = state.TurnIdx;
+			Turn next = state.TurnOrder[(turnIdx + 1) % state.TurnOrder.Count];
+
+			session.Bridge.BroadcastMessage(new Passed(state.GetCharacterId(0, 1)));
+			Assert.True(EngineLoop.RunUntil(() => { session.Update(); return state.TurnIdx != turnIdx && PlaySequencer.Instance.CurrentState is PlayerTurn; }, 6000) > 0);
+
+			Assert.Equal(fate - 1, state.AvailableFate);
+			Assert.Equal((turnIdx + 1) % state.TurnOrder.Count, state.TurnIdx);
+			Assert.Equal(next.CharacterIdx, state.ActiveCharacterIdx);
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
 		private static Dictionary<string, int> PlaySoloToFirstTurn(Turn firstTurn)
 		{
 			if (AppManager.Instance == null)
