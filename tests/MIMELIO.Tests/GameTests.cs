@@ -131,6 +131,37 @@ namespace MIMELIO.Tests
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 
+		[Fact]
+		public void AGameSavedAtItsFirstTurnResumesWithTheSameTableAndIsDeleted()
+		{
+			Dictionary<string, int> table = PlaySoloToFirstTurn(new Turn(0, 0));
+			AppManager.Instance.SaveGame();
+			Assert.True(AppManager.Instance.SaveExists);
+
+			AppManager.Instance.ResumeGame(GameToLoad.Resume);
+			Assert.True(EngineLoop.RunUntil(() => ScreenWrangler.Instance.ActiveScreen == GameScreen.Id.Play, 2000) >= 0);
+			Assert.Equal(table, Table(Session.Instance.GameState));
+			Assert.IsType<PlayerTurn>(PlaySequencer.Instance.CurrentState);
+
+			AppManager.Instance.DeleteGame();
+			Assert.False(AppManager.Instance.SaveExists);
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		[Fact]
+		public void TheTutorialShowdownLoadsItsSavedGame()
+		{
+			Assert.True(Program.StartCore());
+			AppManager.Instance.ResumeGame(GameToLoad.TutShowdown);
+			Assert.True(EngineLoop.RunUntil(() => ScreenWrangler.Instance.ActiveScreen == GameScreen.Id.Play, 2000) >= 0);
+
+			GameState state = Session.Instance.GameState;
+			Assert.True(state.IsTutorial);
+			Assert.True(state.InProgress);
+			Assert.Equal(BookId.StormFront, state.BookId);
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
 		private static Dictionary<string, int> PlaySoloToFirstTurn(Turn firstTurn)
 		{
 			if (AppManager.Instance == null)
@@ -142,16 +173,21 @@ namespace MIMELIO.Tests
 			session.Bridge.BroadcastMessage(new FirstTurn(firstTurn));
 			Assert.True(Program.RunUntilState<PlayerTurn>(session));
 
+			return Table(session.GameState);
+		}
+
+		private static Dictionary<string, int> Table(GameState state)
+		{
 			var table = new Dictionary<string, int>();
 			for (int row = 0; row < 2; row++)
 			{
 				for (int i = 0; i < 6; i++)
 				{
-					TargetState target = session.GameState.GetTargetState(row, i);
+					TargetState target = state.GetTargetState(row, i);
 					table["row" + row + "/" + i] = target == null ? -1 : target.CardId;
 				}
 			}
-			table["fate"] = session.GameState.AvailableFate;
+			table["fate"] = state.AvailableFate;
 			return table;
 		}
 	}
