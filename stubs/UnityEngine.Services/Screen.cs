@@ -121,14 +121,9 @@ namespace UnityEngine
 
 	public static class Cursor
 	{
-		// Not in Unity: the texture and hotspot last set (null for the system cursor).
-		public static Texture2D CurrentTexture { get; private set; }
-		public static Vector2 CurrentHotspot { get; private set; }
-
+		// There is no pointer to draw: the cursor set by the game is not shown.
 		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
 		{
-			CurrentTexture = texture;
-			CurrentHotspot = hotspot;
 		}
 	}
 }
