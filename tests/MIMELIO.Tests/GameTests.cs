@@ -18,25 +18,8 @@ using Xunit;
 namespace MIMELIO.Tests
 {
 	// Each test starts the game as the program does: Bootstrap, the Core scene, the start menu.
-	public class GameTests : IDisposable
+	public class GameTests : GameTestBase
 	{
-		private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "mimelio-tests-" + Guid.NewGuid().ToString("N"));
-
-		public GameTests()
-		{
-			Directory.CreateDirectory(_dataPath);
-			Environment.SetEnvironmentVariable("MIMELIO_DATA_PATH", _dataPath);
-			StoreStandIn.ResetForTest();
-			EngineLoop.Reset();
-		}
-
-		public void Dispose()
-		{
-			EngineLoop.Reset();
-			StoreStandIn.ResetForTest();
-			Directory.Delete(_dataPath, true);
-		}
-
 		[Fact]
 		public void StartReachesTheStartMenuWithOptionsStringsAndOnlyTheFreeDecks()
 		{
@@ -160,35 +143,6 @@ namespace MIMELIO.Tests
 			Assert.True(state.InProgress);
 			Assert.Equal(BookId.StormFront, state.BookId);
 			Assert.Empty(EngineLoop.Exceptions);
-		}
-
-		private static Dictionary<string, int> PlaySoloToFirstTurn(Turn firstTurn)
-		{
-			if (AppManager.Instance == null)
-			{
-				Assert.True(Program.StartCore());
-			}
-			Session session = Program.StartSoloGame(BookId.StormFront, CharacterId.KarrinMurphy, CharacterId.ThomasRaith);
-			Assert.True(Program.RunUntilState<PreGamePlanning>(session));
-			session.Bridge.BroadcastMessage(new FirstTurn(firstTurn));
-			Assert.True(Program.RunUntilState<PlayerTurn>(session));
-
-			return Table(session.GameState);
-		}
-
-		private static Dictionary<string, int> Table(GameState state)
-		{
-			var table = new Dictionary<string, int>();
-			for (int row = 0; row < 2; row++)
-			{
-				for (int i = 0; i < 6; i++)
-				{
-					TargetState target = state.GetTargetState(row, i);
-					table["row" + row + "/" + i] = target == null ? -1 : target.CardId;
-				}
-			}
-			table["fate"] = state.AvailableFate;
-			return table;
 		}
 	}
 }
