@@ -156,6 +156,13 @@ namespace UnityEngine
 			Debug.Log("Application.OpenURL: " + url);
 		}
 
+		// The player ends as Unity's does: every script gets OnApplicationQuit, then the process exits.
+		public static void Quit()
+		{
+			EngineLoop.SendToAll("OnApplicationQuit");
+			Environment.Exit(0);
+		}
+
 		// Language code of the culture, then the SystemLanguage it stands for.
 		private const string Languages = "af Afrikaans ar Arabic eu Basque be Belarusian bg Bulgarian ca Catalan cs Czech da Danish nl Dutch "
 			+ "en English et Estonian fo Faroese fi Finnish fr French de German el Greek he Hebrew hu Hungarian is Icelandic id Indonesian "
