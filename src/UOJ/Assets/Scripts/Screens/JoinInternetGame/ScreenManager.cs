@@ -263,6 +263,11 @@ namespace MIMELIO.JoinInternetGameScreen
 
         public void OnTabDirectConnect(bool isOn)
         {
+            if (isOn)
+            {
+                AppManager.Instance.LanHostSelection = null;
+                ScreenWrangler.Instance.FadeToScreen(GameScreen.Id.JoinDirectGame);
+            }
         }
     }
 }
