@@ -7,9 +7,17 @@ using MIMELIO;
 using MIMELIO.Core;
 using MIMELIO.Data;
 using MIMELIO.Flow;
+using MIMELIO.GameDebug;
+using MIMELIO.Net;
+using MIMELIO.Net.Discovery;
 using MIMELIO.Net.Payload;
+using MIMELIO.Net.ServerComm;
 using MIMELIO.Sound;
+using MIMELIO.TutorialScreen;
+using MIMELIO.UI;
+using MIMELIO.View;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -49,6 +57,10 @@ namespace MIMELIO.Example
 				if (scene.name == GameModule.GetName(GameModule.Id.Core))
 				{
 					BuildCoreScene();
+				}
+				else if (scene.name == GameModule.GetName(GameModule.Id.Tutorial))
+				{
+					BuildTutorialScene();
 				}
 			};
 
@@ -110,7 +122,8 @@ namespace MIMELIO.Example
 			}
 		}
 
-		// The Core scene: AppManager with the objects its serialized fields reference, the screen wrangler and audio.
+		// The Core scene: AppManager with the objects and prefabs its serialized fields reference, the screen wrangler,
+		// audio with its track and clip lists, the network and game-service objects, and the event system.
 		private static void BuildCoreScene()
 		{
 			var core = new GameObject("Core");
@@ -129,18 +142,151 @@ namespace MIMELIO.Example
 			Set(app, "_randomCharacterPortrait", new Sprite("RandomPortrait"));
 			Set(app, "_lockCharacterPortrait", new Sprite("LockPortrait"));
 			Set(app, "_emptyCharacterPortrait", new Sprite("EmptyPortrait"));
+			Set(app, "_optionsOverlayPrefab", OptionsOverlayPrefab());
+			app.CardBackPrefabs = Prefabs<CardBackView>(typeof(DeckType));
+			app.ActionCardPrefabs = Prefabs<ActionCardView>(typeof(ActionType), 4);
+			app.TargetCardPrefabs = Prefabs<TargetCardView>(typeof(TargetType), (int)TargetType.Count);
+			app.MiniActionCardPrefabs = Prefabs<ActionCardView>(typeof(ActionType), 4);
+			app.MiniTargetCardPrefabs = Prefabs<TargetCardView>(typeof(TargetType), (int)TargetType.Count);
+			app.StuntCardPrefab = Prefab<StuntCardView>("StuntCard");
+			app.TalentCardPrefab = Prefab<TalentCardView>("TalentCard");
+			app.MiniStuntCardPrefab = Prefab<StuntCardView>("MiniStuntCard");
+			app.MiniTalentCardPrefab = Prefab<TalentCardView>("MiniTalentCard");
+			app.ShowdownCardPrefab = Prefab<ShowdownCardView>("ShowdownCard");
 
 			core.AddComponent<AudioManager>();
-			core.AddComponent<SoundLibrary>();
-			core.AddComponent<MusicLibrary>();
-			core.AddComponent<AmbientAudioLibrary>();
+			BuildSoundLibrary(core.AddComponent<SoundLibrary>());
+			core.AddComponent<MusicLibrary>().tracks = new[] { new MusicTrackSpec { id = MusicId.MainTheme, audioResource = "Audio/Music/MainTheme" } };
+			var ambience = new List<AmbientTrackSpec>();
+			foreach (AmbientAudioId id in Enum.GetValues(typeof(AmbientAudioId)))
+			{
+				ambience.Add(new AmbientTrackSpec { id = id, book = Enum.Parse<BookId>(id.ToString()), audioResource = "Audio/Ambience/" + id });
+			}
+			core.AddComponent<AmbientAudioLibrary>().tracks = ambience.ToArray();
 			core.AddComponent<AssetBundleWrangler>();
+			core.AddComponent<ScreenSizeHelper>();
+
+			Set(core.AddComponent<GameServer>(), "gameServerURLRoot", Environment.GetEnvironmentVariable("MIMELIO_GAME_SERVER") ?? "http://127.0.0.1:8470");
+			core.AddComponent<AuthenticationManager>();
+			core.AddComponent<InternetDiscovery>();
+			var lan = core.AddComponent<LanDiscovery>();
+			lan.ServerPort = 47800;
+			lan.ClientPort = 47801;
+			lan.BroadcastInterval = 1f;
+			core.AddComponent<InetDirectServer>();
+			core.AddComponent<InetDirectClient>();
+			core.AddComponent<BugReporter>();
+			core.AddComponent<GooglePlayAchievements>();
+
+			var events = new GameObject("EventSystem");
+			events.transform.SetParent(core.transform);
+			events.AddComponent<EventSystem>();
+			events.AddComponent<PhysicalDragThreshold>();
 
 			var fader = new GameObject("Fader", typeof(RectTransform)).AddComponent<Image>();
 			fader.transform.SetParent(core.transform);
 			Set(core.AddComponent<ScreenWrangler>(), "_fader", fader);
 
 			core.SetActive(true);
+		}
+
+		// The Tutorial module's scene: the TutorialManager with its widgets and the seed that deals the scripted hands.
+		private static void BuildTutorialScene()
+		{
+			var root = new GameObject("Tutorial", typeof(RectTransform));
+			root.SetActive(false);
+			var tutorial = (TutorialManager)Wire(root, typeof(TutorialManager), 0);
+			Set(tutorial, "_seed", 10);
+			root.SetActive(true);
+		}
+
+		// Each UI sound, effect and fanfare gets its blank placeholder clip from src/Resources/Audio/Sounds.
+		private static void BuildSoundLibrary(SoundLibrary library)
+		{
+			foreach (UiSound id in Enum.GetValues(typeof(UiSound)))
+			{
+				library.UiSoundClips.Add(new UiSoundClip { SoundId = id, Clip = Resources.Load<AudioClip>("Audio/Sounds/" + id) });
+			}
+			foreach (FxSound id in Enum.GetValues(typeof(FxSound)))
+			{
+				library.FxSoundClips.Add(new FxSoundClip { SoundId = id, Clip = Resources.Load<AudioClip>("Audio/Sounds/" + id) });
+			}
+			foreach (Fanfare id in Enum.GetValues(typeof(Fanfare)))
+			{
+				library.FanfareClips.Add(new FanfareClip { SoundId = id, Clip = Resources.Load<AudioClip>("Audio/Sounds/" + id) });
+			}
+		}
+
+		// The options overlay prefab: its six sections, each with its toggle and content, as the overlay indexes them.
+		private static OptionsOverlay OptionsOverlayPrefab()
+		{
+			OptionsOverlay overlay = Prefab<OptionsOverlay>("OptionsOverlay");
+			Type[] contents = { typeof(OptionsSectionGraphics), typeof(OptionsSectionSound), typeof(OptionsSectionNetwork), typeof(OptionsSectionOther), typeof(OptionsSectionGameServices), typeof(OptionsSectionGameLog) };
+			var sections = new OptionsOverlay.SectionDef[contents.Length];
+			for (int i = 0; i < contents.Length; i++)
+			{
+				sections[i] = new OptionsOverlay.SectionDef { SectionId = (OptionsOverlay.OptionsSection)i, SectionContent = (IOptionsSection)Wire(Child(overlay.gameObject, contents[i].Name), contents[i], 1), Toggle = Child(overlay.gameObject, contents[i].Name + "Toggle").AddComponent<Toggle>() };
+			}
+			Set(overlay, "_sections", sections);
+			return overlay;
+		}
+
+		// One prefab per value of the enum that indexes the array (the first count values where given).
+		private static T[] Prefabs<T>(Type index, int count = -1) where T : Component
+		{
+			string[] names = Enum.GetNames(index);
+			var prefabs = new T[count < 0 ? names.Length : count];
+			for (int i = 0; i < prefabs.Length; i++)
+			{
+				prefabs[i] = Prefab<T>(typeof(T).Name + "-" + names[i]);
+			}
+			return prefabs;
+		}
+
+		// A prefab asset as the editor saves it: its component, a card's CardInteractions, every reference wired.
+		private static T Prefab<T>(string name) where T : Component
+		{
+			GameObject go = EngineLoop.MarkAsPrefab(new GameObject(name, typeof(RectTransform)));
+			T component = (T)Wire(go, typeof(T), 0);
+			if (component is CardView)
+			{
+				Wire(go, typeof(CardInteractions), 0);
+			}
+			return component;
+		}
+
+		// Adds the component and gives each serialized object reference it leaves empty a child holding that widget,
+		// as a scene or prefab file wires them; a few levels deep, arrays and lists left as the file's empty ones.
+		private static Component Wire(GameObject go, Type type, int depth)
+		{
+			Component component = go.GetComponent(type) ?? go.AddComponent(type);
+			for (Type t = type; depth < 3 && t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(component) as UnityEngine.Object)
+					{
+						continue;
+					}
+					if (f.FieldType == typeof(GameObject))
+					{
+						f.SetValue(component, Child(go, f.Name));
+					}
+					else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
+					{
+						GameObject child = Child(go, f.Name);
+						f.SetValue(component, f.FieldType == typeof(Transform) || f.FieldType == typeof(RectTransform) ? child.transform : Wire(child, f.FieldType, depth + 1));
+					}
+				}
+			}
+			return component;
+		}
+
+		private static GameObject Child(GameObject parent, string name)
+		{
+			var child = new GameObject(name, typeof(RectTransform));
+			child.transform.SetParent(parent.transform, false);
+			return child;
 		}
 
 		private static Sprite[] Portraits(string kind)
