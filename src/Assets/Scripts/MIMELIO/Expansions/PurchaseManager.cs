@@ -52,7 +52,7 @@ namespace MIMELIO.Expansions
 			return OwnsProduct(global::MIMELIO.Product.GetTagForId(productId));
 		}
 
-		// Owned when the store has a receipt for it or a purchase of it is still in the status cache.
+		// Owned when the store has a receipt for it.
 		public bool OwnsProduct(string productId)
 		{
 			if (string.IsNullOrEmpty(productId))
@@ -60,7 +60,7 @@ namespace MIMELIO.Expansions
 				return false;
 			}
 			string receipt;
-			return StoreStandIn.TryGetReceipt(productId, out receipt) || _statusCache.GetReceipt(productId, out receipt);
+			return StoreStandIn.TryGetReceipt(productId, out receipt);
 		}
 
 		// Asks the store for the enabled expansions and announces the list.

@@ -131,7 +131,7 @@ namespace MIMELIO
         public void Log(string message, params object[] args)
         {
             _log.Add(string.Format(message, args));
-            OnLogMessage.Invoke(message);
+            OnLogMessage.Invoke(_log[_log.Count - 1]);
         }
 
         public void LogStartGame(int numPlayers, BookId bookId, GameType gameType)

@@ -29,8 +29,8 @@ namespace MIMELIO.Flow.PlayState
 				if (CheckShowdownEnabled(ii))
 					valid_showdowns.Add(ii);
 			}
-			int showdown_count = session.GetRandom(0, valid_showdowns.Count - 1);
-			Debug.LogFormat("<color=\"white\">Selected showdown {0}</color>", Core.LocalizationManager.GetString(StringDomain.BookDeck, "SJ-Showdown-" + showdown_count + "-Title"));
+			int showdown_count = session.GetRandom(0, valid_showdowns.Count);
+			Debug.LogFormat("<color=\"white\">Selected showdown {0}</color>", Core.LocalizationManager.GetString(StringDomain.BookDeck, "SJ-Showdown-" + valid_showdowns[showdown_count] + "-Title"));
 			state.ShowdownIdx = valid_showdowns[showdown_count];
 
 			List<int> roll = session.GetDiceRoll(2);
