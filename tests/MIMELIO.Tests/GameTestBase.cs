@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Billing;
 using MIMELIO.Core;
 using MIMELIO.Data;
 using MIMELIO.Example;
+using MIMELIO.Expansions;
 using MIMELIO.Flow;
 using MIMELIO.Flow.PlayState;
 using MIMELIO.Net.Payload;
@@ -24,6 +26,8 @@ namespace MIMELIO.Tests
 			Environment.SetEnvironmentVariable("MIMELIO_DATA_PATH", _dataPath);
 			StoreStandIn.ResetForTest();
 			EngineLoop.Reset();
+			// A fresh program: the purchase manager reads its cache from this data folder when it is first used.
+			typeof(PurchaseManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 
 		public virtual void Dispose()

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using MIMELIO.Core;
 using MIMELIO.Data;
 using MIMELIO.Example;
@@ -50,8 +49,6 @@ namespace MIMELIO.Tests
 		{
 			string record = "{\"T\":0,\"P\":[{\"i\":\"Exp1\",\"r\":\"forged\",\"t\":99999999}]}";
 			File.WriteAllBytes(Path.Combine(_dataPath, "pr"), ProductStatusCache.Obfuscate(record));
-			// A fresh program: the purchase manager reads the cache when it is first used.
-			typeof(PurchaseManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Assert.True(Program.StartCore());
 
 			Assert.False(PurchaseManager.Instance.OwnsProduct(Product.Id.Exp1));
