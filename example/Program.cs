@@ -34,7 +34,7 @@ namespace MIMELIO.Example
 			}
 			Console.WriteLine("Start menu reached: " + ScreenWrangler.Instance.ActiveScreen + " (" + LocalizationManager.LocaleDisplayName + ")");
 
-			Session session = StartSoloGame(BookId.StormFront, CharacterId.KarrinMurphy, CharacterId.ThomasRaith);
+			Session session = StartSoloGame(BookId.StormFront, CharacterId.KarrinMurphy, CharacterId.MichaelCarpenter);
 			if (!RunUntilState<MIMELIO.Flow.PlayState.PreGamePlanning>(session))
 			{
 				return 1;

@@ -43,7 +43,7 @@ namespace MIMELIO.Tests
 			{
 				Assert.True(Program.StartCore());
 			}
-			Session session = Program.StartSoloGame(BookId.StormFront, CharacterId.KarrinMurphy, CharacterId.ThomasRaith);
+			Session session = Program.StartSoloGame(BookId.StormFront, CharacterId.KarrinMurphy, CharacterId.MichaelCarpenter);
 			Assert.True(Program.RunUntilState<PreGamePlanning>(session));
 			session.Bridge.BroadcastMessage(new FirstTurn(firstTurn));
 			Assert.True(Program.RunUntilState<PlayerTurn>(session));

@@ -62,7 +62,7 @@ namespace MIMELIO.Tests
 			SetupOptions setup = AppManager.Instance.Options.SetupOptions;
 			setup.GameType = GameType.Solitaire;
 			setup.BookId = BookId.SideJobs;
-			setup.Characters = new[] { CharacterId.KarrinMurphy, CharacterId.ThomasRaith };
+			setup.Characters = new[] { CharacterId.KarrinMurphy, CharacterId.MichaelCarpenter };
 			Session session = AppManager.Instance.CreateSession();
 			session.InitializeGameState();
 			BookDeck deck = StaticData.BookDecks[(int)BookId.SideJobs];
