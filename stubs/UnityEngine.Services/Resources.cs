@@ -1,8 +1,11 @@
-// Stand-in for UnityEngine.Resources, TextAsset, Texture2D and AssetBundle (Unity engine): assets read from the Resources folder beside the program.
+// Stand-in for UnityEngine.Resources, TextAsset, Texture2D and AssetBundle (Unity engine): assets read from the Resources folder beside the program,
+// bundles from placeholder files.
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -176,25 +179,23 @@ namespace UnityEngine
 	{
 	}
 
-	// Unity reads bundles from files; here no bundle file can be read, so LoadFromFileAsync gives null unless example/ or tests set
-	// AssetBundle.Provider to make the bundle for a path.
+	// Unity reads bundles built from the project's assets; here a bundle file is a placeholder: JSON naming each asset with the count
+	// of each Sprite[] field, e.g. {"AssetList": {"CardArt": 12}}. An asset is made as the type asked for, with a blank sprite in each
+	// Sprite field and that many blank sprites in each Sprite[] field (none if the file names no count).
 	public sealed class AssetBundle : Object
 	{
-		// Not in Unity: makes the bundle for a file path (null if there is none).
-		public static Func<string, AssetBundle> Provider;
+		private readonly JsonElement _assets;
 
-		private readonly Func<string, Type, Object> _loadAsset;
-
-		// Not in Unity: a bundle whose assets come from loadAsset(name, type).
-		public AssetBundle(string name, Func<string, Type, Object> loadAsset)
+		private AssetBundle(string name, JsonElement assets)
 		{
 			this.name = name;
-			_loadAsset = loadAsset;
+			_assets = assets;
 		}
 
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path)
 		{
-			AssetBundleCreateRequest request = new AssetBundleCreateRequest { assetBundle = Provider?.Invoke(path) };
+			AssetBundle bundle = File.Exists(path) ? new AssetBundle(Path.GetFileName(path), JsonDocument.Parse(File.ReadAllText(path)).RootElement) : null;
+			AssetBundleCreateRequest request = new AssetBundleCreateRequest { assetBundle = bundle };
 			request.Complete();
 			return request;
 		}
@@ -206,10 +207,29 @@ namespace UnityEngine
 
 		public AssetBundleRequest LoadAssetAsync(string name, Type type)
 		{
-			Object asset = _loadAsset?.Invoke(name, type);
+			Object asset = _assets.TryGetProperty(name, out JsonElement counts) ? MakeAsset(name, type, counts) : null;
 			AssetBundleRequest request = new AssetBundleRequest { asset = type.IsInstanceOfType(asset) ? asset : null };
 			request.Complete();
 			return request;
+		}
+
+		private static Object MakeAsset(string name, Type type, JsonElement counts)
+		{
+			Object asset = (Object)Activator.CreateInstance(type);
+			asset.name = name;
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+			{
+				if (field.FieldType == typeof(Sprite))
+				{
+					field.SetValue(asset, new Sprite(field.Name));
+				}
+				else if (field.FieldType == typeof(Sprite[]))
+				{
+					int count = counts.TryGetProperty(field.Name, out JsonElement n) ? n.GetInt32() : 0;
+					field.SetValue(asset, Enumerable.Range(0, count).Select(i => new Sprite(field.Name + "-" + i)).ToArray());
+				}
+			}
+			return asset;
 		}
 
 		public void Unload(bool unloadAllLoadedObjects)
