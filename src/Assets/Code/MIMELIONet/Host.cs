@@ -28,7 +28,7 @@ namespace MIMELIO.Net
 			_characterCount = StaticData.CharacterDecks.Length;
 
 			_characterPermissions = new bool[_gameState.NumberOfPlayers][];
-			if (_gameState.IsLocalGame)
+			if (_gameState.IsLocalGame || _gameState.GameType == GameType.Solitaire)
 			{
 				for (var i = 0; i < _gameState.NumberOfPlayers; ++i)
 				{
