@@ -1,0 +1,285 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using MIMELIO.Core;
+using MIMELIO.Data;
+using MIMELIO.Example;
+using MIMELIO.Expansions;
+using MIMELIO.Flow;
+using MIMELIO.Flow.PlayState;
+using MIMELIO.UI;
+using MIMELIO.View;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace MIMELIO.Tests
+{
+	// The screens' jobs from the start menu: each screen's component made as its scene holds it, with the widgets its handlers touch.
+	public class ScreenJobTests : GameTestBase
+	{
+		public ScreenJobTests()
+		{
+			Assert.True(Program.StartCore());
+		}
+
+		[Fact]
+		public void SetupStartReachesThePlayScreenWhoseAssetsStartTheGame()
+		{
+			SetupGameScreen.ScreenManager setup = null;
+			TextMeshProUGUI book = null;
+			OnSceneLoad(GameScreen.Id.SetupGame, root =>
+			{
+				setup = root.AddComponent<SetupGameScreen.ScreenManager>();
+				foreach (string f in new[] { "_title", "_gameTypeInfoDisplay", "_difficultyDisplay", "_difficultyInfoDisplay", "_playerCountDisplay" })
+				{
+					Widget<TextMeshProUGUI>(setup, f);
+				}
+				foreach (string f in new[] { "_steamGameTypeTab", "_solitaireExtraCard" })
+				{
+					Widget<Toggle>(setup, f);
+				}
+				Set(setup, "_gameTypeTab", Enumerable.Range(0, 5).Select(i => Widget<Toggle>(setup, null)).ToArray());
+				Widget<Slider>(setup, "_difficultySlider");
+				Widget<Slider>(setup, "_playerCountSlider");
+				Widget<TMP_Dropdown>(setup, "_tableTalkDropdown").captionText = Widget<TextMeshProUGUI>(setup, null);
+				Widget<TMP_Dropdown>(setup, "_characterDropdown0");
+				Widget<TMP_Dropdown>(setup, "_characterDropdown1");
+				foreach (string f in new[] { "_passwordInput", "_gameNameInput", "_gamePortInput", "_playerNameInput" })
+				{
+					Widget<TMP_InputField>(setup, f);
+				}
+				Widget<RectTransform>(setup, "_harrySolitaireSection");
+				Widget<Image>(setup, "_harryPortrait");
+				ToggleWithLabel template = Widget<ToggleWithLabel>(setup, "_characterVariantToggleTemplate");
+				template.Toggle = Widget<Toggle>(template, null);
+				template.Label = Widget<LocalizedText>(template, null);
+				Widget<CharacterVariantSection>(setup, "_harryVariantToggles").Content = Widget<RectTransform>(setup, null);
+				Set(setup, "_characterVariantToggleSections", new[] { Widget<CharacterVariantSection>(setup, null), Widget<CharacterVariantSection>(setup, null) });
+				Set(setup, "_privateGameToggleSection", Widget<RectTransform>(setup, null).gameObject);
+				Set(setup, "_hostedGameInfoSection", Widget<RectTransform>(setup, null).gameObject);
+				Widget<Button>(setup, "_startButton");
+				BookDeckOptionDisplay deck = Widget<BookDeckOptionDisplay>(setup, "_deckDisplay");
+				Set(deck, "_canvasGroup", deck.GetComponent<CanvasGroup>());
+				Widget<Image>(deck, "_art");
+				book = Widget<TextMeshProUGUI>(deck, "_title");
+				Widget<Image>(deck, "_randomBadge");
+			});
+			OnSceneLoad(GameScreen.Id.Play, root => Widget<RectTransform>(root.AddComponent<PlayScreenManager>(), "_optionsButton"));
+
+			ScreenWrangler.Instance.FadeToScreen(GameScreen.Id.SetupGame);
+			Assert.True(EngineLoop.RunUntil(() => book?.text == "Storm Front", 600) >= 0);
+			setup.OnOnwardButton();
+
+			Assert.True(EngineLoop.RunUntil(() => PlaySequencer.Instance?.CurrentState is PreGamePlanning, 600) >= 0);
+			Assert.Equal(GameScreen.Id.Play, ScreenWrangler.Instance.ActiveScreen);
+			Assert.Contains(BookId.StormFront, AssetBundleWrangler.Instance.BookAssets.Keys);
+			Assert.Equal(3, AssetBundleWrangler.Instance.CharacterAssets.Count);
+		}
+
+		[Fact]
+		public void CardBrowserShowsTheFirstDeckCardByCardWithTheirTitles()
+		{
+			CardBrowserScreen.ScreenManager browser = null;
+			TextMeshProUGUI total = null;
+			OnSceneLoad(GameScreen.Id.CardBrowser, root =>
+			{
+				browser = root.AddComponent<CardBrowserScreen.ScreenManager>();
+				CardBrowserScreen.DeckButton prototype = Widget<CardBrowserScreen.DeckButton>(Widget<GridLayoutGroup>(browser, "_characterList"), null);
+				prototype.gameObject.AddComponent<Toggle>();
+				Widget<TextMeshProUGUI>(prototype, "_label");
+				Widget<GridLayoutGroup>(browser, "_bookList");
+				foreach (string f in new[] { "_startButton", "_backButton", "_forwardButton", "_endButton" })
+				{
+					Widget<Button>(browser, f);
+				}
+				Widget<TextMeshProUGUI>(browser, "_currentCardLabel");
+				total = Widget<TextMeshProUGUI>(browser, "_totalCardsLabel");
+				CardStackView stack = Widget<CardStackView>(browser, "_cardStack");
+				stack.gameObject.AddComponent<CanvasGroup>();
+				Widget<RectTransform>(stack, "_shadow");
+			});
+
+			ScreenWrangler.Instance.FadeToScreen(GameScreen.Id.CardBrowser);
+			Assert.True(EngineLoop.RunUntil(() => total?.text == "15", 600) >= 0); // Harry's back, talent, stunt and 12 actions
+
+			var titles = new List<string>();
+			for (int i = 1; i < 15; i++)
+			{
+				browser.RemoveCard();
+				if (Get<CardStackView>(browser, "_cardStack").transform.GetChild(1).GetComponent<ActionCardView>() is ActionCardView card)
+				{
+					titles.Add(Get<TextMeshProUGUI>(card, "_titleText").text);
+				}
+			}
+			Assert.Equal(Enumerable.Range(0, 12).Select(i => LocalizationManager.GetString(StringDomain.CharDeck, "HD-Card-" + i + "-Title")), titles);
+			Assert.Contains("Pyrofuego", titles);
+			Assert.DoesNotContain("[*-???-*]", titles);
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		[Fact]
+		public void ShopListsTheExpansionsByNameAndGoesBack()
+		{
+			ShopScreen.ScreenManager shop = null;
+			var names = new List<TextMeshProUGUI>();
+			OnSceneLoad(GameScreen.Id.Shop, root =>
+			{
+				shop = root.AddComponent<ShopScreen.ScreenManager>();
+				Widget<Image>(shop, "_purchaseOverlay");
+				Widget<Button>(shop, "_leftButton");
+				Widget<Button>(shop, "_rightButton");
+				Set(shop, "_expansions", StaticData.PurchaseableProducts.Select(def =>
+				{
+					ShopScreen.ShopExpansionEntry entry = Widget<ShopScreen.ShopExpansionEntry>(shop, null);
+					Product.Id product = Enum.Parse<Product.Id>(def.InternalId);
+					CharacterDeck[] characters = StaticData.CharacterDecks.Where(d => d.Products.Contains(product)).ToArray();
+					string[] books = StaticData.BookDecks.Where(d => d != null && d.Products.Contains(product)).Select(d => d.StringKey + "-Title").ToArray();
+					string n = "Expansion-" + ((int)def.Id + 1);
+					entry.productId = def.Id;
+					entry.info = new ShopScreen.ShopExpansionEntry.ExpansionInfo
+					{
+						numberText = n + "-Title", titleText = n + "-Name", descriptionHeader = n + "-Flavor-Title", descriptionFlavor = n + "-Flavor-Body",
+						book1Title = books.ElementAtOrDefault(0) ?? "", book2Title = books.ElementAtOrDefault(1) ?? "",
+						character1Title = characters.Select(d => d.StringKey + "-Name").FirstOrDefault() ?? "", character2Title = characters.Select(d => d.StringKey + "-Name").ElementAtOrDefault(1) ?? "",
+						featuredCharacterId = characters.Select(d => d.Id).FirstOrDefault(),
+					};
+					foreach (string f in new[] { "coverTitle", "expansionNumberText", "expansionNameText", "descriptionHeader", "descriptionFlavor" })
+					{
+						Widget<LocalizedText>(entry, f);
+					}
+					foreach (string f in new[] { "character1Title", "character2Title" })
+					{
+						Widget<LocalizedText>(entry, f).Domain = StringDomain.CharDeck;
+					}
+					Widget<LocalizedText>(entry, "book1Title").Domain = StringDomain.BookDeck;
+					Widget<LocalizedText>(entry, "book2Title").Domain = StringDomain.BookDeck;
+					names.Add(entry.expansionNameText.GetComponent<TextMeshProUGUI>());
+					foreach (string f in new[] { "coverImage", "_unavailableOverlay", "_inProgressOverlay" })
+					{
+						Widget<Image>(entry, f);
+					}
+					Widget<TextMeshProUGUI>(entry, "priceField");
+					Widget<Button>(entry, "buyButton");
+					Widget<RectTransform>(entry, "_purchasedIndicator");
+					return entry;
+				}).ToArray());
+			});
+
+			ScreenWrangler.Instance.FadeToScreen(GameScreen.Id.Shop);
+			Assert.True(EngineLoop.RunUntil(() => shop != null && !ScreenWrangler.Instance.TransitioningScreen, 600) >= 0);
+			var shown = new List<string>();
+			for (int i = 0; i < 5; i++)
+			{
+				shown.AddRange(names.Where(t => t.gameObject.activeInHierarchy).Select(t => t.text));
+				shop.OnRightButton();
+				EngineLoop.Tick();
+			}
+			Assert.Equal(new[] { "Fan Favorites", "Helping Hands", "Wardens Attack", "Mouse and Variants", "Ra" }, shown);
+
+			shop.BackButton();
+			Assert.True(EngineLoop.RunUntil(() => ScreenWrangler.Instance.ActiveScreen == GameScreen.Id.StartMenu && !ScreenWrangler.Instance.TransitioningScreen, 600) >= 0);
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		[Fact]
+		public void DefeatScreenCountsTheLostGameAndTheStatsShowIt()
+		{
+			PlaySoloToFirstTurn(new Turn(0, 0));
+			TextMeshProUGUI foes = null;
+			OnSceneLoad(GameScreen.Id.Defeat, root =>
+			{
+				DefeatScreen.ScreenManager defeat = root.AddComponent<DefeatScreen.ScreenManager>();
+				Widget<RectTransform>(defeat, "_cardSlot");
+				Set(defeat, "_portraits", Enumerable.Range(0, 3).Select(i => Widget<Image>(defeat, null)).ToArray());
+				foes = Widget<TextMeshProUGUI>(defeat, "DefeatedFoesCounter");
+				Widget<TextMeshProUGUI>(defeat, "SolvedCasesCounter");
+			});
+
+			new Flow.ViewState.TransitionToDefeatScreen().Start();
+			Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(foes?.text), 600) >= 0);
+			Assert.Equal(Session.Instance.GameState.FoesRemaining.ToString(), foes.text);
+			Assert.Equal(1, Achievements.Instance.BookTotal(BookId.StormFront) - Achievements.Instance.BookVictories(BookId.StormFront));
+			Assert.Equal(1, Achievements.Instance.CharacterTotal(CharacterId.KarrinMurphy) - Achievements.Instance.CharacterWins(CharacterId.KarrinMurphy));
+
+			var stats = new GameObject("Stats", typeof(RectTransform));
+			stats.SetActive(false);
+			StatsDisplay display = stats.AddComponent<StatsDisplay>();
+			Widget<ScrollRect>(display, "_bookList").content = Widget<RectTransform>(display, null);
+			Widget<ScrollRect>(display, "_characterList").content = Widget<RectTransform>(display, null);
+			BookDeckStats bookRow = Widget<BookDeckStats>(display, "_bookStatsTemplate");
+			CharacterStats characterRow = Widget<CharacterStats>(display, "_characterStatsTemplate");
+			foreach (Component row in new Component[] { bookRow, characterRow })
+			{
+				row.gameObject.SetActive(false);
+				Widget<TextMeshProUGUI>(row, "_victoryCount");
+				Widget<TextMeshProUGUI>(row, "_totalCount");
+			}
+			Widget<Image>(bookRow, "_bookImage");
+			Widget<LocalizedText>(bookRow, "_bookText").Domain = StringDomain.BookDeck;
+			Widget<Image>(characterRow, "_portrait");
+			Widget<LocalizedText>(characterRow, "_name").Domain = StringDomain.CharDeck;
+			stats.SetActive(true);
+			BookDeckStats storm = null;
+			Assert.True(EngineLoop.RunUntil(() => (storm = display.GetComponentsInChildren<BookDeckStats>().FirstOrDefault(r => r.BookId == BookId.StormFront)) != null, 600) >= 0);
+			Assert.Equal("Storm Front", Get<LocalizedText>(storm, "_bookText").GetComponent<TextMeshProUGUI>().text);
+			Assert.Equal(Achievements.Instance.BookVictories(BookId.StormFront) + 1, int.Parse(Get<TextMeshProUGUI>(storm, "_totalCount").text));
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		// Builds the screen's content when its scene loads, on an inactive root that is then woken as a loaded scene is.
+		private static void OnSceneLoad(GameScreen.Id screen, Action<GameObject> build)
+		{
+			Action<Scene, LoadSceneMode> before = SceneManager.BuildScene;
+			SceneManager.BuildScene = (scene, mode) =>
+			{
+				before(scene, mode);
+				if (scene.name == GameScreen.GetName(screen))
+				{
+					var root = new GameObject(scene.name, typeof(RectTransform));
+					root.SetActive(false);
+					build(root);
+					root.SetActive(true);
+				}
+			};
+		}
+
+		// A widget on a child of the owner, set in the owner's serialized field (if named) as the scene file wires it.
+		private static T Widget<T>(Component owner, string field) where T : Component
+		{
+			var go = new GameObject(field ?? typeof(T).Name, typeof(RectTransform));
+			go.transform.SetParent(owner.transform, false);
+			T widget = typeof(T) == typeof(RectTransform) ? (T)(Component)go.transform : go.AddComponent<T>();
+			if (field != null)
+			{
+				Set(owner, field, widget);
+			}
+			return widget;
+		}
+
+		private static void Set(object owner, string field, object value)
+		{
+			Field(owner, field).SetValue(owner, value);
+		}
+
+		private static T Get<T>(object owner, string field)
+		{
+			return (T)Field(owner, field).GetValue(owner);
+		}
+
+		private static FieldInfo Field(object owner, string field)
+		{
+			for (Type t = owner.GetType(); ; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (f != null)
+				{
+					return f;
+				}
+			}
+		}
+	}
+}
