@@ -26,8 +26,9 @@ namespace MIMELIO.Tests
 			Environment.SetEnvironmentVariable("MIMELIO_DATA_PATH", _dataPath);
 			StoreStandIn.ResetForTest();
 			EngineLoop.Reset();
-			// A fresh program: the purchase manager reads its cache from this data folder when it is first used.
+			// A fresh program: the purchase manager and the achievements read their files from this data folder when first used.
 			typeof(PurchaseManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(Achievements).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 
 		public virtual void Dispose()

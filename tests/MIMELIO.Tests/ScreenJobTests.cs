@@ -202,8 +202,9 @@ namespace MIMELIO.Tests
 			new Flow.ViewState.TransitionToDefeatScreen().Start();
 			Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(foes?.text), 600) >= 0);
 			Assert.Equal(Session.Instance.GameState.FoesRemaining.ToString(), foes.text);
-			Assert.Equal(1, Achievements.Instance.BookTotal(BookId.StormFront) - Achievements.Instance.BookVictories(BookId.StormFront));
-			Assert.Equal(1, Achievements.Instance.CharacterTotal(CharacterId.KarrinMurphy) - Achievements.Instance.CharacterWins(CharacterId.KarrinMurphy));
+			Assert.Equal(1, Achievements.Instance.BookTotal(BookId.StormFront));
+			Assert.Equal(0, Achievements.Instance.BookVictories(BookId.StormFront));
+			Assert.Equal(1, Achievements.Instance.CharacterTotal(CharacterId.KarrinMurphy));
 
 			var stats = new GameObject("Stats", typeof(RectTransform));
 			stats.SetActive(false);
@@ -226,7 +227,7 @@ namespace MIMELIO.Tests
 			BookDeckStats storm = null;
 			Assert.True(EngineLoop.RunUntil(() => (storm = display.GetComponentsInChildren<BookDeckStats>().FirstOrDefault(r => r.BookId == BookId.StormFront)) != null, 600) >= 0);
 			Assert.Equal("Storm Front", Get<LocalizedText>(storm, "_bookText").GetComponent<TextMeshProUGUI>().text);
-			Assert.Equal(Achievements.Instance.BookVictories(BookId.StormFront) + 1, int.Parse(Get<TextMeshProUGUI>(storm, "_totalCount").text));
+			Assert.Equal("1", Get<TextMeshProUGUI>(storm, "_totalCount").text);
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 
