@@ -29,6 +29,8 @@ namespace MIMELIO.Tests
 			// A fresh program: the purchase manager and the achievements read their files from this data folder when first used.
 			typeof(PurchaseManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			typeof(Achievements).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			// The audio manager of the last test's Core scene was destroyed: this one's takes its place, as at a program's start.
+			typeof(AudioManager).GetField("_applicationIsQuitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		}
 
 		public virtual void Dispose()

@@ -232,7 +232,7 @@ namespace MIMELIO.Tests
 		}
 
 		// Builds the screen's content when its scene loads, on an inactive root that is then woken as a loaded scene is.
-		private static void OnSceneLoad(GameScreen.Id screen, Action<GameObject> build)
+		internal static void OnSceneLoad(GameScreen.Id screen, Action<GameObject> build)
 		{
 			Action<Scene, LoadSceneMode> before = SceneManager.BuildScene;
 			SceneManager.BuildScene = (scene, mode) =>
@@ -249,7 +249,7 @@ namespace MIMELIO.Tests
 		}
 
 		// A widget on a child of the owner, set in the owner's serialized field (if named) as the scene file wires it.
-		private static T Widget<T>(Component owner, string field) where T : Component
+		internal static T Widget<T>(Component owner, string field) where T : Component
 		{
 			var go = new GameObject(field ?? typeof(T).Name, typeof(RectTransform));
 			go.transform.SetParent(owner.transform, false);
@@ -261,12 +261,12 @@ namespace MIMELIO.Tests
 			return widget;
 		}
 
-		private static void Set(object owner, string field, object value)
+		internal static void Set(object owner, string field, object value)
 		{
 			Field(owner, field).SetValue(owner, value);
 		}
 
-		private static T Get<T>(object owner, string field)
+		internal static T Get<T>(object owner, string field)
 		{
 			return (T)Field(owner, field).GetValue(owner);
 		}
