@@ -51,6 +51,12 @@ namespace MIMELIO.Net.Discovery
         [SerializeField]
         public float BroadcastInterval;
 
+        // Where the broadcast and multicast sends go, for IPv4 and IPv6 alike; empty: 255.255.255.255 and ff02::1.
+        [SerializeField]
+        public string BroadcastAddress;
+
+        private IPAddress SendAddress => string.IsNullOrEmpty(BroadcastAddress) ? IPAddress.Broadcast : IPAddress.Parse(BroadcastAddress);
+
         private string _version;
 
         private string _applicationId;
@@ -409,14 +415,14 @@ namespace MIMELIO.Net.Discovery
         {
             while (_isServer)
             {
-                if (_v6Senders.Count > 0)
+                if (_v6Senders.Count > 0 && string.IsNullOrEmpty(BroadcastAddress))
                 {
                     _ipv6MulticastGroupAddress = IPAddress.Parse("ff02::1");
                     IPEndPoint multicastEndpoint = new IPEndPoint(_ipv6MulticastGroupAddress, ClientPort);
                     BroadcastAdvertisement(multicastEndpoint);
                 }
 
-                IPEndPoint broadcastEndpoint = new IPEndPoint(IPAddress.Broadcast, ClientPort);
+                IPEndPoint broadcastEndpoint = new IPEndPoint(SendAddress, ClientPort);
                 BroadcastAdvertisement(broadcastEndpoint);
 
                 yield return new WaitForSeconds(BroadcastInterval);
@@ -453,7 +459,7 @@ namespace MIMELIO.Net.Discovery
 
         void SendDiscoveryTo(UdpReceiverState v4Receiver)
         {
-            IPEndPoint broadcastEndpoint = new IPEndPoint(IPAddress.Broadcast, ServerPort);
+            IPEndPoint broadcastEndpoint = new IPEndPoint(SendAddress, ServerPort);
             UdpSendState state = new UdpSendState() { parentState = v4Receiver, client = null, endpoint = broadcastEndpoint };
             try
             {
@@ -472,9 +478,10 @@ namespace MIMELIO.Net.Discovery
         {
             while (_isClient)
             {
-                MulticastIPv6Discover();
+                if (string.IsNullOrEmpty(BroadcastAddress))
+                    MulticastIPv6Discover();
 
-                IPEndPoint broadcastEndpoint = new IPEndPoint(IPAddress.Broadcast, ServerPort);
+                IPEndPoint broadcastEndpoint = new IPEndPoint(SendAddress, ServerPort);
 
                 if (_v4Receiver != null)
                 {
