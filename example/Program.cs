@@ -170,9 +170,10 @@ namespace MIMELIO.Example
 			core.AddComponent<AuthenticationManager>();
 			core.AddComponent<InternetDiscovery>();
 			var lan = core.AddComponent<LanDiscovery>();
-			lan.ServerPort = 47800;
-			lan.ClientPort = 47801;
+			lan.ServerPort = int.Parse(Environment.GetEnvironmentVariable("MIMELIO_LAN_SERVER_PORT") ?? "47800");
+			lan.ClientPort = int.Parse(Environment.GetEnvironmentVariable("MIMELIO_LAN_CLIENT_PORT") ?? "47801");
 			lan.BroadcastInterval = 1f;
+			lan.BroadcastAddress = Environment.GetEnvironmentVariable("MIMELIO_LAN_ADDRESS") ?? "127.0.0.1";
 			core.AddComponent<InetDirectServer>();
 			core.AddComponent<InetDirectClient>();
 			core.AddComponent<BugReporter>();
