@@ -41,11 +41,11 @@ namespace MIMELIO.GameServerStandIn
 		private readonly Dictionary<string, Grant> _grants = new Dictionary<string, Grant>();
 		// Shared by the game server, which signs the login codes it hands out, and this service, which checks them.
 		private readonly byte[] _key = RandomNumberGenerator.GetBytes(32);
-		private readonly TextWriter _log;
+		private readonly Action<string> _print;
 
 		public string Uri { get; }
 
-		public Accounts(string file, string uri, TextWriter log)
+		public Accounts(string file, string uri, Action<string> print)
 		{
 			foreach (string line in File.ReadAllLines(file))
 			{
@@ -56,7 +56,7 @@ namespace MIMELIO.GameServerStandIn
 				}
 			}
 			Uri = uri;
-			_log = log;
+			_print = print;
 		}
 
 		public string Sign(params string[] fields)
@@ -135,7 +135,7 @@ namespace MIMELIO.GameServerStandIn
 		private void Email(Pending pending)
 		{
 			pending.Code = pending.Code ?? RandomNumberGenerator.GetInt32(1000000).ToString("D6");
-			_log.WriteLine("Email to " + pending.Account + ": your sign-in code is " + pending.Code);
+			_print("Email to " + pending.Account + ": your sign-in code is " + pending.Code);
 		}
 	}
 }

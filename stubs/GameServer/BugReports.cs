@@ -8,12 +8,12 @@ namespace MIMELIO.GameServerStandIn
 	internal sealed class BugReports
 	{
 		private readonly string _folder;
-		private readonly TextWriter _log;
+		private readonly Action<string> _print;
 
-		public BugReports(string folder, TextWriter log)
+		public BugReports(string folder, Action<string> print)
 		{
 			_folder = folder;
-			_log = log;
+			_print = print;
 		}
 
 		public Reply Keep(string body)
@@ -27,7 +27,7 @@ namespace MIMELIO.GameServerStandIn
 			Directory.CreateDirectory(_folder);
 			string file = Path.Combine(_folder, "report-" + DateTime.UtcNow.ToString("yyyyMMdd-HHmmss") + "-" + StandInServer.NewToken(3) + ".json");
 			File.WriteAllText(file, body);
-			_log.WriteLine("Bug report kept in " + file + ": " + description);
+			_print("Bug report kept in " + file + ": " + description);
 			return Reply.Json(new { ok = true });
 		}
 	}

@@ -28,7 +28,7 @@ namespace MIMELIO.GameServerStandIn
 
 			var stop = new ManualResetEventSlim();
 			Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
-			using (StandInServer server = StandInServer.Start(port, accounts, data, Console.Out))
+			using (StandInServer server = StandInServer.Start(port, accounts, data, Console.WriteLine))
 			{
 				Console.WriteLine("Game server stand-in on " + server.Url + " (accounts " + accounts + ", data " + data + "); Ctrl+C stops it.");
 				stop.Wait();

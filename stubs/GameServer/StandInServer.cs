@@ -55,7 +55,7 @@ namespace MIMELIO.GameServerStandIn
 
 		private readonly object _gate = new object();
 		private readonly HttpListener _listener = new HttpListener();
-		private readonly TextWriter _log;
+		private readonly Action<string> _print;
 		private readonly Accounts _accounts;
 		private readonly SignIn _signIn;
 		private readonly Staging _staging = new Staging();
@@ -64,20 +64,21 @@ namespace MIMELIO.GameServerStandIn
 		// The root the game's gameServerURLRoot names, e.g. http://127.0.0.1:8470 (no trailing slash).
 		public string Url { get; }
 
-		private StandInServer(int port, string accountsFile, string dataDir, TextWriter log)
+		private StandInServer(int port, string accountsFile, string dataDir, Action<string> print)
 		{
 			Url = "http://127.0.0.1:" + port;
-			_log = log ?? TextWriter.Null;
-			_accounts = new Accounts(accountsFile, Url + "/accounts", _log);
+			_print = print ?? (line => { });
+			_accounts = new Accounts(accountsFile, Url + "/accounts", _print);
 			_signIn = new SignIn(_accounts);
-			_bugReports = new BugReports(Path.Combine(dataDir, "bug_reports"), _log);
+			_bugReports = new BugReports(Path.Combine(dataDir, "bug_reports"), _print);
 			_listener.Prefixes.Add(Url + "/");
 		}
 
-		// Starts serving on 127.0.0.1:port; the accounts come from accountsFile, bug reports are kept under dataDir.
-		public static StandInServer Start(int port, string accountsFile, string dataDir, TextWriter log = null)
+		// Starts serving on 127.0.0.1:port; the accounts come from accountsFile, bug reports are kept under dataDir; each request,
+		// "emailed" code and kept report is a line given to print (the console), from the threads that serve requests.
+		public static StandInServer Start(int port, string accountsFile, string dataDir, Action<string> print = null)
 		{
-			var server = new StandInServer(port, accountsFile, dataDir, log);
+			var server = new StandInServer(port, accountsFile, dataDir, print);
 			server._listener.Start();
 			Task.Run(server.Serve);
 			return server;
@@ -139,7 +140,7 @@ namespace MIMELIO.GameServerStandIn
 			{
 				reply = Reply.Error(e is JsonException ? 400 : 500);
 			}
-			_log.WriteLine(request.Method + " " + request.Path + " -> " + reply.Status);
+			_print(request.Method + " " + request.Path + " -> " + reply.Status);
 
 			HttpListenerResponse response = context.Response;
 			response.StatusCode = reply.Status;
