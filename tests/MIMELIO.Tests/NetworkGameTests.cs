@@ -142,7 +142,6 @@ namespace MIMELIO.Tests
 				_guest.Kill();
 			}
 			_guest?.Dispose();
-			AssetBundle.Provider = null;
 			base.Dispose();
 		}
 	}

@@ -32,8 +32,6 @@ namespace MIMELIO.Tests.Network
 
 		public static void BuildOnLoad()
 		{
-			// The decks' asset bundles the play screen loads: placeholder asset lists.
-			AssetBundle.Provider = path => new AssetBundle(path, (name, type) => (UnityEngine.Object)Activator.CreateInstance(type));
 			Action<Scene, LoadSceneMode> program = SceneManager.BuildScene;
 			SceneManager.BuildScene = (scene, mode) =>
 			{
