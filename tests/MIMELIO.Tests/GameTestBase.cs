@@ -26,10 +26,15 @@ namespace MIMELIO.Tests
 			Environment.SetEnvironmentVariable("MIMELIO_DATA_PATH", _dataPath);
 			StoreStandIn.ResetForTest();
 			EngineLoop.Reset();
-			// A fresh program: the purchase manager and the achievements read their files from this data folder when first used.
+			FreshProgram();
+		}
+
+		// A fresh program: the purchase manager and the achievements read their files from this data folder when first used;
+		// the last Core scene's audio manager was destroyed, and the next one takes its place as at a program's start.
+		protected static void FreshProgram()
+		{
 			typeof(PurchaseManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			typeof(Achievements).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			// The audio manager of the last test's Core scene was destroyed: this one's takes its place, as at a program's start.
 			typeof(AudioManager).GetField("_applicationIsQuitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		}
 

@@ -93,6 +93,7 @@ namespace MIMELIO.Tests
 			// The player leaves the app: the play screen saves the game (its table's view states are not built here).
 			EngineLoop.SendToAll("OnApplicationPause");
 			EngineLoop.Reset();
+			FreshProgram();
 			Assert.True(Program.StartCore());
 			OnSceneLoad(GameScreen.Id.Play, root => Widget<RectTransform>(root.AddComponent<PlayScreenManager>(), "_optionsButton"));
 			StartMenu();
@@ -106,7 +107,7 @@ namespace MIMELIO.Tests
 		[Fact]
 		public void ASoloGameWonReachesTheVictoryScreenWhichCountsTheWinAndDeletesTheSave()
 		{
-			// Seed 2 deals a game that Michael, first, and his team win: the table's payloads to a two-roll showdown.
+			// Seed 2 deals a game that Michael, first, and his team win: the table's payloads to a three-roll showdown.
 			SoloSetup();
 			Session session = AppManager.Instance.CreateSession();
 			session.InitializeGameState();
@@ -115,10 +116,12 @@ namespace MIMELIO.Tests
 			new ViewSequencer();
 			session.StartGame();
 			Assert.True(Program.RunUntilState<PreGamePlanning>(session));
-			Send(session, new FirstTurn(new Turn(0, 2)));
+			session.Bridge.BroadcastMessage(new FirstTurn(new Turn(0, 2)));
+			Assert.True(Program.RunUntilState<PlayerTurn>(session));
 			AppManager.Instance.SaveGame();
-			foreach (string[] m in ("P 2 5 10, D 1 0, P 0 5 3, P 2 9 1, D 2 1, P 1 3 3, P 0 3 4, P 2 8 0, B 0, D 1 4, D 0 2, W, P 2 2 5, D 1 5, P 0 4 4, "
-				+ "P 2 3 4, D 1 7, P 0 1 7, D 2 7, S, R 7 2, R 2 2").Split(", ").Select(move => move.Split(' ')))
+			Assert.True(AppManager.Instance.SaveExists);
+			foreach (string[] m in ("D 2 1, P 1 6 10, P 0 5 3, P 2 9 1, P 2 8 0, B 0, D 1 0, P 0 0 7, D 2 2, P 1 3 3, D 0 6, W, P 2 3 4, D 1 4, P 0 3 4, "
+				+ "D 2 0, D 1 5, S, R 4 2, R 5 2, R 2 2").Split(", ").Select(move => move.Split(' ')))
 			{
 				int[] n = m.Skip(1).Select(int.Parse).ToArray();
 				switch (m[0])
