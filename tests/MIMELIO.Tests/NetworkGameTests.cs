@@ -86,9 +86,9 @@ namespace MIMELIO.Tests
 			Until(() => PlaySequencer.Instance?.CurrentState is PreGamePlanning ? GuestLine("PLANNING") : null);
 			Session.Instance.Bridge.Host.DisconnectedHandler += (player, name) => _left = player + " " + name;
 			GameState state = Session.Instance.GameState;
-			Assert.Equal(new[] { CharacterId.ThomasRaith, CharacterId.MichaelCarpenter }, state.Players[Guest.Seat].Characters.Select(c => c.Id));
+			Assert.Equal(new[] { CharacterId.SusanRodriguez, CharacterId.MichaelCarpenter }, state.Players[Guest.Seat].Characters.Select(c => c.Id));
 			Session.Instance.Bridge.BroadcastMessage(new FirstTurn(new Turn(Guest.Seat, 0)));
-			int guestsTurn = state.GetTurnIdxForCharacterId(CharacterId.ThomasRaith);
+			int guestsTurn = state.GetTurnIdxForCharacterId(CharacterId.SusanRodriguez);
 
 			// The guest passes, which costs a fate: the host's fate and next character are the guest's.
 			string guestTurn = Until(() => GuestLine("TURN"));

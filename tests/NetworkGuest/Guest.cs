@@ -55,7 +55,7 @@ namespace MIMELIO.Tests.Network
 			Until(() => Session.Instance?.GameState);
 			Report("JOINED");
 			join.OnSlotChange(Seat, 0);
-			join.OnCharacterSelectionChange(CharacterId.ThomasRaith);
+			join.OnCharacterSelectionChange(CharacterId.SusanRodriguez);
 			join.OnSlotChange(Seat, 1);
 			join.OnCharacterSelectionChange(CharacterId.MichaelCarpenter);
 			join.OnReadyButton(true);
