@@ -11,6 +11,7 @@ using MIMELIO.Flow;
 using MIMELIO.Flow.PlayState;
 using MIMELIO.Net.Payload;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace MIMELIO.Tests
@@ -72,6 +73,59 @@ namespace MIMELIO.Tests
 			}
 			table["fate"] = state.AvailableFate;
 			return table;
+		}
+
+		// Builds the screen's content when its scene loads, on an inactive root that is then woken as a loaded scene is.
+		protected static void OnSceneLoad(GameScreen.Id screen, Action<GameObject> build)
+		{
+			Action<Scene, LoadSceneMode> before = SceneManager.BuildScene;
+			SceneManager.BuildScene = (scene, mode) =>
+			{
+				before(scene, mode);
+				if (scene.name == GameScreen.GetName(screen))
+				{
+					var root = new GameObject(scene.name, typeof(RectTransform));
+					root.SetActive(false);
+					build(root);
+					root.SetActive(true);
+				}
+			};
+		}
+
+		// A widget on a child of the owner, set in the owner's serialized field (if named; the child itself for a GameObject
+		// field) as the scene file wires it.
+		protected static T Widget<T>(Component owner, string field) where T : Component
+		{
+			var go = new GameObject(field ?? typeof(T).Name, typeof(RectTransform));
+			go.transform.SetParent(owner.transform, false);
+			T widget = go.GetComponent<T>() ?? go.AddComponent<T>();
+			if (field != null)
+			{
+				Set(owner, field, Field(owner, field).FieldType == typeof(GameObject) ? (object)go : widget);
+			}
+			return widget;
+		}
+
+		protected static void Set(object owner, string field, object value)
+		{
+			Field(owner, field).SetValue(owner, value);
+		}
+
+		protected static T Get<T>(object owner, string field)
+		{
+			return (T)Field(owner, field).GetValue(owner);
+		}
+
+		protected static FieldInfo Field(object owner, string field)
+		{
+			for (Type t = owner.GetType(); ; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (f != null)
+				{
+					return f;
+				}
+			}
 		}
 	}
 }

@@ -98,11 +98,11 @@ namespace MIMELIO.Tests
 			var publicPanel = new GameObject("PublicGames", typeof(RectTransform)).AddComponent<PublicGamesPanel>();
 			Widget<Slider>(publicPanel, "_minPlayersSlider");
 			Widget<Slider>(publicPanel, "_maxPlayersSlider");
-			Widget<ScrollRect>(publicPanel, "_bookSelectionList").content = Make<RectTransform>(publicPanel, "Books");
+			Widget<ScrollRect>(publicPanel, "_bookSelectionList").content = Widget<RectTransform>(publicPanel, null);
 			ScrollRect list = Widget<ScrollRect>(publicPanel, "_gameList");
-			list.content = Make<ToggleGroup>(list, "Content").GetComponent<RectTransform>();
+			list.content = Widget<ToggleGroup>(list, null).GetComponent<RectTransform>();
 			Set(publicPanel, "_listEntryTemplate", ListEntry(EngineLoop.MarkAsPrefab(new GameObject("Entry", typeof(RectTransform))).AddComponent<GameListEntry>()));
-			Set(publicPanel, "_hostInfoAddresses", new[] { Make<TextMeshProUGUI>(publicPanel, "Address") });
+			Set(publicPanel, "_hostInfoAddresses", new[] { Widget<TextMeshProUGUI>(publicPanel, null) });
 			Widget<TextMeshProUGUI>(publicPanel, "_hostVersion");
 			Widget<Button>(publicPanel, "_publicConnectButton");
 			Widget<Toggle>(publicPanel, "_spectatorToggle");
@@ -210,7 +210,7 @@ namespace MIMELIO.Tests
 			var portraits = new Image[5];
 			for (int i = 0; i < portraits.Length; i++)
 			{
-				portraits[i] = Make<Image>(entry, "Portrait" + i);
+				portraits[i] = Widget<Image>(entry, null);
 			}
 			Set(entry, "_characterImages", portraits);
 			return entry;
@@ -219,26 +219,6 @@ namespace MIMELIO.Tests
 		private static T Find<T>(Component owner, string child) where T : Component
 		{
 			return owner.transform.Find(child).GetComponent<T>();
-		}
-
-		private static T Make<T>(Component parent, string name) where T : Component
-		{
-			var go = new GameObject(name, typeof(RectTransform));
-			go.transform.SetParent(parent.transform, false);
-			return go.GetComponent<T>() ?? go.AddComponent<T>();
-		}
-
-		// Wires a serialized field (a widget or a GameObject) to a new child, as the scene file does.
-		private static T Widget<T>(Component owner, string field) where T : Component
-		{
-			T widget = Make<T>(owner, field);
-			Set(owner, field, owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).FieldType == typeof(GameObject) ? (object)widget.gameObject : widget);
-			return widget;
-		}
-
-		private static void Set(object target, string field, object value)
-		{
-			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 		}
 	}
 }

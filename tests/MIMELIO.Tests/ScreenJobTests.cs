@@ -230,57 +230,5 @@ namespace MIMELIO.Tests
 			Assert.Equal("1", Get<TextMeshProUGUI>(storm, "_totalCount").text);
 			Assert.Empty(EngineLoop.Exceptions);
 		}
-
-		// Builds the screen's content when its scene loads, on an inactive root that is then woken as a loaded scene is.
-		internal static void OnSceneLoad(GameScreen.Id screen, Action<GameObject> build)
-		{
-			Action<Scene, LoadSceneMode> before = SceneManager.BuildScene;
-			SceneManager.BuildScene = (scene, mode) =>
-			{
-				before(scene, mode);
-				if (scene.name == GameScreen.GetName(screen))
-				{
-					var root = new GameObject(scene.name, typeof(RectTransform));
-					root.SetActive(false);
-					build(root);
-					root.SetActive(true);
-				}
-			};
-		}
-
-		// A widget on a child of the owner, set in the owner's serialized field (if named) as the scene file wires it.
-		internal static T Widget<T>(Component owner, string field) where T : Component
-		{
-			var go = new GameObject(field ?? typeof(T).Name, typeof(RectTransform));
-			go.transform.SetParent(owner.transform, false);
-			T widget = typeof(T) == typeof(RectTransform) ? (T)(Component)go.transform : go.AddComponent<T>();
-			if (field != null)
-			{
-				Set(owner, field, widget);
-			}
-			return widget;
-		}
-
-		internal static void Set(object owner, string field, object value)
-		{
-			Field(owner, field).SetValue(owner, value);
-		}
-
-		internal static T Get<T>(object owner, string field)
-		{
-			return (T)Field(owner, field).GetValue(owner);
-		}
-
-		private static FieldInfo Field(object owner, string field)
-		{
-			for (Type t = owner.GetType(); ; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (f != null)
-				{
-					return f;
-				}
-			}
-		}
 	}
 }

@@ -14,7 +14,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using static MIMELIO.Tests.ScreenJobTests;
 
 namespace MIMELIO.Tests
 {
