@@ -15,7 +15,9 @@ using MIMELIO.Net.ServerComm;
 using MIMELIO.Sound;
 using MIMELIO.TutorialScreen;
 using MIMELIO.UI;
+using MIMELIO.UI.OptionsSection;
 using MIMELIO.View;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -198,6 +200,17 @@ namespace MIMELIO.Example
 			root.SetActive(false);
 			var tutorial = (TutorialManager)Wire(root, typeof(TutorialManager), 0);
 			Set(tutorial, "_seed", 10);
+			var positions = new List<RectTransform>();
+			foreach (string position in Enum.GetNames(typeof(TutorialMessagePos)))
+			{
+				positions.Add((RectTransform)Child(root, "MessagePos-" + position).transform);
+			}
+			Set(tutorial, "_tutorialMessagePositions", positions);
+			var messageBox = Get<TutorialMessageBox>(tutorial, "_messageBox");
+			messageBox.gameObject.AddComponent<MultiAxisContentSizeFitter>();
+			UnityEventTools.AddVoidPersistentListener(Get<Button>(messageBox, "_continueButton").onClick, tutorial.Continue);
+			Get<GameObject>(tutorial, "_monkeyMenu").SetActive(false);
+			Get<CanvasGroup>(tutorial, "_overlayLayer").gameObject.SetActive(false);
 			root.SetActive(true);
 		}
 
@@ -218,17 +231,29 @@ namespace MIMELIO.Example
 			}
 		}
 
-		// The options overlay prefab: its six sections, each with its toggle and content, as the overlay indexes them.
+		// The options overlay prefab, saved inactive: its six sections, each with its tab toggle (one toggle group) and content,
+		// as the overlay indexes them; the Game Services section holds the Google Play sign-in and achievements buttons.
 		private static OptionsOverlay OptionsOverlayPrefab()
 		{
 			OptionsOverlay overlay = Prefab<OptionsOverlay>("OptionsOverlay");
+			var tabs = overlay.gameObject.AddComponent<ToggleGroup>();
 			Type[] contents = { typeof(OptionsSectionGraphics), typeof(OptionsSectionSound), typeof(OptionsSectionNetwork), typeof(OptionsSectionOther), typeof(OptionsSectionGameServices), typeof(OptionsSectionGameLog) };
 			var sections = new OptionsOverlay.SectionDef[contents.Length];
 			for (int i = 0; i < contents.Length; i++)
 			{
-				sections[i] = new OptionsOverlay.SectionDef { SectionId = (OptionsOverlay.OptionsSection)i, SectionContent = (IOptionsSection)Wire(Child(overlay.gameObject, contents[i].Name), contents[i], 1), Toggle = Child(overlay.gameObject, contents[i].Name + "Toggle").AddComponent<Toggle>() };
+				sections[i] = new OptionsOverlay.SectionDef { SectionId = (OptionsOverlay.OptionsSection)i, SectionContent = (IOptionsSection)Wire(Child(overlay.gameObject, contents[i].Name), contents[i], 1), Toggle = Child(overlay.gameObject, contents[i].Name + "Toggle").AddComponent<Toggle>(), Active = true };
+				sections[i].Toggle.group = tabs;
+				UnityEventTools.AddIntPersistentListener(sections[i].Toggle.onValueChanged, overlay.OnSectionToggle, i);
 			}
 			Set(overlay, "_sections", sections);
+
+			var gameServices = (OptionsSectionGameServices)sections[(int)OptionsOverlay.OptionsSection.GameServices].SectionContent;
+			var googlePlay = (OptionsGooglePlay)Wire(Get<RectTransform>(gameServices, "_googlePlayLayout").gameObject, typeof(OptionsGooglePlay), 1);
+			UnityEventTools.AddVoidPersistentListener(Child(googlePlay.gameObject, "SignInOutButton").AddComponent<Button>().onClick, googlePlay.OnSignInOut);
+			UnityEventTools.AddVoidPersistentListener(Get<Button>(googlePlay, "_googleAchievementsButton").onClick, gameServices.OnViewAchievements);
+			var servicesToggle = (GameServicesToggle)Wire(sections[(int)OptionsOverlay.OptionsSection.GameServices].Toggle.gameObject, typeof(GameServicesToggle), 1);
+			Set(servicesToggle, "_googlePlayGamesIcon", new Sprite("GooglePlayGamesIcon"));
+			overlay.gameObject.SetActive(false);
 			return overlay;
 		}
 
@@ -303,13 +328,22 @@ namespace MIMELIO.Example
 		// Sets a serialized field as the scene file would.
 		private static void Set(object target, string field, object value)
 		{
+			Field(target, field).SetValue(target, value);
+		}
+
+		private static T Get<T>(object target, string field)
+		{
+			return (T)Field(target, field).GetValue(target);
+		}
+
+		private static FieldInfo Field(object target, string field)
+		{
 			for (Type t = target.GetType(); t != null; t = t.BaseType)
 			{
 				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 				if (f != null)
 				{
-					f.SetValue(target, value);
-					return;
+					return f;
 				}
 			}
 			throw new MissingFieldException(target.GetType().Name, field);

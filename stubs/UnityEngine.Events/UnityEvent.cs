@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine.Events (Unity engine): UnityEvent and UnityAction, events that call their listeners in order.
+// Stand-in for UnityEngine.Events (Unity engine): UnityEvent and UnityAction, events that call their listeners in order,
+// and the persistent calls a scene or prefab file saves (UnityEditor.Events.UnityEventTools adds them).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -15,6 +17,28 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase
 	{
 		private readonly List<Delegate> _listeners = new List<Delegate>();
+
+		// Saved with the object, so Instantiate copies them with their target remapped to the copy.
+		[SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+		internal void AddPersistentCall(Delegate call, object argument)
+		{
+			m_PersistentCalls.Add(new PersistentCall { Target = (Object)call.Target, MethodName = call.Method.Name, HasIntArgument = argument != null, IntArgument = argument as int? ?? 0 });
+		}
+
+		// A persistent call runs before the runtime listeners, on a target that still exists.
+		protected void InvokePersistentCalls()
+		{
+			foreach (PersistentCall call in m_PersistentCalls.ToArray())
+			{
+				if (call.Target)
+				{
+					Type[] parameters = call.HasIntArgument ? new[] { typeof(int) } : Type.EmptyTypes;
+					MethodInfo method = call.Target.GetType().GetMethod(call.MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, parameters, null);
+					method.Invoke(call.Target, call.HasIntArgument ? new object[] { call.IntArgument } : null);
+				}
+			}
+		}
 
 		protected void Add(Delegate call)
 		{
@@ -57,6 +81,7 @@ namespace UnityEngine.Events
 
 		public void Invoke()
 		{
+			InvokePersistentCalls();
 			foreach (Delegate d in Snapshot())
 			{
 				((UnityAction)d)();
@@ -72,6 +97,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0)
 		{
+			InvokePersistentCalls();
 			foreach (Delegate d in Snapshot())
 			{
 				((UnityAction<T0>)d)(arg0);
@@ -87,6 +113,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0, T1 arg1)
 		{
+			InvokePersistentCalls();
 			foreach (Delegate d in Snapshot())
 			{
 				((UnityAction<T0, T1>)d)(arg0, arg1);
@@ -102,6 +129,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
 		{
+			InvokePersistentCalls();
 			foreach (Delegate d in Snapshot())
 			{
 				((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
@@ -117,10 +145,39 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
 		{
+			InvokePersistentCalls();
 			foreach (Delegate d in Snapshot())
 			{
 				((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3);
 			}
+		}
+	}
+
+	[Serializable]
+	internal class PersistentCall
+	{
+		public Object Target;
+		public string MethodName;
+		public bool HasIntArgument;
+		public int IntArgument;
+	}
+}
+
+namespace UnityEditor.Events
+{
+	using UnityEngine.Events;
+
+	// What the editor does when a scene or prefab wires an event in the inspector: a call to a method of a scene object.
+	public static class UnityEventTools
+	{
+		public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call)
+		{
+			unityEvent.AddPersistentCall(call, null);
+		}
+
+		public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
+		{
+			unityEvent.AddPersistentCall(call, argument);
 		}
 	}
 }

@@ -60,6 +60,17 @@ namespace MIMELIO.Tests
 			return Table(session.GameState);
 		}
 
+		// Sends a payload as the table does and runs the session until a play state waits for the next one.
+		protected static void Send(Session session, IPayload payload)
+		{
+			session.Bridge.BroadcastMessage(payload);
+			Assert.True(EngineLoop.RunUntil(() =>
+			{
+				session.Update();
+				return PlaySequencer.Instance.CurrentState is PlayerTurn or BeerAtMacs or UseTalentWizardPi or RunShowdown || !session.GameState.InProgress;
+			}, 600) >= 0);
+		}
+
 		protected static Dictionary<string, int> Table(GameState state)
 		{
 			var table = new Dictionary<string, int>();

@@ -10,6 +10,7 @@ using MIMELIO.Expansions;
 using MIMELIO.Flow;
 using MIMELIO.Flow.PlayState;
 using MIMELIO.Net.Payload;
+using MIMELIO.UI;
 using UnityEngine;
 using Xunit;
 
@@ -132,16 +133,36 @@ namespace MIMELIO.Tests
 		}
 
 		[Fact]
-		public void TheTutorialShowdownLoadsItsSavedGame()
+		public void TheTutorialShowdownLoadsItsSavedGameWhichWaitsForTheRollsThatWinIt()
 		{
 			Assert.True(Program.StartCore());
 			AppManager.Instance.ResumeGame(GameToLoad.TutShowdown);
 			Assert.True(EngineLoop.RunUntil(() => ScreenWrangler.Instance.ActiveScreen == GameScreen.Id.Play, 2000) >= 0);
 
-			GameState state = Session.Instance.GameState;
+			Session session = Session.Instance;
+			GameState state = session.GameState;
 			Assert.True(state.IsTutorial);
 			Assert.True(state.InProgress);
 			Assert.Equal(BookId.StormFront, state.BookId);
+
+			// The play screen starts the resumed game, with the table's counters that recovery sets (its view states are not
+			// run here). Started as the dialog's Ready button sends it, the showdown then waits for a roll against each foe
+			// left, and the rolls win it.
+			var table = new GameObject("Table", typeof(RectTransform)).AddComponent<Table>();
+			Widget<TMPro.TextMeshProUGUI>(table, "_solvedCaseCounter");
+			Widget<TMPro.TextMeshProUGUI>(table, "_defeatedFoeCounter");
+			new ViewSequencer();
+			session.StartGame();
+			Assert.True(Program.RunUntilState<PlayerTurn>(session));
+			Send(session, new StartShowdown());
+			foreach (int foe in new[] { 8, 9 })
+			{
+				Assert.IsType<RunShowdown>(PlaySequencer.Instance.CurrentState);
+				Assert.True(state.InProgress);
+				Send(session, new ShowdownRoll(foe, 0));
+			}
+			Assert.False(state.InProgress);
+			Assert.Single(ViewSequencer.Instance.CurrentQueue.OfType<Flow.ViewState.TransitionToVictoryScreen>());
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 	}

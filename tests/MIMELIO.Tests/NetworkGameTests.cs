@@ -27,9 +27,10 @@ namespace MIMELIO.Tests
 		private string _left;
 
 		[Fact]
-		public void ADirectGameIsJoinedStagedAndPlayedInStepAndTheGuestLeavingIsShownToTheHost()
+		public void ADirectGameIsJoinedAfterARefusedConnectionStagedAndPlayedInStepAndTheGuestLeavingIsShownToTheHost()
 		{
 			PlayToTheGuestsTurnAndBack(GameType.Direct);
+			Assert.Equal("GUEST REFUSED No game is being hosted at that address and port.", GuestLine("REFUSED"));
 
 			// The guest has ended: the host is told who left, as the play screen shows it.
 			Assert.Equal(Guest.Seat + " Guest", Until(() => _left));
@@ -102,6 +103,7 @@ namespace MIMELIO.Tests
 			start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "NetworkGuest.dll"));
 			start.ArgumentList.Add(mode);
 			start.ArgumentList.Add(port.ToString());
+			start.ArgumentList.Add(FreePort(SocketType.Stream).ToString());
 			start.Environment["MIMELIO_DATA_PATH"] = Directory.CreateDirectory(Path.Combine(_dataPath, "guest")).FullName;
 			_guest = new Process { StartInfo = start };
 			_guest.OutputDataReceived += (sender, e) => _guestLines.Enqueue(e.Data ?? "");

@@ -64,13 +64,28 @@ namespace MIMELIO.Tests
 			Assert.True(AppManager.Instance.OptionsOverlay.gameObject.activeSelf);
 			Assert.True(sections[(int)OptionsOverlay.OptionsSection.Network].Toggle.gameObject.activeSelf);
 			Assert.False(sections[(int)OptionsOverlay.OptionsSection.GameLog].Toggle.gameObject.activeSelf);
+			// The Sound tab shows its section in place of Graphics; the Game Services tab the Google Play sign-in.
+			sections[(int)OptionsOverlay.OptionsSection.Sound].Toggle.isOn = true;
+			Assert.True(sections[(int)OptionsOverlay.OptionsSection.Sound].SectionContent.gameObject.activeSelf);
+			Assert.False(sections[(int)OptionsOverlay.OptionsSection.Graphics].SectionContent.gameObject.activeSelf);
+			sections[(int)OptionsOverlay.OptionsSection.GameServices].Toggle.isOn = true;
+			var googlePlay = sections[(int)OptionsOverlay.OptionsSection.GameServices].SectionContent.GetComponentInChildren<UI.OptionsSection.OptionsGooglePlay>();
+			Assert.Equal("Opt-Button-GooglePlay-SignIn", Get<string>(Get<LocalizedText>(googlePlay, "_googleSignInOutButtonLabel"), "_key"));
 			Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.clip.name == "MainTheme");
 			Assert.Empty(EngineLoop.Exceptions);
 
-			// The tutorial's steps then need the Play scene's table, which is not built here.
+			// The tutorial shows its first step's message, and its Continue button moves to the next; the Play scene's options
+			// button is its Options-Overlay element (the table is not built here).
+			OnSceneLoad(GameScreen.Id.Play, root => Set(Widget<RectTransform>(root.AddComponent<PlayScreenManager>(), "_optionsButton").gameObject.AddComponent<TutorialElement>(), "_key", "Options-Overlay"));
 			_menu.OnTutorial();
 			Assert.True(EngineLoop.RunUntil(() => TutorialManager.Exists && ScreenWrangler.Instance.ActiveScreen == GameScreen.Id.Play, 600) >= 0);
 			Assert.True(Session.Instance.GameState.IsTutorial);
+			var messageBox = Get<TutorialMessageBox>(TutorialManager.Instance, "_messageBox");
+			TMPro.TextMeshProUGUI message = Get<TMPro.TextMeshProUGUI>(messageBox, "_textArea");
+			Assert.True(EngineLoop.RunUntil(() => messageBox.gameObject.activeSelf && message.text == "Welcome to the tutorial! Harry, Murphy and Michael face the case of Storm Front.", 600) >= 0);
+			Get<Button>(messageBox, "_continueButton").OnPointerClick(null);
+			Assert.True(EngineLoop.RunUntil(() => message.text == "Let's take a quick tour of the table.", 600) >= 0);
+			Assert.Equal(1, TutorialManager.Instance.TutorialStep);
 		}
 
 		[Fact]
@@ -101,6 +116,9 @@ namespace MIMELIO.Tests
 			Assert.True(EngineLoop.RunUntil(() => ScreenWrangler.Instance.ActiveScreen == GameScreen.Id.Play && PlaySequencer.Instance.CurrentState is PlayerTurn, 600) >= 0);
 			Assert.Equal(table, Table(Session.Instance.GameState));
 			Assert.Equal(1, Session.Instance.GameState.ActiveCharacterIdx);
+			// The in-game Options button opens the overlay at the first press.
+			PlayScreenManager.Instance.OnOptionsButton();
+			Assert.True(AppManager.Instance.OptionsOverlay.gameObject.activeSelf);
 		}
 
 		[Fact]
@@ -156,17 +174,6 @@ namespace MIMELIO.Tests
 			setup.GameType = GameType.Solitaire;
 			setup.BookId = BookId.StormFront;
 			setup.Characters = new[] { CharacterId.KarrinMurphy, CharacterId.MichaelCarpenter };
-		}
-
-		// Sends a payload as the table does and runs the session until a play state waits for the next one.
-		private static void Send(Session session, IPayload payload)
-		{
-			session.Bridge.BroadcastMessage(payload);
-			Assert.True(EngineLoop.RunUntil(() =>
-			{
-				session.Update();
-				return PlaySequencer.Instance.CurrentState is PlayerTurn or BeerAtMacs or UseTalentWizardPi or RunShowdown || !session.GameState.InProgress;
-			}, 600) >= 0);
 		}
 
 		// The start menu's scene holds its screen manager with the Continue button; it is loaded again to build it.

@@ -1,7 +1,8 @@
 // The guest of a LAN or direct game, run by NetworkGameTests as a second process (the Unity stand-in runs one player loop
-// per process; the host is the test's): dotnet NetworkGuest.dll lan|direct <host port>. It finds the host on the LAN
-// panel (lan) or types its address (direct) and joins on the Join Direct Game screen, picks two characters, is ready, plays
-// to its turn and passes, reports lines starting "GUEST" on stdout, and leaves by ending.
+// per process; the host is the test's): dotnet NetworkGuest.dll lan|direct <host port> <closed port>. It finds the host on
+// the LAN panel (lan) or types its address (direct: first with the closed port, whose refusal it reports) and joins on the
+// Join Direct Game screen, picks two characters, is ready, plays to its turn and passes, reports lines starting "GUEST" on
+// stdout, and leaves by ending.
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -10,6 +11,7 @@ using MIMELIO.Data;
 using MIMELIO.Example;
 using MIMELIO.Flow;
 using MIMELIO.Flow.PlayState;
+using MIMELIO.JoinInternetDirectGame;
 using MIMELIO.JoinInternetGameScreen;
 using MIMELIO.Net.Payload;
 using TMPro;
@@ -46,8 +48,14 @@ namespace MIMELIO.Tests.Network
 				ScreenWrangler.Instance.FadeToScreen(GameScreen.Id.JoinDirectGame);
 				JoinScreen connect = Until(() => ScreenWrangler.Instance.TransitioningScreen ? null : Find<JoinScreen>());
 				Screens.Get<TMP_InputField>(connect, "_hostAddressField").text = "127.0.0.1";
-				Screens.Get<TMP_InputField>(connect, "_gamePortField").text = args[1];
 				Screens.Get<TMP_InputField>(connect, "_playerNameField").text = "Guest";
+				Screens.Get<TMP_InputField>(connect, "_gamePortField").text = args[2];
+				connect.ConnectDisconnect();
+				ConnectFailedDialog failed = Screens.Get<ConnectFailedDialog>(connect, "_connectFailedDialog");
+				Report("REFUSED " + Until(() => failed.gameObject.activeSelf ? failed.Content.text : null));
+				connect.OnConfirmConnectFailedDialog();
+				Until(() => failed.gameObject.activeSelf ? null : "");
+				Screens.Get<TMP_InputField>(connect, "_gamePortField").text = args[1];
 				connect.ConnectDisconnect();
 			}
 

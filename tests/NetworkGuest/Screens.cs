@@ -27,6 +27,7 @@ namespace MIMELIO.Tests.Network
 			[typeof(CharacterVariantSection)] = "Toggles*0 Content",
 			[typeof(ToggleWithLabel)] = "Toggle Label",
 			[typeof(ScrollRect)] = "m_Content",
+			[typeof(JoinInternetDirectGame.ConnectFailedDialog)] = "Content",
 			[typeof(LANGameListEntry)] = "_nameField _currentPlayerCountField _numberOfPlayersField _tableTalkField _difficultyField _characterImages*5",
 		};
 
@@ -48,11 +49,12 @@ namespace MIMELIO.Tests.Network
 						});
 						break;
 					case GameScreen.Id.JoinDirectGame:
-						Make<JoinScreen>("_localPlayerArea _remotePlayersArea _playerRows*2 _variantToggleTemplate _variantSection _variantToggles _localCharacterToggle _localSecondCharacterToggle _localPlayerRow _characterPickList _dialogLayer _dialogCover _connectInfoDialog _hostAddressField _gamePortField _passwordField _playerNameField _connectDisconnectButton _connectingDialog _connectingAddressField _backButtonLocalization _networkUnavailableDialog", join =>
+						Make<JoinScreen>("_localPlayerArea _remotePlayersArea _playerRows*2 _variantToggleTemplate _variantSection _variantToggles _localCharacterToggle _localSecondCharacterToggle _localPlayerRow _characterPickList _dialogLayer _dialogCover _connectInfoDialog _connectFailedDialog _hostAddressField _gamePortField _passwordField _playerNameField _connectDisconnectButton _connectingDialog _connectingAddressField _backButtonLocalization _networkUnavailableDialog", join =>
 						{
 							Transform row = Get<InetPlayerRow>(join, "_localPlayerRow").transform;
 							row.name = "Local Player Row";
 							row.SetParent(Get<GameObject>(join, "_localPlayerArea").transform, false);
+							Get<JoinInternetDirectGame.ConnectFailedDialog>(join, "_connectFailedDialog").gameObject.SetActive(false);
 						});
 						break;
 					case GameScreen.Id.StagingOnlineDirect:
