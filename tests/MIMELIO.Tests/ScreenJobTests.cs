@@ -8,6 +8,7 @@ using MIMELIO.Example;
 using MIMELIO.Expansions;
 using MIMELIO.Flow;
 using MIMELIO.Flow.PlayState;
+using MIMELIO.Net.Payload;
 using MIMELIO.UI;
 using MIMELIO.View;
 using TMPro;
@@ -29,55 +30,83 @@ namespace MIMELIO.Tests
 		[Fact]
 		public void SetupStartReachesThePlayScreenWhoseAssetsStartTheGame()
 		{
-			SetupGameScreen.ScreenManager setup = null;
-			TextMeshProUGUI book = null;
-			OnSceneLoad(GameScreen.Id.SetupGame, root =>
-			{
-				setup = root.AddComponent<SetupGameScreen.ScreenManager>();
-				foreach (string f in new[] { "_title", "_gameTypeInfoDisplay", "_difficultyDisplay", "_difficultyInfoDisplay", "_playerCountDisplay" })
-				{
-					Widget<TextMeshProUGUI>(setup, f);
-				}
-				foreach (string f in new[] { "_steamGameTypeTab", "_solitaireExtraCard" })
-				{
-					Widget<Toggle>(setup, f);
-				}
-				Set(setup, "_gameTypeTab", Enumerable.Range(0, 5).Select(i => Widget<Toggle>(setup, null)).ToArray());
-				Widget<Slider>(setup, "_difficultySlider");
-				Widget<Slider>(setup, "_playerCountSlider");
-				Widget<TMP_Dropdown>(setup, "_tableTalkDropdown").captionText = Widget<TextMeshProUGUI>(setup, null);
-				Widget<TMP_Dropdown>(setup, "_characterDropdown0");
-				Widget<TMP_Dropdown>(setup, "_characterDropdown1");
-				foreach (string f in new[] { "_passwordInput", "_gameNameInput", "_gamePortInput", "_playerNameInput" })
-				{
-					Widget<TMP_InputField>(setup, f);
-				}
-				Widget<RectTransform>(setup, "_harrySolitaireSection");
-				Widget<Image>(setup, "_harryPortrait");
-				ToggleWithLabel template = Widget<ToggleWithLabel>(setup, "_characterVariantToggleTemplate");
-				template.Toggle = Widget<Toggle>(template, null);
-				template.Label = Widget<LocalizedText>(template, null);
-				Widget<CharacterVariantSection>(setup, "_harryVariantToggles").Content = Widget<RectTransform>(setup, null);
-				Set(setup, "_characterVariantToggleSections", new[] { Widget<CharacterVariantSection>(setup, null), Widget<CharacterVariantSection>(setup, null) });
-				Set(setup, "_privateGameToggleSection", Widget<RectTransform>(setup, null).gameObject);
-				Set(setup, "_hostedGameInfoSection", Widget<RectTransform>(setup, null).gameObject);
-				Widget<Button>(setup, "_startButton");
-				BookDeckOptionDisplay deck = Widget<BookDeckOptionDisplay>(setup, "_deckDisplay");
-				Set(deck, "_canvasGroup", deck.GetComponent<CanvasGroup>());
-				Widget<Image>(deck, "_art");
-				book = Widget<TextMeshProUGUI>(deck, "_title");
-				Widget<Image>(deck, "_randomBadge");
-			});
 			OnSceneLoad(GameScreen.Id.Play, root => Widget<RectTransform>(root.AddComponent<PlayScreenManager>(), "_optionsButton"));
-
-			ScreenWrangler.Instance.FadeToScreen(GameScreen.Id.SetupGame);
-			Assert.True(EngineLoop.RunUntil(() => book?.text == "Storm Front", 600) >= 0);
-			setup.OnOnwardButton();
+			OpenSetupScreen().OnOnwardButton();
 
 			Assert.True(EngineLoop.RunUntil(() => PlaySequencer.Instance?.CurrentState is PreGamePlanning, 600) >= 0);
 			Assert.Equal(GameScreen.Id.Play, ScreenWrangler.Instance.ActiveScreen);
 			Assert.Contains(BookId.StormFront, AssetBundleWrangler.Instance.BookAssets.Keys);
 			Assert.Equal(3, AssetBundleWrangler.Instance.CharacterAssets.Count);
+		}
+
+		[Fact]
+		public void AHotseatGameOfThreeDealsTheRandomSeatAndEachPassHandsTheTurnAndTheDeviceOn()
+		{
+			HotseatScreen.ScreenManager staging = null;
+			OnSceneLoad(GameScreen.Id.StagingHotseat, root =>
+			{
+				staging = root.AddComponent<HotseatScreen.ScreenManager>();
+				Set(staging, "_playerRows", Enumerable.Range(0, 5).Select(i => Widget<RectTransform>(staging, null).gameObject).ToArray());
+				Set(staging, "_playerCharacterToggles", Enumerable.Range(0, 5).Select(i =>
+				{
+					EditCharacterButton seat = Widget<EditCharacterButton>(staging, null);
+					Widget<Image>(seat, "_portraitImage");
+					Widget<TextMeshProUGUI>(seat, "_nameLabel");
+					return seat;
+				}).ToArray());
+				CharacterPickList picks = Widget<CharacterPickList>(staging, "_characterPickList");
+				Widget<RectTransform>(picks, "_itemParent");
+				CharacterPickListItem random = Widget<CharacterPickListItem>(picks, "_randomOption");
+				Widget<Toggle>(random, "_toggle");
+				Widget<Image>(random, "_portraitImage");
+				Widget<TextMeshProUGUI>(random, "_nameLabel");
+				ToggleWithLabel template = Widget<ToggleWithLabel>(staging, "_variantToggleTemplate");
+				template.Toggle = Widget<Toggle>(template, null);
+				template.Label = Widget<LocalizedText>(template, null);
+				Widget<RectTransform>(staging, "_variantSection");
+				Widget<CharacterVariantSection>(staging, "_variantToggles").Content = Widget<RectTransform>(staging, null);
+				Widget<Button>(staging, "_forwardButton");
+			});
+			// The play screen's table and its view states are not built here.
+			OnSceneLoad(GameScreen.Id.Play, root => Widget<RectTransform>(root.AddComponent<PlayScreenManager>(), "_optionsButton"));
+
+			// Hot seat for three: Harry and Karrin picked, the third seat left Random.
+			SetupGameScreen.ScreenManager setup = OpenSetupScreen();
+			setup.OnGameTypeChange((int)GameType.Hotseat);
+			Get<Slider>(setup, "_playerCountSlider").value = 3;
+			setup.OnNumberOfPlayersChange();
+			setup.OnOnwardButton();
+			Assert.True(EngineLoop.RunUntil(() => staging != null && !ScreenWrangler.Instance.TransitioningScreen, 600) >= 0);
+			staging.OnSlotChange(0, 0);
+			staging.OnCharacterSelectionChange(CharacterId.HarryDresden);
+			staging.OnSlotChange(1, 0);
+			staging.OnCharacterSelectionChange(CharacterId.KarrinMurphy);
+			Assert.True(Get<Button>(staging, "_forwardButton").interactable);
+			staging.OnForward();
+
+			Assert.True(EngineLoop.RunUntil(() => PlaySequencer.Instance?.CurrentState is PreGamePlanning, 600) >= 0);
+			Session session = Session.Instance;
+			GameState state = session.GameState;
+			Assert.Equal(GameType.Hotseat, state.GameType);
+			Assert.Equal(3, state.Players.Length);
+			Assert.Contains(state.GetCharacterId(2, 0), new[] { CharacterId.MichaelCarpenter, CharacterId.SusanRodriguez, CharacterId.BillyAndGeorgia });
+
+			// Karrin goes first, as Table.FirstTurnSelected sends it; each pass is sent for the device's character, as PassConfirmDialog does.
+			session.Bridge.BroadcastMessage(new FirstTurn(new Turn(1, 0)));
+			Assert.True(EngineLoop.RunUntil(() => PlaySequencer.Instance.CurrentState is PlayerTurn, 600) >= 0);
+			Assert.Equal(1, session.CurrentLocalPlayerIdx);
+			for (int pass = 0; pass < 3; pass++)
+			{
+				int fate = state.AvailableFate;
+				int turnIdx = state.TurnIdx;
+				Turn next = state.TurnOrder[(turnIdx + 1) % state.TurnOrder.Count];
+				session.Bridge.BroadcastMessage(new Passed(session.CurrentLocalCharacterId));
+				Assert.True(EngineLoop.RunUntil(() => state.TurnIdx != turnIdx && PlaySequencer.Instance.CurrentState is PlayerTurn, 600) >= 0);
+
+				Assert.Equal(fate - 1, state.AvailableFate);
+				Assert.Equal(next.PlayerIdx, state.ActivePlayerIdx);
+				Assert.Equal(next.PlayerIdx, session.CurrentLocalPlayerIdx);
+			}
 		}
 
 		[Fact]
@@ -229,6 +258,54 @@ namespace MIMELIO.Tests
 			Assert.Equal("Storm Front", Get<LocalizedText>(storm, "_bookText").GetComponent<TextMeshProUGUI>().text);
 			Assert.Equal("1", Get<TextMeshProUGUI>(storm, "_totalCount").text);
 			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		// The setup screen as its scene holds it, with the widgets its handlers touch, open once the book's art is shown.
+		private static SetupGameScreen.ScreenManager OpenSetupScreen()
+		{
+			SetupGameScreen.ScreenManager setup = null;
+			TextMeshProUGUI book = null;
+			OnSceneLoad(GameScreen.Id.SetupGame, root =>
+			{
+				setup = root.AddComponent<SetupGameScreen.ScreenManager>();
+				foreach (string f in new[] { "_title", "_gameTypeInfoDisplay", "_difficultyDisplay", "_difficultyInfoDisplay", "_playerCountDisplay" })
+				{
+					Widget<TextMeshProUGUI>(setup, f);
+				}
+				foreach (string f in new[] { "_steamGameTypeTab", "_solitaireExtraCard" })
+				{
+					Widget<Toggle>(setup, f);
+				}
+				Set(setup, "_gameTypeTab", Enumerable.Range(0, 5).Select(i => Widget<Toggle>(setup, null)).ToArray());
+				Widget<Slider>(setup, "_difficultySlider");
+				Widget<Slider>(setup, "_playerCountSlider").maxValue = 5;
+				Widget<TMP_Dropdown>(setup, "_tableTalkDropdown").captionText = Widget<TextMeshProUGUI>(setup, null);
+				Widget<TMP_Dropdown>(setup, "_characterDropdown0");
+				Widget<TMP_Dropdown>(setup, "_characterDropdown1");
+				foreach (string f in new[] { "_passwordInput", "_gameNameInput", "_gamePortInput", "_playerNameInput" })
+				{
+					Widget<TMP_InputField>(setup, f);
+				}
+				Widget<RectTransform>(setup, "_harrySolitaireSection");
+				Widget<Image>(setup, "_harryPortrait");
+				ToggleWithLabel template = Widget<ToggleWithLabel>(setup, "_characterVariantToggleTemplate");
+				template.Toggle = Widget<Toggle>(template, null);
+				template.Label = Widget<LocalizedText>(template, null);
+				Widget<CharacterVariantSection>(setup, "_harryVariantToggles").Content = Widget<RectTransform>(setup, null);
+				Set(setup, "_characterVariantToggleSections", new[] { Widget<CharacterVariantSection>(setup, null), Widget<CharacterVariantSection>(setup, null) });
+				Set(setup, "_privateGameToggleSection", Widget<RectTransform>(setup, null).gameObject);
+				Set(setup, "_hostedGameInfoSection", Widget<RectTransform>(setup, null).gameObject);
+				Widget<Button>(setup, "_startButton");
+				BookDeckOptionDisplay deck = Widget<BookDeckOptionDisplay>(setup, "_deckDisplay");
+				Set(deck, "_canvasGroup", deck.GetComponent<CanvasGroup>());
+				Widget<Image>(deck, "_art");
+				book = Widget<TextMeshProUGUI>(deck, "_title");
+				Widget<Image>(deck, "_randomBadge");
+			});
+
+			ScreenWrangler.Instance.FadeToScreen(GameScreen.Id.SetupGame);
+			Assert.True(EngineLoop.RunUntil(() => book?.text == "Storm Front", 600) >= 0);
+			return setup;
 		}
 	}
 }
