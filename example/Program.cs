@@ -325,18 +325,18 @@ namespace MIMELIO.Example
 			return sprites;
 		}
 
-		// Sets a serialized field as the scene file would.
-		private static void Set(object target, string field, object value)
+		// Sets a serialized field as the scene file would (the tests and the network guest build their scenes with these too).
+		public static void Set(object target, string field, object value)
 		{
 			Field(target, field).SetValue(target, value);
 		}
 
-		private static T Get<T>(object target, string field)
+		public static T Get<T>(object target, string field)
 		{
 			return (T)Field(target, field).GetValue(target);
 		}
 
-		private static FieldInfo Field(object target, string field)
+		public static FieldInfo Field(object target, string field)
 		{
 			for (Type t = target.GetType(); t != null; t = t.BaseType)
 			{

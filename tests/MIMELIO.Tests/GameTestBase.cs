@@ -13,6 +13,7 @@ using MIMELIO.Net.Payload;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static MIMELIO.Example.Program;
 
 namespace MIMELIO.Tests
 {
@@ -115,28 +116,6 @@ namespace MIMELIO.Tests
 				Set(owner, field, Field(owner, field).FieldType == typeof(GameObject) ? (object)go : widget);
 			}
 			return widget;
-		}
-
-		protected static void Set(object owner, string field, object value)
-		{
-			Field(owner, field).SetValue(owner, value);
-		}
-
-		protected static T Get<T>(object owner, string field)
-		{
-			return (T)Field(owner, field).GetValue(owner);
-		}
-
-		protected static FieldInfo Field(object owner, string field)
-		{
-			for (Type t = owner.GetType(); ; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (f != null)
-				{
-					return f;
-				}
-			}
 		}
 	}
 }

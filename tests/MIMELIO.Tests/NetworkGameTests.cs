@@ -15,6 +15,7 @@ using MIMELIO.Tests.Network;
 using MIMELIO.UI;
 using UnityEngine;
 using Xunit;
+using static MIMELIO.Example.Program;
 using StagingScreen = MIMELIO.StagingOnlineDirectScreen.ScreenManager;
 
 namespace MIMELIO.Tests
@@ -73,7 +74,7 @@ namespace MIMELIO.Tests
 			staging.StartHosting();
 
 			StartGuest(type == GameType.Lan ? "lan" : "direct", network.HostedGamePort);
-			InetPlayerRow guestRow = Screens.Get<InetPlayerRow[]>(staging, "_playerRows")[Guest.Seat];
+			InetPlayerRow guestRow = Get<InetPlayerRow[]>(staging, "_playerRows")[Guest.Seat];
 			Until(() => guestRow.PlayerName == "Guest" ? guestRow : null);
 			staging.OnSlotChange(0, 0);
 			staging.OnCharacterSelectionChange(CharacterId.HarryDresden);

@@ -24,6 +24,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static MIMELIO.Example.Program;
 
 namespace MIMELIO.Tests
 {

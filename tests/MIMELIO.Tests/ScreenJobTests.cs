@@ -16,6 +16,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static MIMELIO.Example.Program;
 
 namespace MIMELIO.Tests
 {

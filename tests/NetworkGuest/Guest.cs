@@ -17,6 +17,7 @@ using MIMELIO.Net.Payload;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static MIMELIO.Example.Program;
 using JoinScreen = MIMELIO.JoinInternetDirectGame.ScreenManager;
 
 namespace MIMELIO.Tests.Network
@@ -40,22 +41,22 @@ namespace MIMELIO.Tests.Network
 				LANGameListEntry entry = Until(() => Find<LANGameListEntry>());
 				Report("FOUND " + entry.Name);
 				entry.GetComponent<Toggle>().isOn = true;
-				Screens.Get<TMP_InputField>(panel, "_playerNameField").text = "Guest";
+				Get<TMP_InputField>(panel, "_playerNameField").text = "Guest";
 				panel.OnConnectButton();
 			}
 			else
 			{
 				ScreenWrangler.Instance.FadeToScreen(GameScreen.Id.JoinDirectGame);
 				JoinScreen connect = Until(() => ScreenWrangler.Instance.TransitioningScreen ? null : Find<JoinScreen>());
-				Screens.Get<TMP_InputField>(connect, "_hostAddressField").text = "127.0.0.1";
-				Screens.Get<TMP_InputField>(connect, "_playerNameField").text = "Guest";
-				Screens.Get<TMP_InputField>(connect, "_gamePortField").text = args[2];
+				Get<TMP_InputField>(connect, "_hostAddressField").text = "127.0.0.1";
+				Get<TMP_InputField>(connect, "_playerNameField").text = "Guest";
+				Get<TMP_InputField>(connect, "_gamePortField").text = args[2];
 				connect.ConnectDisconnect();
-				ConnectFailedDialog failed = Screens.Get<ConnectFailedDialog>(connect, "_connectFailedDialog");
+				ConnectFailedDialog failed = Get<ConnectFailedDialog>(connect, "_connectFailedDialog");
 				Report("REFUSED " + Until(() => failed.gameObject.activeSelf ? failed.Content.text : null));
 				connect.OnConfirmConnectFailedDialog();
 				Until(() => failed.gameObject.activeSelf ? null : "");
-				Screens.Get<TMP_InputField>(connect, "_gamePortField").text = args[1];
+				Get<TMP_InputField>(connect, "_gamePortField").text = args[1];
 				connect.ConnectDisconnect();
 			}
 

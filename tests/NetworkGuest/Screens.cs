@@ -9,6 +9,7 @@ using MIMELIO.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static MIMELIO.Example.Program;
 using JoinScreen = MIMELIO.JoinInternetDirectGame.ScreenManager;
 using StagingScreen = MIMELIO.StagingOnlineDirectScreen.ScreenManager;
 
@@ -82,11 +83,6 @@ namespace MIMELIO.Tests.Network
 			}
 		}
 
-		public static T Get<T>(object owner, string field)
-		{
-			return (T)Field(owner.GetType(), field).GetValue(owner);
-		}
-
 		private static void Make<T>(string widgets, Action<T> scene) where T : Component
 		{
 			var go = new GameObject(typeof(T).Name, typeof(RectTransform));
@@ -102,7 +98,7 @@ namespace MIMELIO.Tests.Network
 			foreach (string spec in widgets.Split(' '))
 			{
 				string[] name = spec.TrimStart('.').Split('*');
-				FieldInfo f = Field(owner.GetType(), name[0]);
+				FieldInfo f = Field(owner, name[0]);
 				if (name.Length == 1)
 				{
 					f.SetValue(owner, Widget(owner, f.FieldType, name[0], spec[0] == '.'));
@@ -134,19 +130,6 @@ namespace MIMELIO.Tests.Network
 				Wire(widget, parts);
 			}
 			return widget;
-		}
-
-		private static FieldInfo Field(Type type, string name)
-		{
-			for (Type t = type; t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null)
-				{
-					return f;
-				}
-			}
-			throw new MissingFieldException(type.Name, name);
 		}
 	}
 }
