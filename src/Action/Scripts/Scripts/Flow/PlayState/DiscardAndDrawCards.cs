@@ -12,9 +12,9 @@ namespace MIMELIO.Flow.PlayState {
         [SerializeField]
         private CharacterId _deckId;
         [SerializeField]
-        private readonly int _minCards;
+        private int _minCards;
         [SerializeField]
-        private readonly int _maxCards;
+        private int _maxCards;
         [SerializeField]
         private int _discardCount;
 
@@ -66,6 +66,10 @@ namespace MIMELIO.Flow.PlayState {
                 DiscardSelected(message.DeckId, message.CardId);
             } else {
                 // The STOP Rule wasn't used
+                if (_waitState != null) {
+                    _waitState.End();
+                    _waitState = null;
+                }
                 DrawCards(_discardCount);
             }
         }
