@@ -30,7 +30,7 @@ namespace MIMELIO.Flow.PlayState {
             var isLocalPlayersDraw = session.CurrentLocalPlayerIdx == currentlyDrawingsPlayerIdx && session.CurrentLocalCharacterIdx == currentlyDrawingsCharacterIdx;
 
             var currentlyDrawingsCharacter = gameState.GetCharacterForId(currentlyDrawingsCharacterId);
-            if (currentlyDrawingsCharacter.Discards.Count == 0 || (currentlyDrawingsCharacter.Discards[0].DeckId == gameState.LockedActionCardDeckId && currentlyDrawingsCharacter.Discards[0].CardId == gameState.LockedActionCardId)) { 
+            if (currentlyDrawingsCharacter.Discards.Count == 0 || (currentlyDrawingsCharacter.Discards.Count == 1 && currentlyDrawingsCharacter.Discards[0].DeckId == gameState.LockedActionCardDeckId && currentlyDrawingsCharacter.Discards[0].CardId == gameState.LockedActionCardId)) { 
                 Debug.LogFormat("Character {0} ({1}) has no cards in their discard pile.", currentlyDrawingsCharacter.Id, _characterId);
                 End();
                 return;
