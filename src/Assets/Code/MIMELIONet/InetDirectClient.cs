@@ -314,8 +314,11 @@ namespace MIMELIO.Net
                     OnAuthenticationFailed(auth.error);
                 }
             }
-
-            // default - do nothing.
+            else
+            {
+                // default - message incomplete, wait for more data.
+                _state.stream.BeginRead(_state.buffer, 0, _state.buffer.Length, OnReceiveData, _state);
+            }
         }
 
         private void HandleIncoming_Authenticated()
