@@ -32,7 +32,8 @@ namespace MIMELIO.UI {
         }
 
         private void Start() {
-            _shuttle.anchorMax = new Vector2(_options.Length, 1);
+            _shuttle.anchorMin = new Vector2(-_selectedIndex, 0);
+            _shuttle.anchorMax = new Vector2(_options.Length - _selectedIndex, 1);
             _labels = new Text[_options.Length];
             _labels[0] = _shuttle.GetChild(0).GetComponent<Text>();
             for (int i = 1; i < _options.Length; i++) {
@@ -74,8 +75,11 @@ namespace MIMELIO.UI {
             if (newValue == _selectedIndex) return;
 
             _selectedIndex = newValue;
+            LeanTween.cancel(gameObject);
             _shuttle.anchorMin = new Vector2(-_selectedIndex,0);
             _shuttle.anchorMax = new Vector2(_options.Length-_selectedIndex,1);
+            _leftButton.interactable = _selectedIndex != 0;
+            _rightButton.interactable = _selectedIndex < _options.Length - 1;
         }
 
         private void AnimateToSelectedIndex() {
