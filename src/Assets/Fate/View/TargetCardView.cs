@@ -49,6 +49,7 @@ namespace MIMELIO.View
 
 		private int						_damage;
 		private int						_damageAnimationPhaseCounter;
+		private int						_damageAnimationId;
 		private Action					_animationCompleteCallback;
 
 		private const float				DamageBounceTime = 0.25f;
@@ -224,8 +225,9 @@ namespace MIMELIO.View
 
 			LeanTween.cancel(_damageMarker);
 			_damageAnimationPhaseCounter = 0;
+			int animationId = ++_damageAnimationId;
 
-			_animationCompleteCallback = callback;
+			_animationCompleteCallback += callback;
 
 			// Pop in
 
@@ -240,20 +242,25 @@ namespace MIMELIO.View
 			// Target Card hit
 
 			_damageAnimationPhaseCounter++;
-			LeanTween.moveX(transform as RectTransform, 6, 0.03f).setEase(LeanTweenType.easeShake).setRepeat(4).setDelay(scale * ZoomTime).setOnComplete(DamageAnimationPhaseComplete);
+			LeanTween.moveX(transform as RectTransform, 6, 0.03f).setEase(LeanTweenType.easeShake).setRepeat(4).setDelay(scale * ZoomTime).setOnComplete(() => { if (animationId == _damageAnimationId) DamageAnimationPhaseComplete(); });
 			_damageAnimationPhaseCounter++;
-			LeanTween.moveY(transform as RectTransform, 9, 0.04f).setEase(LeanTweenType.easeShake).setRepeat(5).setDelay(scale * 0.59f).setOnComplete(DamageAnimationPhaseComplete);
+			LeanTween.moveY(transform as RectTransform, 9, 0.04f).setEase(LeanTweenType.easeShake).setRepeat(5).setDelay(scale * 0.59f).setOnComplete(() => { if (animationId == _damageAnimationId) DamageAnimationPhaseComplete(); });
 
 			// Change the number once the bounce animation gets large enough
 
 			LeanTween.delayedCall(scale * 0.45f, () => {
-				_damageAmount.text = newDamageValue.ToString();
+				if (animationId == _damageAnimationId) {
+					_damageAmount.text = newDamageValue.ToString();
+				}
 			});
 
 			// End animation & call handler
 
 			_damageAnimationPhaseCounter++;
 			LeanTween.delayedCall(scale * 0.75f, () => {
+				if (animationId != _damageAnimationId) {
+					return;
+				}
 				if (newDamageValue == 0) {
 					_damageMarker.SetActive(false);
 				}
