@@ -397,7 +397,7 @@ namespace MIMELIO.Gameplay
                 message.CharacterId,
                 message.ActionId,
                 message.Targets,
-                false));
+                ignoreCost));
         }
 
         public static bool UseStunt(UseStunt message)
