@@ -441,7 +441,8 @@ namespace MIMELIO.UI
                         break;
                     }
                 default: {
-                        body = string.Format(template, characterName, actionName);
+                        args[2] = string.Empty;
+                        body = string.Format(template, args);
                         break;
                     }
             }
