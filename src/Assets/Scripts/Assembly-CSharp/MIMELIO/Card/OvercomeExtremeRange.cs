@@ -4,7 +4,7 @@ namespace MIMELIO.Card
 	{
 		public OvercomeExtremeRange(bool shortest)
 		{
-			this._shortest = true;
+			this._shortest = shortest;
 		}
 
 		public override void SelectTarget(int playerIdx, CharacterId deckId, int cardId, bool ignoreFateCost)
