@@ -153,7 +153,7 @@ namespace MIMELIO.Flow.PlayState
 
 				if (secondaryTargetCard.Special != null)
 				{
-					secondaryTargetCard.Special.OnAttack(primaryActionDamage);
+					secondaryTargetCard.Special.OnAttack(_secondaryDamage);
 				}
 			}
 			else { 
