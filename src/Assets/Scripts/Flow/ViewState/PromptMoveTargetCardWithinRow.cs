@@ -9,10 +9,12 @@ namespace MIMELIO.Flow.ViewState
     {
         private int _sourceSlot = -1;
         private TargetRow _sourceRow;
+        private readonly TargetRow _rowFilter;
 
         public PromptMoveTargetCardWithinRow(TargetRow row)
         {
             _sourceRow = row;
+            _rowFilter = row;
         }
 
         public override void Start()
@@ -51,6 +53,7 @@ namespace MIMELIO.Flow.ViewState
         public void HandleMessage(CancelTargetCard message)
         {
             _sourceSlot = -1;
+            _sourceRow = _rowFilter;
 
             Table table = Table.Instance;
             table.EndMoveCardPrompt();
