@@ -170,6 +170,11 @@ namespace MIMELIO.CardBrowserScreen
     private int _cardCount;
 
     /// <summary>
+    /// The number of the most recent deck load request.
+    /// </summary>
+    private int _deckLoadRequest;
+
+    /// <summary>
     /// Gets the discard pile transform.
     /// </summary>
     public RectTransform Discard
@@ -502,13 +507,31 @@ namespace MIMELIO.CardBrowserScreen
 
       LeanTween.alphaCanvas(_cardStackCanvasGroup,0.0f, 0.25f);
 
+      int request = ++_deckLoadRequest;
+      int index = _nextDeckIndex;
       if (_nextDeckType == DeckType.Character)
       {
-        AssetBundleWrangler.Instance.LoadCharacterDeck(_characterDecks[_nextDeckIndex].Id, OnCharacterDeckLoaded);
+        AssetBundleWrangler.Instance.LoadCharacterDeck(_characterDecks[index].Id, assets =>
+        {
+          if (request != _deckLoadRequest)
+          {
+            AssetBundleWrangler.Instance.UnloadCharacterDeck(_characterDecks[index].Id);
+            return;
+          }
+          OnCharacterDeckLoaded(assets);
+        });
       }
       else
       {
-        AssetBundleWrangler.Instance.LoadBookDeck(_bookDecks[_nextDeckIndex].Id, OnBookDeckLoaded);
+        AssetBundleWrangler.Instance.LoadBookDeck(_bookDecks[index].Id, assets =>
+        {
+          if (request != _deckLoadRequest)
+          {
+            AssetBundleWrangler.Instance.UnloadBookDeck(_bookDecks[index].Id);
+            return;
+          }
+          OnBookDeckLoaded(assets);
+        });
       }
       
     }
