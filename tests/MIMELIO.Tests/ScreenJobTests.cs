@@ -48,13 +48,15 @@ namespace MIMELIO.Tests
 			{
 				staging = root.AddComponent<HotseatScreen.ScreenManager>();
 				Set(staging, "_playerRows", Enumerable.Range(0, 5).Select(i => Widget<RectTransform>(staging, null).gameObject).ToArray());
-				Set(staging, "_playerCharacterToggles", Enumerable.Range(0, 5).Select(i =>
+				Func<int, EditCharacterButton> seat = i =>
 				{
-					EditCharacterButton seat = Widget<EditCharacterButton>(staging, null);
-					Widget<Image>(seat, "_portraitImage");
-					Widget<TextMeshProUGUI>(seat, "_nameLabel");
-					return seat;
-				}).ToArray());
+					EditCharacterButton button = Widget<EditCharacterButton>(staging, null);
+					Widget<Image>(button, "_portraitImage");
+					Widget<TextMeshProUGUI>(button, "_nameLabel");
+					return button;
+				};
+				Set(staging, "_playerCharacterToggles", Enumerable.Range(0, 5).Select(seat).ToArray());
+				Set(staging, "_secondCharacterToggles", Enumerable.Range(0, 2).Select(seat).ToArray());
 				CharacterPickList picks = Widget<CharacterPickList>(staging, "_characterPickList");
 				Widget<RectTransform>(picks, "_itemParent");
 				CharacterPickListItem random = Widget<CharacterPickListItem>(picks, "_randomOption");

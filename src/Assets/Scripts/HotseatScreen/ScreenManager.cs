@@ -35,11 +35,6 @@ namespace MIMELIO.HotseatScreen
 			ScreenWrangler.Instance.FadeToScreen(GameScreen.Id.SetupGame);
 		}
 
-		private void Start()
-		{
-			AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
-		}
-		
 		private void OnDisable() 
 		{
 			AppManager.Instance.RemoveBackButtonHandler(BackButtonHandler);
@@ -157,22 +152,20 @@ namespace MIMELIO.HotseatScreen
 		private void OnEnable()
 		{
 			_suppressChangeEvents++;
+			AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
 			Session s = Session.Instance;
 			_gameState = s.GameState;
 
 			// Disable all the unused rows.
-			for (int i=_gameState.NumberOfPlayers; i<_playerRows.Length; ++i)
+			for (int i=0; i<_playerRows.Length; ++i)
 			{
-				_playerRows[i].SetActive(false);
+				_playerRows[i].SetActive(i < _gameState.NumberOfPlayers);
 			}
 
 			// Set up the second row of character toggles.
-			if (_gameState.NumberOfPlayers == 2)
+			for (int i=0; i<2; ++i)
 			{
-				for (int i=0; i<2; ++i)
-				{
-					_secondCharacterToggles[i].gameObject.SetActive(true);
-				}
+				_secondCharacterToggles[i].gameObject.SetActive(_gameState.NumberOfPlayers == 2);
 			}
 
 			// Build the store entitlement for each character deck - through the expansions of the deck character.
@@ -236,7 +229,7 @@ namespace MIMELIO.HotseatScreen
 					}
 				}
 
-				for (int i=_variantToggles.Toggles.Length; i<cd.Variants.Length; ++i)
+				for (int i=(_variantToggles.Toggles != null ? _variantToggles.Toggles.Length : 0); i<cd.Variants.Length; ++i)
 				{
 					string variantKey = cd.StringKey + "-Variant-" + i + "-Title";
 					toggles[i] = Instantiate(_variantToggleTemplate, _variantToggles.Content.transform);
