@@ -132,6 +132,7 @@ namespace MIMELIO.StagingOnlineDirectScreen
       // Only on subsequent times through the menu
       if (_started)
       {
+        AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
         InitUI();
       }
     }
