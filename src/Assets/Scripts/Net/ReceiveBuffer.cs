@@ -65,7 +65,7 @@ namespace MIMELIO.Net
 
 		public byte[] Read(int count)
 		{
-			byte[] arr = Peek(count);
+			byte[] arr = Peek(count) ?? new byte[0];
 			Skip(arr.Length);
 			return arr;
 		}
