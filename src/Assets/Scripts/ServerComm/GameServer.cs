@@ -230,6 +230,10 @@ namespace MIMELIO.Net.ServerComm
                 _gameRefreshToken = string.Empty;
                 PlayerPrefs.SetString(@"refresh", string.Empty);
                 UpdateState(LoginState.LoggedOut);
+                AuthenticationManager.Instance.OnAuthSuccess -= HandleAuthSuccess;
+                AuthenticationManager.Instance.OnAuthFailed -= HandleAuthFailed;
+                AuthenticationManager.Instance.On2FARequired -= Handle2FARequired;
+                AuthenticationManager.Instance.On2FAFailed -= Handle2FAFailed;
             }
         }
 
@@ -368,6 +372,7 @@ namespace MIMELIO.Net.ServerComm
                 {
                     _gameRefreshToken = results.token;
                     PlayerPrefs.SetString(@"refresh", results.token);
+                    UpdateState(LoginState.LoggedIn);
                     OnLoginRefresh?.Invoke(results.user.name, results.token, results.entitlements);
                 }
             }
