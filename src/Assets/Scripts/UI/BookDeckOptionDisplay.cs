@@ -69,6 +69,8 @@ namespace MIMELIO.UI
         public void Show()
         {
             LeanTween.alphaCanvas(_canvasGroup, 1f, 0.25f);
+            _canvasGroup.interactable = true;
+            _canvasGroup.blocksRaycasts = true;
         }
 
         public void Hide()
