@@ -246,7 +246,10 @@ namespace MIMELIO.UI
 			{
 				EligibleTarget target = _eligibleTargets[i];
 
-				target.NumberSpinner.Max = Mathf.Min(target.HardMax, target.Allocation + _flexPointsRemaining);
+				target.NumberSpinner.Max = Mathf.Min(target.HardMax, target.Allocation + _flexPointsRemaining + (!target.UseThreshold && target.Allocation == 0 && _pointsRemaining > 0 ? 1 : 0));
+
+				if (target.UseThreshold && target.Allocation == 0 && _flexPointsRemaining < target.Threshold)
+					target.NumberSpinner.Max = 0;
 
 				if (target.UseThreshold)
 					_assignmentsDone &= target.Allocation == target.HardMax || _pointsRemaining < target.Threshold;
