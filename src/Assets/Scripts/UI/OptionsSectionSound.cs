@@ -30,6 +30,7 @@ namespace MIMELIO.UI
         public override void Setup( bool isGameInProgress )
         {
             _isGameInProgress = isGameInProgress;
+            _suppressEvents = true;
 
             if( AppManager.Instance.Options.SoundOn ) {
                 _soundToggle.isOn = true;
@@ -38,6 +39,7 @@ namespace MIMELIO.UI
                 _soundToggle.isOn = false;
                 DisableSound();
             }
+            _suppressEvents = false;
 
             SetupAmbientAudioButtonState();
         }
