@@ -42,6 +42,8 @@ namespace MIMELIO.UI
         private void StartWatch()
         {
             if( _onOrientationChange != null ) {
+                _running = true;
+                StopAllCoroutines();
                 StartCoroutine( CheckOrientation() );
             }
         }
