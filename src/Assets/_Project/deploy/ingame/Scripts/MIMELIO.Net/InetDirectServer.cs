@@ -37,6 +37,7 @@ namespace MIMELIO.Net {
 
 			public ConcurrentQueue<byte[]> sendQueue = new ConcurrentQueue<byte[]>();
 			public bool isSending = false;
+			public readonly object sendLock = new object();
 			public bool closeWhenDone = false;
 
 			public NetworkStream stream;
@@ -93,7 +94,11 @@ namespace MIMELIO.Net {
 
 			// go through connections, and if those in the authenticated list are blocked or
 			// timed out, we reject them.
-			foreach(var client in authenticatedClients.Values) {
+			List<ClientState> clients;
+			lock(_clientsLock) {
+				clients = new List<ClientState>(authenticatedClients.Values);
+			}
+			foreach(var client in clients) {
 				if((_lastUpdateTime - client.LastReceive) > KeepAliveExpire) {
 					UnityEngine.Debug.LogFormat("Client {0} timed out - disconnecting", client.clientId);
 					CloseClientSession(client.clientId);
@@ -298,6 +303,8 @@ namespace MIMELIO.Net {
 				LastSend = _lastUpdateTime
 			};
 
+			lock(_clientsLock) unauthenticatedClients.Add(clientState);
+
 			// hang for data here
 			clientState.stream.BeginRead(clientState.buffer, 0, clientState.buffer.Length, OnUnauthenticatedReceiveData, clientState);
 
@@ -345,7 +352,7 @@ namespace MIMELIO.Net {
 				if(priorStatus == ClientStatus.Authenticated) {
 					// notify others of disconnection
 					OnInetPlayerDisconnected(client.clientId, string.Empty);
-					authenticatedClients.Remove(client.clientId);
+					lock(_clientsLock) authenticatedClients.Remove(client.clientId);
 				}
 
 				if(client.client.Connected)
@@ -374,7 +381,7 @@ namespace MIMELIO.Net {
 						if(priorStatus == ClientStatus.Authenticated) {
 							// notify others of disconnection
 							OnInetPlayerDisconnected(client.clientId, string.Empty);
-							authenticatedClients.Remove(client.clientId);
+							lock(_clientsLock) authenticatedClients.Remove(client.clientId);
 						}
 
 						if(client.client.Connected)
@@ -418,11 +425,11 @@ namespace MIMELIO.Net {
 			}
 
 			if(err != (SocketError)0 || read <= 0) {
-				if(Log != null)
+				if(Log != null && client.status != ClientStatus.Disconnected)
 					this.Log("Socket or read error from client at {0}", client.client.Client.RemoteEndPoint.ToString());
 				if(client.client.Connected)
 					client.client.Close();
-				unauthenticatedClients.Remove(client);
+				lock(_clientsLock) unauthenticatedClients.Remove(client);
 				return;
 			}
 
@@ -439,6 +446,7 @@ namespace MIMELIO.Net {
 				client.status = ClientStatus.Disconnected;
 				if(client.client.Connected)
 					client.client.Close();
+				lock(_clientsLock) unauthenticatedClients.Remove(client);
 				return;
 			}
 
@@ -472,8 +480,10 @@ namespace MIMELIO.Net {
 
 				if(Log != null)
 					this.Log("New client '{0}' connected from {1}", auth.playerName, client.client.Client.RemoteEndPoint);
-				authenticatedClients.Add(client.clientId, client);
-				unauthenticatedClients.Remove(client);
+				lock(_clientsLock) {
+					authenticatedClients.Add(client.clientId, client);
+					unauthenticatedClients.Remove(client);
+				}
 
 				client.stream.BeginRead(client.buffer, 0, client.buffer.Length, OnServerReceiveData, client);
 
@@ -515,10 +525,12 @@ namespace MIMELIO.Net {
 			if(err == (SocketError)0) {
 				// send any queued messages
 				byte[] message;
-				client.isSending = client.sendQueue.TryDequeue(out message);
-				if(client.isSending) {
-					client.LastSend = _lastUpdateTime;
-					client.stream.BeginWrite(message, 0, message.Length, OnSendComplete, client);
+				lock(client.sendLock) {
+					client.isSending = client.sendQueue.TryDequeue(out message);
+					if(client.isSending) {
+						client.LastSend = _lastUpdateTime;
+						client.stream.BeginWrite(message, 0, message.Length, OnSendComplete, client);
+					}
 				}
 
 				OnInetPlayerConnected(client.clientId, client.playerName);
@@ -567,7 +579,7 @@ namespace MIMELIO.Net {
 			}
 
 			// if we're chopping them off, then let the client disconnect
-			if(client.closeWhenDone) {
+			if(client.closeWhenDone && client.sendQueue.IsEmpty) {
 				if(client.client.Connected) {
 					client.client.Close();
 					client.status = ClientStatus.Disconnected;
@@ -577,10 +589,12 @@ namespace MIMELIO.Net {
 
 			// no problems: send the next message
 			byte[] msg;
-			client.isSending = client.sendQueue.TryDequeue(out msg);
-			if(client.isSending) {
-				client.LastSend = _lastUpdateTime;
-				client.stream.BeginWrite(msg, 0, msg.Length, OnSendComplete, client);
+			lock(client.sendLock) {
+				client.isSending = client.sendQueue.TryDequeue(out msg);
+				if(client.isSending) {
+					client.LastSend = _lastUpdateTime;
+					client.stream.BeginWrite(msg, 0, msg.Length, OnSendComplete, client);
+				}
 			}
 		}
 
@@ -603,30 +617,32 @@ namespace MIMELIO.Net {
 				err = SocketError.Fault;
 			}
 			client.client.Close();
-			unauthenticatedClients.Remove(client);
+			lock(_clientsLock) unauthenticatedClients.Remove(client);
 		}
 
 		// shut down all client connections without warning
 		private void BootAllConnections() {
 
-			// remove all unauthenticated clients
-			for(int i = 0; i < unauthenticatedClients.Count; ++i) {
-				var client = unauthenticatedClients[i];
-				client.client.Client.Disconnect(true);
-				client.client.Close();
-				client.status = ClientStatus.Disconnected;
-			}
-			unauthenticatedClients.Clear();
-
-			// remove all authenticated clients
-			foreach(var client in authenticatedClients.Values) {
-				if(client.status == ClientStatus.Authenticated || client.status == ClientStatus.Connected) {
+			lock(_clientsLock) {
+				// remove all unauthenticated clients
+				for(int i = 0; i < unauthenticatedClients.Count; ++i) {
+					var client = unauthenticatedClients[i];
+					client.status = ClientStatus.Disconnected;
 					client.client.Client.Disconnect(true);
 					client.client.Close();
-					client.status = ClientStatus.Disconnected;
 				}
+				unauthenticatedClients.Clear();
+
+				// remove all authenticated clients
+				foreach(var client in authenticatedClients.Values) {
+					if(client.status == ClientStatus.Authenticated || client.status == ClientStatus.Connected) {
+						client.client.Client.Disconnect(true);
+						client.client.Close();
+						client.status = ClientStatus.Disconnected;
+					}
+				}
+				authenticatedClients.Clear();
 			}
-			authenticatedClients.Clear();
 		}
 
 		#endregion
@@ -635,12 +651,14 @@ namespace MIMELIO.Net {
 			// send an already encoded message
 			ClientState state;
 			if(authenticatedClients.TryGetValue(client, out state)) {
-				if(state.isSending) {
-					state.sendQueue.Enqueue(message);
-				} else {
-					state.isSending = true;
-					state.LastSend = _lastUpdateTime;
-					state.stream.BeginWrite(message, 0, message.Length, OnSendComplete, state);
+				lock(state.sendLock) {
+					if(state.isSending) {
+						state.sendQueue.Enqueue(message);
+					} else {
+						state.isSending = true;
+						state.LastSend = _lastUpdateTime;
+						state.stream.BeginWrite(message, 0, message.Length, OnSendComplete, state);
+					}
 				}
 			} else {
 				if(this.Log != null)
@@ -655,12 +673,14 @@ namespace MIMELIO.Net {
 				if(client.status == ClientStatus.Authenticated) {
 					byte[] msg = NetUtils.PackMessage<NetMessage>(message, 255);
 
-					if(client.isSending) {
-						client.sendQueue.Enqueue(msg);
-					} else {
-						client.isSending = true;
-						client.LastSend = _lastUpdateTime;
-						client.stream.BeginWrite(msg, 0, msg.Length, OnSendComplete, client);
+					lock(client.sendLock) {
+						if(client.isSending) {
+							client.sendQueue.Enqueue(msg);
+						} else {
+							client.isSending = true;
+							client.LastSend = _lastUpdateTime;
+							client.stream.BeginWrite(msg, 0, msg.Length, OnSendComplete, client);
+						}
 					}
 
 				} else {
@@ -676,16 +696,22 @@ namespace MIMELIO.Net {
 		public void SendMessageToAllClients(NetMessage message) {
 			// encode message once
 			byte[] msg = NetUtils.PackMessage<NetMessage>(message, 255);
+			List<ClientState> clients;
+			lock(_clientsLock) {
+				clients = new List<ClientState>(authenticatedClients.Values);
+			}
 
-			foreach(var client in authenticatedClients.Values) {
+			foreach(var client in clients) {
 				if(client.status == ClientStatus.Authenticated) {
 
-					if(client.isSending) {
-						client.sendQueue.Enqueue(msg);
-					} else {
-						client.isSending = true;
-						client.LastSend = _lastUpdateTime;
-						client.stream.BeginWrite(msg, 0, msg.Length, OnSendComplete, client);
+					lock(client.sendLock) {
+						if(client.isSending) {
+							client.sendQueue.Enqueue(msg);
+						} else {
+							client.isSending = true;
+							client.LastSend = _lastUpdateTime;
+							client.stream.BeginWrite(msg, 0, msg.Length, OnSendComplete, client);
+						}
 					}
 
 				} else {
@@ -696,16 +722,22 @@ namespace MIMELIO.Net {
 		public void SendMessageToAllClientsExcept(NetMessage message, string exceptClientId) {
 			// encode message once
 			byte[] msg = NetUtils.PackMessage<NetMessage>(message, 255);
+			List<ClientState> clients;
+			lock(_clientsLock) {
+				clients = new List<ClientState>(authenticatedClients.Values);
+			}
 
-			foreach(var client in authenticatedClients.Values) {
+			foreach(var client in clients) {
 				if(client.status == ClientStatus.Authenticated && client.clientId != exceptClientId) {
 
-					if(client.isSending) {
-						client.sendQueue.Enqueue(msg);
-					} else {
-						client.isSending = true;
-						client.LastSend = _lastUpdateTime;
-						client.stream.BeginWrite(msg, 0, msg.Length, OnSendComplete, client);
+					lock(client.sendLock) {
+						if(client.isSending) {
+							client.sendQueue.Enqueue(msg);
+						} else {
+							client.isSending = true;
+							client.LastSend = _lastUpdateTime;
+							client.stream.BeginWrite(msg, 0, msg.Length, OnSendComplete, client);
+						}
 					}
 				} else {
 				}
@@ -719,6 +751,7 @@ namespace MIMELIO.Net {
 		private Dictionary<string, ClientState> authenticatedClients = new Dictionary<string, ClientState>( 8 );
 		private List<ClientState> unauthenticatedClients = new List<ClientState>( 8 );
 		private ConcurrentQueue<IncomingMessage> _incomingQueue = new ConcurrentQueue<IncomingMessage> ();
+		private readonly object _clientsLock = new object();
 
 		public void CloseClientSession(string client, bool immediate = false) {
 			ClientState state;
