@@ -64,7 +64,10 @@ namespace MIMELIO.UI
 
                 _enableStunt = value;
 
-                InitializeStunt();
+                if (_initialized)
+                {
+                    InitializeStunt();
+                }
             }
         }
 
@@ -97,6 +100,12 @@ namespace MIMELIO.UI
 
             _talentCard = CardViewFactory.AllocateTableTalentCard(_characterId);
             _stuntCard  = CardViewFactory.AllocateTableStuntCard(_characterId);
+
+            if (_fireTalentActions.ContainsKey(_characterId) && !_isTalentRegistered)
+            {
+                _isTalentRegistered = true;
+                _talentCard.GetComponent<CardInteractions>().OnPick.AddListener(OnUseTalent);
+            }
 
             InitializeTalent();
             _shouldFlipTalent = true;
@@ -240,6 +249,12 @@ namespace MIMELIO.UI
 
             _stuntCard.GetComponent<CardInteractions>().OnPick.RemoveListener(OnUseStunt);
             _isStuntRegistered = false;
+
+            if (_isTalentRegistered)
+            {
+                _talentCard.GetComponent<CardInteractions>().OnPick.RemoveListener(OnUseTalent);
+                _isTalentRegistered = false;
+            }
 
             CardViewFactory.FreeDetailTalentCard(_talentCard);
             CardViewFactory.FreeDetailStuntCard(_stuntCard);
