@@ -19,6 +19,7 @@ namespace MIMELIO.UI
         private TextMeshProUGUI     _label;
 
         private CanvasGroup         _canvasGroup;
+        private bool                _listening;
 
         public Action               OnDismiss { get; set; }
 
@@ -40,6 +41,7 @@ namespace MIMELIO.UI
 
             var inputCatcher = AnyInputCatcher.Instance;
             inputCatcher.RegisterListener(Dismiss);
+            _listening = true;
 
             _canvasGroup                    = GetComponent<CanvasGroup>();
             _canvasGroup.alpha              = 0;
@@ -48,10 +50,21 @@ namespace MIMELIO.UI
             LeanTween.alphaCanvas(_canvasGroup, 1.0f, _fadeTime);
         }
 
+        private void OnDisable()
+        {
+            if (_listening)
+            {
+                var inputCatcher = AnyInputCatcher.Instance;
+                inputCatcher.UnregisterListener(Dismiss);
+                _listening = false;
+            }
+        }
+
         private void Dismiss()
         {
             var inputCatcher = AnyInputCatcher.Instance;
             inputCatcher.UnregisterListener(Dismiss);
+            _listening = false;
 
             LeanTween.cancel(gameObject);
             LeanTween.alphaCanvas(_canvasGroup, 0, _fadeTime).setOnComplete(() =>
