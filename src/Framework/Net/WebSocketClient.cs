@@ -131,7 +131,16 @@ namespace MIMELIO.Net
 
             _state = state;
 
-            await state.client.ConnectAsync( state.uri, CancellationToken.None );
+            try
+            {
+                await state.client.ConnectAsync( state.uri, CancellationToken.None );
+            }
+            catch (Exception e)
+            {
+                Log?.Invoke("EXCEPTION: {0}\n{1}", e.Message, e.StackTrace);
+                HandleConnectFailed( state );
+                return;
+            }
             HandleConnectComplete( state );
             _ = Receive( state );
         }
@@ -148,6 +157,7 @@ namespace MIMELIO.Net
                     switch (type)
                     {
                         case WebSocketMessageType.Close:
+                            HandleRemoteDisconnect( state );
                             await state.client.CloseAsync( WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None );
                             break;
 
@@ -165,7 +175,21 @@ namespace MIMELIO.Net
             {
                 // log and swallow
                 Debug.LogErrorFormat("Exception thrown: {0}\n{1}", e.Message, e.StackTrace);
+                HandleRemoteDisconnect( state );
             }
+        }
+
+        private void HandleRemoteDisconnect( ClientState state )
+        {
+            if (!state.isValid)
+            {
+                return;
+            }
+
+            state.isValid = false;
+            state.status = ClientStatus.Disconnected;
+            FlushSendQueue( state );
+            OnDisconnected?.Invoke();
         }
 
         public void Disconnect()
