@@ -10,11 +10,11 @@ namespace MIMELIO.Flow.PlayState
 	public class MoveCard: PlayStateNode
 	{
 		[SerializeField]
-		private readonly int _cardId;
+		private int _cardId;
 		[SerializeField]
-		private readonly int _range;
+		private int _range;
 		[SerializeField]
-		private readonly bool _canDeselectSource;
+		private bool _canDeselectSource;
 
 		private ViewStateNode			_promptOrWaitState;
 
