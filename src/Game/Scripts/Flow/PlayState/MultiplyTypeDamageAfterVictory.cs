@@ -43,6 +43,7 @@ namespace MIMELIO.Flow.PlayState
 						if(IsValidTarget(state.GetTargetState(TargetRow.Lower, ii), _targetType))
 							ApplyEffect(state.GetTargetState(TargetRow.Lower, ii).CardId);
 					}
+					End();
 				}
 				else
 				{
@@ -85,7 +86,7 @@ namespace MIMELIO.Flow.PlayState
 			Session session = Session.Instance;
 			if(session.ActivePlayerIsLocal)
 			{
-				ViewSequencer.Instance.EnqueueState(new PromptPickTargetForDamage(_targetType, _multiplier));
+				ViewSequencer.Instance.EnqueueState(new PromptPickTargetForDamageMultiplier(_targetType, _multiplier));
 			}
 			else
 			{
