@@ -106,6 +106,13 @@ namespace MIMELIO.UI
 
             List<PlayerCardId> hand = Hand(_characterId);
 
+            for (int i = 0; i < _handCards.Count; i++)
+            {
+                CardViewFactory.FreeDetailActionCard(_handCards[i]);
+            }
+            _handCards.Clear();
+            _selectedCards.Clear();
+
             if (hand.Count == 0)
             {
                 _noCardsLabel.gameObject.SetActive(true);
@@ -138,6 +145,7 @@ namespace MIMELIO.UI
                 CardViewFactory.FreeDetailActionCard(_handCards[i]);
             }
             _handCards.Clear();
+            _selectedCards.Clear();
             _slots.HideSlots();
             _noCardsLabel.gameObject.SetActive(false);
             if (_enableSelection)
