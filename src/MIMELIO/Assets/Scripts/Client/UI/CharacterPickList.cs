@@ -50,7 +50,12 @@ namespace MIMELIO.UI
                         continue;
 
                     if (player.Characters[j].Id != CharacterId.Undefined)
-                        _characterOptions[(int)player.Characters[j].Id].Available = false;
+                    {
+                        CharacterId id = player.Characters[j].Id;
+                        CharacterPickListItem option = _characterOptions.Find(o => o.CharacterId == id);
+                        if (option != null)
+                            option.Available = false;
+                    }
                 }
             }
 
@@ -61,7 +66,7 @@ namespace MIMELIO.UI
             }
             else
             {
-                _characterOptions[(int)_selection].Selected = true;
+                _characterOptions.Find(o => o.CharacterId == _selection).Selected = true;
             }
         }
 
