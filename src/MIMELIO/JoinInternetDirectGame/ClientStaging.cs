@@ -268,6 +268,8 @@ namespace MIMELIO.JoinInternetDirectGame {
       InetDirectClient.Instance.OnConnectFailed -= OnInetConnectFailed;
       InetDirectClient.Instance.OnAuthenticated -= OnAuthenticated;
       InetDirectClient.Instance.OnAuthenticationFailed -= OnAuthenticationFailed;
+      InetDirectClient.Instance.OnReceiveFromServer -= OnReceiveMessage;
+      InetDirectClient.Instance.OnDisconnected -= OnInetDisconnected;
 
       OnConnectFailed.Invoke(reason);
     }
@@ -290,6 +292,8 @@ namespace MIMELIO.JoinInternetDirectGame {
       InetDirectClient.Instance.OnConnectFailed -= OnInetConnectFailed;
       InetDirectClient.Instance.OnAuthenticated -= OnAuthenticated;
       InetDirectClient.Instance.OnAuthenticationFailed -= OnAuthenticationFailed;
+      InetDirectClient.Instance.OnReceiveFromServer -= OnReceiveMessage;
+      InetDirectClient.Instance.OnDisconnected -= OnInetDisconnected;
 
       OnConnectFailed.Invoke(reason);
       InetDirectClient.Instance.Disconnect();
