@@ -71,7 +71,7 @@ namespace MIMELIO.Flow.PlayState
                 ViewSequencer.Instance.EnqueueState(new PromptSelectCharacters(StringDomain.UI,
                                                                                "Play-Select-Character-Title",
                                                                                "Play-Pick-Character-Draw-From-Discard",
-                                                                               _numberOfCards,
+                                                                               1,
                                                                                true,
                                                                                true,
                                                                                true,
@@ -104,7 +104,7 @@ namespace MIMELIO.Flow.PlayState
                 bool local = session.CurrentLocalPlayerIdx == _drawTurn.PlayerIdx && session.CurrentLocalCharacterIdx == _drawTurn.CharacterIdx;
                 if(local)
                 {
-                    _promptOrWaitState = new PromptDrawFromDiscardToHand(_drawTurn.PlayerIdx, _drawTurn.CharacterIdx, maxCardsToPick: 1);
+                    _promptOrWaitState = new PromptDrawFromDiscardToHand(_drawTurn.PlayerIdx, _drawTurn.CharacterIdx, maxCardsToPick: _numberOfCards);
                     ViewSequencer.Instance.EnqueueState(_promptOrWaitState);
                 }
                 else
@@ -113,7 +113,7 @@ namespace MIMELIO.Flow.PlayState
                     {
                         case GameType.Solitaire:
                         {
-                            _promptOrWaitState = new PromptDrawFromDiscardToHand(_drawTurn.PlayerIdx, _drawTurn.CharacterIdx, maxCardsToPick: 1);
+                            _promptOrWaitState = new PromptDrawFromDiscardToHand(_drawTurn.PlayerIdx, _drawTurn.CharacterIdx, maxCardsToPick: _numberOfCards);
                             ViewSequencer.Instance.EnqueueState(_promptOrWaitState);
                             break;
                         }
@@ -122,7 +122,7 @@ namespace MIMELIO.Flow.PlayState
                             Debug.LogFormat("Hotseat - draw does not go to local character.");
                             ViewSequencer.Instance.EnqueueState(new ShowTurnChange(_drawTurn.PlayerIdx, _drawTurn.CharacterIdx, false));
                             ViewSequencer.Instance.EnqueueState(new Delay(0.01f));
-                            _promptOrWaitState = new PromptDrawFromDiscardToHand(_drawTurn.PlayerIdx, _drawTurn.CharacterIdx, maxCardsToPick: 1);
+                            _promptOrWaitState = new PromptDrawFromDiscardToHand(_drawTurn.PlayerIdx, _drawTurn.CharacterIdx, maxCardsToPick: _numberOfCards);
                             ViewSequencer.Instance.EnqueueState(_promptOrWaitState);
                             if(!(PlaySequencer.Instance.PeekState() is AdvanceTurn))
                             {
