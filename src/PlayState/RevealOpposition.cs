@@ -39,14 +39,17 @@ namespace MIMELIO.Flow.ViewState {
 
             // If we're reconnecting after the reveal, this is needed to kick off pick/hover
             // events and set focus and client states
-            if (_immediate) {
+            if (_immediate || _totalCards == 0) {
                 Table.Instance.TargetBoard.RegisterAllCardEvents();
                 End();
             }
         }
 
         private void RevealCard(int card, RectTransform startPosition, RectTransform slot, List<TargetCardView> cardList) {
-            if (card < 0) return;
+            if (card < 0) {
+                _totalCards--;
+                return;
+            }
 
             var cardView = CardViewFactory.AllocateTableTargetCard(card);
             cardView.transform.SetParent(_immediate ? slot : startPosition);
