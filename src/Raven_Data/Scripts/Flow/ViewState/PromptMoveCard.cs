@@ -59,7 +59,10 @@ namespace MIMELIO.Flow.ViewState
                 int destination = -1;
                 board.FindCardSlot(message.CardId, _row, out destination );
                 
-                _cardView.UnSelect();
+                if (_cardView != null)
+                {
+                    _cardView.UnSelect();
+                }
                 
                 Session.Instance.Bridge.BroadcastMessage( new CardMoved( _row, _sourceSlot, destination ) );
             }
