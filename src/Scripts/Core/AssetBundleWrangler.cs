@@ -90,6 +90,13 @@ namespace MIMELIO.Core
                 return;
             }
 
+            if (_characterAssetRefCount.ContainsKey(characterId))
+            {
+                _characterAssetRefCount[characterId]++;
+                StartCoroutine(WaitForAssets<CharacterDeckAssets>(() => CharacterAssets.ContainsKey(characterId) ? CharacterAssets[characterId] : null, callback));
+                return;
+            }
+
             Debug.Log("Loading Character Deck: " + characterId);
             _characterAssetRefCount.Add(characterId, 1);
 
@@ -106,6 +113,13 @@ namespace MIMELIO.Core
             {
                 _bookAssetRefCount[bookId]++;
                 callback(BookAssets[bookId]);
+                return;
+            }
+
+            if (_bookAssetRefCount.ContainsKey(bookId))
+            {
+                _bookAssetRefCount[bookId]++;
+                StartCoroutine(WaitForAssets<BookDeckAssets>(() => BookAssets.ContainsKey(bookId) ? BookAssets[bookId] : null, callback));
                 return;
             }
 
@@ -128,6 +142,13 @@ namespace MIMELIO.Core
                 return;
             }
 
+            if (_bookBackAssetRefCount > 0)
+            {
+                _bookBackAssetRefCount++;
+                StartCoroutine(WaitForAssets<BookBackAssets>(() => BookBackAssets, callback));
+                return;
+            }
+
             Debug.Log("Loading Book Backs");
 
             _bookBackAssetRefCount = 1;
@@ -143,6 +164,13 @@ namespace MIMELIO.Core
             {
                 _characterBackAssetRefCount++;
                 callback(CharacterBackAssets);
+                return;
+            }
+
+            if (_characterBackAssetRefCount > 0)
+            {
+                _characterBackAssetRefCount++;
+                StartCoroutine(WaitForAssets<CharacterBackAssets>(() => CharacterBackAssets, callback));
                 return;
             }
 
@@ -239,6 +267,15 @@ namespace MIMELIO.Core
         }
 
         // --------------------------------------------------------------------------------
+
+        private IEnumerator WaitForAssets<T>(Func<T> get, Action<T> callback) where T : ScriptableObject
+        {
+            while (get() == null)
+                yield return null;
+
+            if (callback != null)
+                callback(get());
+        }
 
         private IEnumerator LoadBundleAsync<T>(string name, string path, Action<T> store, Action<T> callback) where T : ScriptableObject
         {
