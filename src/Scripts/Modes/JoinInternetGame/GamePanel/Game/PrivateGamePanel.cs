@@ -84,9 +84,9 @@ namespace MIMELIO.JoinInternetGameScreen
 
         private void OnDisable()
         {
+            InternetDiscovery.Instance.OnServerInformation -= OnServerInformationReceived;
             if (_isDiscovering)
             {
-                InternetDiscovery.Instance.OnServerInformation -= OnServerInformationReceived;
                 InternetDiscovery.Instance.StopDiscovery();
                 _isDiscovering = false;
             }
@@ -116,6 +116,7 @@ namespace MIMELIO.JoinInternetGameScreen
         public void OnConnectButton()
         {
             _options.Password = _passwordField.text.Trim();
+            _options.PlayerName = _playerNameInput.text.Trim();
             InternetDiscovery.Instance.OnServerInformation -= OnServerInformationReceived;
             InternetDiscovery.Instance.StopDiscovery();
 
@@ -239,6 +240,7 @@ namespace MIMELIO.JoinInternetGameScreen
                 _connectInfoSection.SetActive(false);
                 _connectButton.interactable = false;
                 _gameInfo = null;
+                _gameId = null;
 
                 return;
             }
