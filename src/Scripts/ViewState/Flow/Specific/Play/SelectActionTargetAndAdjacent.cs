@@ -284,16 +284,16 @@ namespace MIMELIO.Flow.ViewState
         
         public void HandleMessage(CancelHandCard message)
         {
+			if (Session.Instance.GameState.ActionCardLocked)
+			{
+				return;
+			}
 			Session session = Session.Instance;
 			if (session.GameState.IsCharacterActive(CharacterId.MollyCarpenter))
 			{
 				Table.Instance.DisableFireTalent(CharacterId.MollyCarpenter);
 			}
 	   
-			if (Session.Instance.GameState.ActionCardLocked)
-            {
-                return;
-            }
             ViewSequencer.Instance.EnqueueState(new UnfocusHandCard());
             ViewSequencer.Instance.EnqueueState(new SelectAction(_playerIdx));
             End();
