@@ -20,6 +20,9 @@ namespace MIMELIO.UI
 
         public void ShowByKeyForTime(string messageKey, float duration)
         {
+            if (_holdWait != -1)
+                LeanTween.cancel(_holdWait);
+
             ShowByKey(messageKey);
 
             _holdWait = LeanTween.delayedCall(duration, Hide).id;
@@ -39,6 +42,9 @@ namespace MIMELIO.UI
 
         public void ShowMessageForTime(string message, float duration)
         {
+            if (_holdWait != -1)
+                LeanTween.cancel(_holdWait);
+
             ShowMessage(message);
 
             _holdWait = LeanTween.delayedCall(duration, Hide).id;
