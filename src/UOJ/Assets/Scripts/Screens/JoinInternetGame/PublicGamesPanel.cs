@@ -101,18 +101,15 @@ namespace MIMELIO.JoinInternetGameScreen {
 
             for (int i = 0; i < staleGames.Count; i++)
             {
-                int j = 0;
-
-                for (; j < _gameIds.Count; j++)
+                for (int j = 0; j < _gameList.content.childCount; j++)
                 {
-                    if (_gameIds[j] == staleGames[i])
-                        break;
+                    GameListEntry listEntry = _gameList.content.GetChild(j).GetComponent<GameListEntry>();
+                    if (listEntry.gameObject.activeSelf && listEntry.HostInfo.Id == staleGames[i])
+                        Destroy(listEntry.gameObject);
                 }
 
                 _gameIds.Remove(staleGames[i]);
                 _games.Remove(staleGames[i]);
-                if (_gameList.content.GetChild(j).gameObject.activeSelf)
-                    Destroy(_gameList.content.GetChild(j).gameObject);
             }
         }
 
