@@ -365,7 +365,10 @@ namespace MIMELIO.SetupGameScreen
             if (_suppressChangeEvents > 0) { return; }
             _suppressChangeEvents += 1;
             NetworkGameOptions networkOptions = AppManager.Instance.Options.NetworkGameOptions;
-            networkOptions.HostedGamePort = int.Parse(_gamePortInput.text.Trim());
+            if (int.TryParse(_gamePortInput.text.Trim(), out int port))
+            {
+                networkOptions.HostedGamePort = port;
+            }
             _suppressChangeEvents -= 1;
             RefreshStartButtonState();
         }
@@ -707,7 +710,10 @@ namespace MIMELIO.SetupGameScreen
             }
 
             networkOptions.HostedGameName = _gameNameInput.text.Trim();
-            networkOptions.HostedGamePort = int.Parse(_gamePortInput.text.Trim());
+            if (int.TryParse(_gamePortInput.text.Trim(), out int port))
+            {
+                networkOptions.HostedGamePort = port;
+            }
             networkOptions.PlayerName = _playerNameInput.text.Trim();
         }
 
