@@ -137,7 +137,7 @@ namespace MIMELIO.Core
             for (int i = 0; i < count; i++)
             {
                 var val = csvSplit[i].Groups[1].Value.Replace("\"\"", "\"").Replace(@"\n", Environment.NewLine);
-                retVal[i] = Regex.Replace(val, SubPattern, (match) => { return Substitutions[match.Groups[1].Value]; });
+                retVal[i] = Regex.Replace(val, SubPattern, (match) => { string sub; return Substitutions.TryGetValue(match.Groups[1].Value, out sub) ? sub : match.Value; });
             }
 
             return retVal;
