@@ -80,7 +80,7 @@ namespace MIMELIO.Core
                 var track = tracks[i];
                 if (track.id == id)
                 {
-                    if (_nowPlaying.Spec != null && _nowPlaying.Spec.id != id)
+                    if (_nowPlaying.Spec != null && _nowPlaying.Clip != null && _nowPlaying.Repeat && !_looping && !_shuffle && _nowPlaying.Spec.id != id)
                     {
                         var nextUp = new NowPlaying()
                         {
@@ -164,7 +164,7 @@ namespace MIMELIO.Core
                 {
                     Resources.UnloadAsset(clip);
                     _nowPlaying.Clip = null;
-                    MusicId shuffledID = (MusicId)UnityEngine.Random.Range(0, 1);
+                    MusicId shuffledID = tracks[UnityEngine.Random.Range(0, tracks.Length)].id;
                     PlayTrack(shuffledID);
                 }
                 else if(_looping)
