@@ -135,7 +135,7 @@ namespace MIMELIO.TutorialScreen
                 }
                 else
                 {
-                    LeanTween.delayedCall(offset * i, () =>
+                    LeanTween.delayedCall(band.gameObject, offset * i, () =>
                     {
                         StartBand(band, image);
                     });
