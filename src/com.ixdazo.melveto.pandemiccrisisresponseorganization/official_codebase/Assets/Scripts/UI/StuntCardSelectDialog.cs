@@ -173,6 +173,8 @@ namespace MIMELIO.UI {
             }
 
             _stuntCards.Clear();
+            _togglePlayerIdx.Clear();
+            _toggleCharacterIdx.Clear();
 
             _slots.HideSlots();
 
