@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using System.Text;
+using System.Threading;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -279,7 +280,7 @@ namespace MIMELIO.Net.Discovery
             bool startedSuccessfully = false;
             if (isIpv6 || !isIpv4)
             {
-                StartIPv6Receiver(ClientPort);
+                startedSuccessfully = StartIPv6Receiver(ClientPort) || startedSuccessfully;
             }
 
             if (isIpv4 || !isIpv6)
@@ -376,12 +377,12 @@ namespace MIMELIO.Net.Discovery
                     UdpSendState state = new UdpSendState() { parentState = _v6Receiver, client = null, endpoint = newTargetEndpoint };
                     try
                     {
-                        _v6Receiver.numSends += 1;
+                        Interlocked.Increment(ref _v6Receiver.numSends);
                         _v6Receiver.client.BeginSend(_advertiseDatagram, _advertiseDatagram.Length, newTargetEndpoint, OnSendComplete, state);
                     }
                     catch (Exception ex)
                     {
-                        _v6Receiver.numSends -= 1;
+                        Interlocked.Decrement(ref _v6Receiver.numSends);
                         Log?.Invoke("ERROR: Failed to send advertisement to {0} over {1}", target, _v6Receiver.client.Client.LocalEndPoint);
                         Log?.Invoke("EXCEPTION: {0}\n{1}", ex.Message, ex.StackTrace);
                     }
@@ -394,12 +395,12 @@ namespace MIMELIO.Net.Discovery
                     UdpSendState state = new UdpSendState() { parentState = _v4Receiver, client = null, endpoint = target };
                     try
                     {
-                        _v4Receiver.numSends += 1;
+                        Interlocked.Increment(ref _v4Receiver.numSends);
                         _v4Receiver.client.BeginSend(_advertiseDatagram, _advertiseDatagram.Length, target, OnSendComplete, state);
                     }
                     catch (Exception ex)
                     {
-                        _v4Receiver.numSends -= 1;
+                        Interlocked.Decrement(ref _v4Receiver.numSends);
                         Log?.Invoke("ERROR: Failed to send advertisement to {0} over {1}", target, _v4Receiver.client.Client.LocalEndPoint);
                         Log?.Invoke("EXCEPTION: {0}\n{1}", ex.Message, ex.StackTrace);
                     }
@@ -445,12 +446,12 @@ namespace MIMELIO.Net.Discovery
                 UdpSendState state = new UdpSendState() { parentState = _v6Receiver, client = null, endpoint = newTargetEndpoint };
                 try
                 {
-                    _v6Receiver.numSends += 1;
+                    Interlocked.Increment(ref _v6Receiver.numSends);
                     _v6Receiver.client.BeginSend(_discoverDatagram, _discoverDatagram.Length, newTargetEndpoint, OnSendComplete, state);
                 }
                 catch (Exception ex)
                 {
-                    _v6Receiver.numSends -= 1;
+                    Interlocked.Decrement(ref _v6Receiver.numSends);
                     Log?.Invoke("ERROR: Failed to send discover to {0} over {1}", newTargetEndpoint, _v6Receiver.client.Client.LocalEndPoint);
                     Log?.Invoke("EXCEPTION: {0}\n{1}", ex.Message, ex.StackTrace);
                 }
@@ -463,12 +464,12 @@ namespace MIMELIO.Net.Discovery
             UdpSendState state = new UdpSendState() { parentState = v4Receiver, client = null, endpoint = broadcastEndpoint };
             try
             {
-                v4Receiver.numSends += 1;
+                Interlocked.Increment(ref v4Receiver.numSends);
                 v4Receiver.client.BeginSend(_discoverDatagram, _discoverDatagram.Length, broadcastEndpoint, OnSendComplete, state);
             }
             catch (Exception ex)
             {
-                v4Receiver.numSends -= 1;
+                Interlocked.Decrement(ref v4Receiver.numSends);
                 Log?.Invoke("ERROR: Failed to send advertisement to {0} over {1}", broadcastEndpoint, v4Receiver.client.Client.LocalEndPoint);
                 Log?.Invoke("EXCEPTION: {0}\n{1}", ex.Message, ex.StackTrace);
             }
@@ -488,12 +489,12 @@ namespace MIMELIO.Net.Discovery
                     UdpSendState state = new UdpSendState() { parentState = _v4Receiver, client = null, endpoint = broadcastEndpoint };
                     try
                     {
-                        _v4Receiver.numSends += 1;
+                        Interlocked.Increment(ref _v4Receiver.numSends);
                         _v4Receiver.client.BeginSend(_discoverDatagram, _discoverDatagram.Length, broadcastEndpoint, OnSendComplete, state);
                     }
                     catch (Exception ex)
                     {
-                        _v4Receiver.numSends -= 1;
+                        Interlocked.Decrement(ref _v4Receiver.numSends);
                         Log?.Invoke("ERROR: Failed to send advertisement to {0} over {1}", broadcastEndpoint, _v4Receiver.client.Client.LocalEndPoint);
                         Log?.Invoke("EXCEPTION: {0}\n{1}", ex.Message, ex.StackTrace);
                     }
@@ -924,7 +925,7 @@ namespace MIMELIO.Net.Discovery
             UdpSendState state = (UdpSendState)result.AsyncState;
             if (state.parentState != null && state.parentState.isStopped)
             {
-                state.parentState.numSends -= 1;
+                Interlocked.Decrement(ref state.parentState.numSends);
                 return;
             }
 
@@ -948,7 +949,7 @@ namespace MIMELIO.Net.Discovery
 
             if (state.parentState != null)
             {
-                state.parentState.numSends -= 1;
+                Interlocked.Decrement(ref state.parentState.numSends);
             }
 
         }
