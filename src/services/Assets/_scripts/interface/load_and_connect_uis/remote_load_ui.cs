@@ -323,7 +323,7 @@ namespace MIMELIO.JoinInternetDirectGame
 			// Load the player name from Game Center if we are using it.
 			if (Social.Active != null)
 			{
-				_playerNameField.text = Social.Active.localUser.authenticated ? Social.Active.localUser.userName : string.Empty;
+				_playerNameField.text = Social.Active.localUser.authenticated ? Social.Active.localUser.userName : _playerNameField.text;
 			}
 
 			_localPlayerArea.SetActive(false);
@@ -1054,7 +1054,7 @@ namespace MIMELIO.JoinInternetDirectGame
 					}
 				}
 				// New toggles - create
-				for (int i = _variantToggles.Toggles.Length; i < deck.Variants.Length; i++)
+				for (int i = (_variantToggles.Toggles != null ? _variantToggles.Toggles.Length : 0); i < deck.Variants.Length; i++)
 				{
 					string key = deck.StringKey + "-Variant-" + i + "-Title";
 
