@@ -12,7 +12,7 @@ namespace MIMELIO.Flow.PlayState {
     [Serializable]
     public class DrawFromDiscardToHand : PlayStateNode {
         [SerializeField]
-        private readonly CharacterId _characterId;
+        private CharacterId _characterId;
         
         private ViewStateNode _promptOrWaitState;
  
