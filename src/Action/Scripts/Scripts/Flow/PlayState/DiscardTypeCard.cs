@@ -10,7 +10,7 @@ namespace MIMELIO.Flow.PlayState {
     [Serializable]
     public class DiscardTypeCard : PlayStateNode {
         [SerializeField]
-        private readonly ActionType _actionType;
+        private ActionType _actionType;
 
         private ViewStateNode _waitState;
 
