@@ -16,7 +16,7 @@ namespace MIMELIO.Flow.PlayState {
         private ViewStateNode _waitState;
 
         [SerializeField]
-        private readonly List<PlayerCardId> _keepCards = new List<PlayerCardId>(1);
+        private List<PlayerCardId> _keepCards = new List<PlayerCardId>(1);
 
         public DiscardToKeepCard(CharacterId deckId, PlayerCardId keepCard) {
             _deckId = deckId;
