@@ -82,12 +82,12 @@ namespace MIMELIO.Flow.ViewState {
 
         public void HandleMessage(CancelHandCard message) {
             var gameState = Session.Instance.GameState;
-            if (gameState.IsCharacterActive(CharacterId.MollyCarpenter)) {
-                Table.Instance.DisableFireTalent(CharacterId.MollyCarpenter);
-            }
-
             if (gameState.ActionCardLocked) {
                 return;
+            }
+
+            if (gameState.IsCharacterActive(CharacterId.MollyCarpenter)) {
+                Table.Instance.DisableFireTalent(CharacterId.MollyCarpenter);
             }
 
             ViewSequencer.Instance.EnqueueState(new UnfocusHandCard());

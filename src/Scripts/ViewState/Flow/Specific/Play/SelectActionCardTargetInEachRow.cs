@@ -242,14 +242,14 @@ namespace MIMELIO.Flow.ViewState
         {
             GameState state = Session.Instance.GameState;
 
-            if (state.IsCharacterActive(CharacterId.MollyCarpenter))
-            {
-                Table.Instance.DisableFireTalent(CharacterId.MollyCarpenter);
-            }
-
             if (Session.Instance.GameState.ActionCardLocked)
             {
                 return;
+            }
+
+            if (state.IsCharacterActive(CharacterId.MollyCarpenter))
+            {
+                Table.Instance.DisableFireTalent(CharacterId.MollyCarpenter);
             }
             ViewSequencer.Instance.EnqueueState(new UnfocusHandCard());
             ViewSequencer.Instance.EnqueueState(new SelectAction(_playerIdx));
