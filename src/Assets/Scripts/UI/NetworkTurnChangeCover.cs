@@ -26,6 +26,8 @@ namespace MIMELIO.UI
 
         private CanvasGroup _canvasGroup;
 
+        private bool _listening;
+
         public Action OnDismiss { get; set; }
 
         private void OnEnable() {
@@ -39,6 +41,7 @@ namespace MIMELIO.UI
             _portrait.sprite = appManager.GetSquarePortrait(CharacterId, Session.Instance.GameState.GetCharacterVariants(CharacterId));
             var inputCatcher = AnyInputCatcher.Instance;
             inputCatcher.RegisterListener(Dismiss);
+            _listening = true;
 
             StartCoroutine(FadeInAndHold());
         }
@@ -55,9 +58,18 @@ namespace MIMELIO.UI
             Dismiss();
         }
 
+        private void OnDisable() {
+            if (_listening) {
+                var inputCatcher = AnyInputCatcher.Instance;
+                inputCatcher.UnregisterListener(Dismiss);
+                _listening = false;
+            }
+        }
+
         private void Dismiss() {
             var inputCatcher = AnyInputCatcher.Instance;
             inputCatcher.UnregisterListener(Dismiss);
+            _listening = false;
 
             LeanTween.cancel(gameObject);
             LeanTween.alphaCanvas(_canvasGroup, 0f, _fadeTime)
