@@ -42,6 +42,7 @@ namespace MIMELIO.Net
             public IPEndPoint endpoint;
             public byte[] buffer;
             public bool isSending;
+            public readonly object sendLock = new object();
             public bool isValid;
             public NetworkStream stream;
             public float LastSend;
@@ -184,16 +185,19 @@ namespace MIMELIO.Net
         {
             if ((_state != null) && _state.isValid && _state.status == ClientStatus.Authenticated)
             {
-                if (_state.isSending)
+                lock (_state.sendLock)
                 {
-                    _state.sendQueue.Enqueue(message);
-                }
-                else
-                {
-                    _state.isSending = true;
-                    _state.LastSend = _lastUpdateTime;
+                    if (_state.isSending)
+                    {
+                        _state.sendQueue.Enqueue(message);
+                    }
+                    else
+                    {
+                        _state.isSending = true;
+                        _state.LastSend = _lastUpdateTime;
 					
-                    _state.stream.BeginWrite(message, 0, message.Length, OnSendComplete, _state);
+                        _state.stream.BeginWrite(message, 0, message.Length, OnSendComplete, _state);
+                    }
                 }
             }
         }
@@ -526,12 +530,15 @@ namespace MIMELIO.Net
             }
 
             byte[] msg;
-            state.isSending = state.sendQueue.TryDequeue(out msg);
-
-            if (state.isSending)
+            lock (state.sendLock)
             {
-                state.LastSend = _lastUpdateTime;
-                state.stream.BeginWrite(msg, 0, msg.Length, OnSendComplete, state);
+                state.isSending = state.sendQueue.TryDequeue(out msg);
+
+                if (state.isSending)
+                {
+                    state.LastSend = _lastUpdateTime;
+                    state.stream.BeginWrite(msg, 0, msg.Length, OnSendComplete, state);
+                }
             }
         }
 
@@ -575,16 +582,19 @@ namespace MIMELIO.Net
             if (_state.status == ClientStatus.Authenticated)
             {
                 var bytes = NetUtils.PackMessage(message, 255);
-                if (_state.isSending)
+                lock (_state.sendLock)
                 {
-                    _state.sendQueue.Enqueue(bytes);
-                }
-                else
-                {
-                    _state.isSending = true;
-                    _state.LastSend = _lastUpdateTime;
+                    if (_state.isSending)
+                    {
+                        _state.sendQueue.Enqueue(bytes);
+                    }
+                    else
+                    {
+                        _state.isSending = true;
+                        _state.LastSend = _lastUpdateTime;
 
-                    _state.stream.BeginWrite(bytes, 0, bytes.Length, OnSendComplete, _state);
+                        _state.stream.BeginWrite(bytes, 0, bytes.Length, OnSendComplete, _state);
+                    }
                 }
             }
         }
