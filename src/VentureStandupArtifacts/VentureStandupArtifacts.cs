@@ -434,8 +434,6 @@ namespace MIMELIO.SetupGameScreen
             {
                 Initialize();
             }
-
-            AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
         }
 
         private void UpdateTitle()
@@ -449,6 +447,8 @@ namespace MIMELIO.SetupGameScreen
             {
                 Initialize();
             }
+
+            AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
         }
 
         private void Initialize()

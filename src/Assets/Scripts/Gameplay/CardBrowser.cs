@@ -230,7 +230,13 @@ namespace MIMELIO.CardBrowserScreen
           StartDeckChange();
         });
       });
+    }
 
+    /// <summary>
+    /// Adds the back button handler.
+    /// </summary>
+    private void OnEnable()
+    {
       AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
     }
 

@@ -46,9 +46,6 @@ namespace MIMELIO.ShopScreen
 
 			_purchaseOverlay.gameObject.SetActive(!PurchaseManager.Instance.IsPurchasingAvailable);
 
-			_handlerRegistered = true;
-			AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
-
 			_activeExpansionCount = 0;
 			for (int i=0; i<_expansions.Length; ++i)
 			{
@@ -61,6 +58,13 @@ namespace MIMELIO.ShopScreen
 			}
 
 			ShowExpansionEntry(0);
+		}
+
+
+		private void OnEnable()
+		{
+			_handlerRegistered = true;
+			AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
 		}
 
 

@@ -61,6 +61,11 @@ namespace MIMELIO.StagingOnlineScreen
 		private GameState _gameState;
 
 		
+		private void OnEnable()
+		{
+			AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
+		}
+
 		private void OnDisable() 
 		{
 			AppManager.Instance.RemoveBackButtonHandler(BackButtonHandler);
@@ -130,8 +135,6 @@ namespace MIMELIO.StagingOnlineScreen
 
 			// We're the player on the screen so we are "connected"
 			_currentPlayerCount = 1;
-
-			AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
 		}
 
 		private void ShowHarryDialog()

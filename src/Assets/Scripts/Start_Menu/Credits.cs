@@ -44,9 +44,16 @@ namespace MIMELIO.CreditsScreen
     /// </summary>
     private void Start()
     {
-      AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
       _inTransition = false;
       ShowSection(0);
+    }
+
+    /// <summary>
+    /// Add our handlers
+    /// </summary>
+    private void OnEnable()
+    {
+      AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
     }
 
     /// <summary>

@@ -34,7 +34,7 @@ namespace MIMELIO.ManualScreen
 		[Header("Sections")]
 		[SerializeField] private SectionDef[] _sections;
 
-		private void Start()
+		private void OnEnable()
 		{
 			AppManager.Instance.AddBackButtonHandler(BackButtonHandler);
 		}
