@@ -115,6 +115,7 @@ namespace MIMELIO.JoinInternetGameScreen {
 
         private void OnDisable()
         {
+            InternetDiscovery.Instance.OnServerInformation -= OnServerInformationReceived;
             for (int i = 0; i < _bookSelectionList.content.childCount; i++)
             {
                 BookSelectionToggle bookEntry = _bookSelectionList.content.GetChild(i).GetComponent<BookSelectionToggle>();
