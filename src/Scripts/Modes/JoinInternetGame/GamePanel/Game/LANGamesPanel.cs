@@ -121,6 +121,7 @@ namespace MIMELIO.JoinInternetGameScreen
 
         private void OnDisable()
         {
+            LanDiscovery.Instance.OnServerInformation -= OnServerInformationReceived;
         }
 
         private void OnDestroy()
