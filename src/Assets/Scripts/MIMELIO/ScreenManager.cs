@@ -654,7 +654,7 @@ namespace MIMELIO.StagingOnlineDirectScreen
         }
 
         // If we need toggles beyond the toggles that exist, add them
-        for (int i = _variantToggles.Toggles.Length; i < characterInfo.Variants.Length; i++)
+        for (int i = _variantToggles.Toggles == null ? 0 : _variantToggles.Toggles.Length; i < characterInfo.Variants.Length; i++)
         {
           string stringKey = characterInfo.StringKey + "-Variant-" + i.ToString() + "-Title";
           toggles[i] = Instantiate(_variantToggleTemplate, _variantToggles.Content.transform);
