@@ -133,6 +133,36 @@ namespace MIMELIO.Tests
 		}
 
 		[Fact]
+		public void AMoveLeftPendingWhenTheGameIsSavedResumesForTheSameCard()
+		{
+			Dictionary<string, int> table = PlaySoloToFirstTurn(new Turn(0, 0));
+			int card = table["row0/1"];
+			// A special that moves a card when its own leaves the table (Soulfire, Shiro's sacrifice) stages the move;
+			// the pass ends the turn and the move waits for the player's pick when the app pauses and saves the game.
+			PlaySequencer.Instance.StageState(new MoveCard(card, 3, false));
+			Session.Instance.Bridge.BroadcastMessage(new Passed(Session.Instance.GameState.ActiveCharacterId));
+			Assert.True(Program.RunUntilState<MoveCard>(Session.Instance));
+			AppManager.Instance.SaveGame();
+
+			AppManager.Instance.ResumeGame(GameToLoad.Resume);
+			Assert.True(EngineLoop.RunUntil(() => ScreenWrangler.Instance.ActiveScreen == GameScreen.Id.Play, 2000) >= 0);
+			Session session = Session.Instance;
+			var tableView = new GameObject("Table", typeof(RectTransform)).AddComponent<Table>();
+			Widget<TMPro.TextMeshProUGUI>(tableView, "_solvedCaseCounter");
+			Widget<TMPro.TextMeshProUGUI>(tableView, "_defeatedFoeCounter");
+			new ViewSequencer();
+			session.StartGame();
+
+			Assert.IsType<MoveCard>(PlaySequencer.Instance.CurrentState);
+			var prompt = ViewSequencer.Instance.CurrentQueue.OfType<Flow.ViewState.PromptMoveCard>().Single();
+			Assert.Equal(card, Program.Get<int>(prompt, "_cardId"));
+			Assert.Equal(3, Program.Get<int>(prompt, "_range"));
+			Send(session, new CardMoved(TargetRow.Upper, 1, 0));
+			Assert.Equal(card, session.GameState.GetTargetState(TargetRow.Upper, 0).CardId);
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		[Fact]
 		public void TheTutorialShowdownLoadsItsSavedGameWhichWaitsForTheRollsThatWinIt()
 		{
 			Assert.True(Program.StartCore());

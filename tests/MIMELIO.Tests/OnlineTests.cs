@@ -57,17 +57,37 @@ namespace MIMELIO.Tests
 		}
 
 		[Fact]
-		public void SignsInWithThePasswordAndTheEmailedTwoFactorCode()
+		public void SignsInWithThePasswordAndTheEmailedTwoFactorCodeOnceAfterACancelStaysSignedInThroughARefreshAndSignsOut()
 		{
+			string failure = null;
+			GameServer.Instance.OnLoginFailed += error => failure = error;
 			OptionsSectionNetwork network = OpenNetworkOptions();
 			SignIn(network, "right-pass-2");
 			RunUntil(() => GameServer.Instance.CurrentState == GameServer.LoginState.NeedTwofactor);
+			network.OnCancel2FAButton();
+			Assert.Equal(GameServer.LoginState.LoggedOut, GameServer.Instance.CurrentState);
 
-			Find<TMP_InputField>(network, "_twofactorInput").text = _printed.Select(line => Regex.Match(line, @"^Email to player2fa: your sign-in code is (\d{6})$")).Single(code => code.Success).Groups[1].Value;
+			SignIn(network, "right-pass-2");
+			RunUntil(() => GameServer.Instance.CurrentState == GameServer.LoginState.NeedTwofactor);
+			Find<TMP_InputField>(network, "_twofactorInput").text = _printed.Select(line => Regex.Match(line, @"^Email to player2fa: your sign-in code is (\d{6})$")).Last(code => code.Success).Groups[1].Value;
 			network.OnConfirm2FAButton();
 			RunUntil(() => GameServer.Instance.CurrentState == GameServer.LoginState.LoggedIn);
 			Assert.Equal("player2fa", Find<TextMeshProUGUI>(network, "_usernameDisplay").text);
 			Assert.Equal("player2fa", PlayerPrefs.GetString("username"));
+			// Every sign-in request the confirmation started has been answered.
+			RunFor(TimeSpan.FromSeconds(1));
+			Assert.Single(_printed, line => line.StartsWith("POST /login "));
+			Assert.Null(failure);
+			Assert.Equal(GameServer.LoginState.LoggedIn, GameServer.Instance.CurrentState);
+
+			// The periodic refresh check, as it runs a day after signing in.
+			GameServer.Instance.RefreshLogin(PlayerPrefs.GetString("username"), PlayerPrefs.GetString("refresh"));
+			RunUntil(() => _printed.Any(line => line.StartsWith("POST /refresh ")) && GameServer.Instance.CurrentState != GameServer.LoginState.RestoringSession);
+			Assert.Equal(GameServer.LoginState.LoggedIn, GameServer.Instance.CurrentState);
+
+			network.OnLogoutButton();
+			RunUntil(() => GameServer.Instance.CurrentState == GameServer.LoginState.LoggedOut);
+			Assert.Contains(_printed, line => line.StartsWith("GET /logout "));
 		}
 
 		[Fact]
@@ -186,6 +206,13 @@ namespace MIMELIO.Tests
 			Find<TMP_InputField>(network, "_usernameInput").text = "player2fa";
 			Find<TMP_InputField>(network, "_passwordInput").text = password;
 			network.OnLoginButton();
+		}
+
+		// Runs the player loop for a while of real time.
+		private static void RunFor(TimeSpan time)
+		{
+			Stopwatch clock = Stopwatch.StartNew();
+			RunUntil(() => clock.Elapsed >= time);
 		}
 
 		// Runs the player loop until done; the stand-in answers on its own threads, so frames take a little real time.

@@ -41,6 +41,25 @@ namespace MIMELIO.Tests
 		}
 
 		[Fact]
+		public void AClearedPortOnTheSetupScreenKeepsTheLastPortAndLeavesTheOtherFieldsAndOnwardWorking()
+		{
+			SetupGameScreen.ScreenManager setup = OpenSetupScreen();
+			NetworkGameOptions network = AppManager.Instance.Options.NetworkGameOptions;
+			int port = network.HostedGamePort;
+			setup.OnGameTypeChange((int)GameType.Lan);
+			Get<TMP_InputField>(setup, "_gamePortInput").text = "";
+			setup.OnHostedPortChange();
+			Get<TMP_InputField>(setup, "_gameNameInput").text = "Storm party";
+			setup.OnGameNameChange();
+			Assert.Equal("Storm party", network.HostedGameName);
+
+			setup.OnOnwardButton();
+			Assert.Equal(port, network.HostedGamePort);
+			Assert.True(EngineLoop.RunUntil(() => ScreenWrangler.Instance.ActiveScreen == GameScreen.Id.StagingOnlineDirect, 600) >= 0);
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		[Fact]
 		public void AHotseatGameOfThreeDealsTheRandomSeatAndEachPassHandsTheTurnAndTheDeviceOn()
 		{
 			HotseatScreen.ScreenManager staging = null;
@@ -113,7 +132,7 @@ namespace MIMELIO.Tests
 		}
 
 		[Fact]
-		public void CardBrowserShowsTheFirstDeckCardByCardWithTheirTitles()
+		public void CardBrowserShowsTheFirstDeckCardByCardWithTheirTitlesAndTheLastDeckPicked()
 		{
 			CardBrowserScreen.ScreenManager browser = null;
 			TextMeshProUGUI total = null;
@@ -150,6 +169,13 @@ namespace MIMELIO.Tests
 			Assert.Equal(Enumerable.Range(0, 12).Select(i => LocalizationManager.GetString(StringDomain.CharDeck, "HD-Card-" + i + "-Title")), titles);
 			Assert.Contains("Pyrofuego", titles);
 			Assert.DoesNotContain("[*-???-*]", titles);
+
+			// Murphy's deck is picked, then Michael's before hers has loaded: Michael's cards show, and only his bundle stays loaded.
+			browser.OnButtonSelected(DeckType.Character, (int)CharacterId.KarrinMurphy);
+			browser.OnButtonSelected(DeckType.Character, (int)CharacterId.MichaelCarpenter);
+			string michaelsCount = (StaticData.CharacterDecks[(int)CharacterId.MichaelCarpenter].Cards.Length + 3).ToString();
+			Assert.True(EngineLoop.RunUntil(() => total.text == michaelsCount
+				&& AssetBundleWrangler.Instance.CharacterAssets.Keys.SequenceEqual(new[] { CharacterId.MichaelCarpenter }), 600) >= 0);
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 
