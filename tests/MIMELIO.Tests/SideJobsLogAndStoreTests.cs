@@ -12,8 +12,8 @@ using Xunit;
 
 namespace MIMELIO.Tests
 {
-	// Issue 11: the side-jobs showdown draw, the game log's live lines and owned products.
-	public class SlipTests : GameTestBase
+	// The side-jobs showdown draw, the game log's live lines and owned products.
+	public class SideJobsLogAndStoreTests : GameTestBase
 	{
 		[Fact]
 		public void EveryEnabledSideJobsShowdownCanBeDrawn()
