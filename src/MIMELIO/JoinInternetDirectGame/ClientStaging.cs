@@ -351,19 +351,19 @@ namespace MIMELIO.JoinInternetDirectGame {
     }
 
     void HandlePlayerSelectedCharacter(string payloadStr) {
-      PlayerSelectedCharacter lcs = JsonUtility.FromJson<PlayerSelectedCharacter>(payloadStr);
-      Session.Instance.GameState.Players[lcs.PlayerIdx].Characters[lcs.Slot].Id =
-          lcs.Character;
-      OnRemotePlayerSelectedCharacter.Invoke(lcs.PlayerIdx, lcs.Slot, lcs.Character);
+      PlayerSelectedCharacter selected = JsonUtility.FromJson<PlayerSelectedCharacter>(payloadStr);
+      Session.Instance.GameState.Players[selected.PlayerIdx].Characters[selected.Slot].Id =
+          selected.Character;
+      OnRemotePlayerSelectedCharacter.Invoke(selected.PlayerIdx, selected.Slot, selected.Character);
     }
 
     void HandlePlayerSelectedCharacterVariants(string payloadStr) {
-      PlayerSelectedCharacterVariants lcs =
+      PlayerSelectedCharacterVariants selected =
           JsonUtility.FromJson<PlayerSelectedCharacterVariants>(payloadStr);
-      Session.Instance.GameState.Players[lcs.PlayerIdx].Characters[lcs.Slot].SelectedVariants =
-          lcs.Variants;
+      Session.Instance.GameState.Players[selected.PlayerIdx].Characters[selected.Slot].SelectedVariants =
+          selected.Variants;
       OnRemotePlayerSelectedCharacterVariants.Invoke(
-          lcs.PlayerIdx, lcs.Slot, lcs.Character, lcs.Variants);
+          selected.PlayerIdx, selected.Slot, selected.Character, selected.Variants);
     }
 
     void HandleChat(string payloadStr) {

@@ -1083,11 +1083,11 @@ namespace MIMELIO.JoinInternetDirectGame
 				return;
 			}
 
-			var tomV = _variantToggles;
+			var variantToggles = _variantToggles;
 			var character = _gameState.Players[_currentPlayer].Characters[_currentSlot];
-			for (int i = 0; i < tomV.Toggles.Length; i++)
+			for (int i = 0; i < variantToggles.Toggles.Length; i++)
 			{
-				if (tomV.Toggles[i].gameObject.activeSelf && tomV.Toggles[i].Toggle.isOn)
+				if (variantToggles.Toggles[i].gameObject.activeSelf && variantToggles.Toggles[i].Toggle.isOn)
 				{
 					if (!character.SelectedVariants.Contains(i))
 					{

@@ -685,8 +685,8 @@ namespace MIMELIO.SetupGameScreen
                 List<int> availableShowdowns = new List<int>(sideJobDeck.Showdowns.Length);
                 for (int i = 0; i < sideJobDeck.Showdowns.Length; ++i)
                 {
-                    Showdown drive = sideJobDeck.Showdowns[i];
-                    if (appManager.IsAuthorized(drive.Products))
+                    Showdown showdown = sideJobDeck.Showdowns[i];
+                    if (appManager.IsAuthorized(showdown.Products))
                     {
                         availableShowdowns.Add(i);
                     }

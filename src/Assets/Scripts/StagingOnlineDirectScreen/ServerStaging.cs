@@ -799,8 +799,8 @@ namespace MIMELIO.StagingOnlineDirectScreen
 			{
 				_gameState.Players[playerIdx].Characters[select.Slot].Id = select.Character;
 				Debug.LogFormat("Player {0} selected character {1} in slot {2}", playerIdx, select.Character, select.Slot);
-				var should = new PlayerSelectedCharacter(select.Character, select.Slot, playerIdx);
-				SendPayloadToAllPlayersExcept(should, clientId);
+				var selected = new PlayerSelectedCharacter(select.Character, select.Slot, playerIdx);
+				SendPayloadToAllPlayersExcept(selected, clientId);
 				if(_gameState.GameType == GameType.Lan ||_gameState.GameType == GameType.Online)
                 {
 					UpdateAdvertisement();

@@ -18,16 +18,16 @@ namespace MIMELIO.UI
         [SerializeField]
         private List<RectTransform> _slots;
 
-        protected override void RegisterOneCardEvents(CardInteractions crdInts)
+        protected override void RegisterOneCardEvents(CardInteractions cardInteractions)
         {
-            crdInts.OnZoom.AddListener(OnCardZoom);
-            crdInts.OnPick.AddListener(HandleCardPick);
+            cardInteractions.OnZoom.AddListener(OnCardZoom);
+            cardInteractions.OnPick.AddListener(HandleCardPick);
         }
 
-        protected override void UnregisterOneCardEvents(CardInteractions crdInts)
+        protected override void UnregisterOneCardEvents(CardInteractions cardInteractions)
         {
-            crdInts.OnPick.RemoveListener(HandleCardPick);
-            crdInts.OnZoom.RemoveListener(OnCardZoom);
+            cardInteractions.OnPick.RemoveListener(HandleCardPick);
+            cardInteractions.OnZoom.RemoveListener(OnCardZoom);
         }
 
         public void HideSlots()

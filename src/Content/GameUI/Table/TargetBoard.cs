@@ -49,16 +49,16 @@ namespace MIMELIO.UI
             _layout = GetComponent<VerticalLayoutGroup>();
         }
 
-        protected override void RegisterOneCardEvents( CardInteractions crdInts )
+        protected override void RegisterOneCardEvents( CardInteractions cardInteractions )
         {
-            crdInts.OnPick.AddListener(OnCardPick);
-            crdInts.OnZoom.AddListener(OnCardZoom);
+            cardInteractions.OnPick.AddListener(OnCardPick);
+            cardInteractions.OnZoom.AddListener(OnCardZoom);
         }
 
-        protected override void UnregisterOneCardEvents( CardInteractions crdInts)
+        protected override void UnregisterOneCardEvents( CardInteractions cardInteractions)
         {
-            crdInts.OnPick.RemoveListener(OnCardPick);
-            crdInts.OnZoom.RemoveListener(OnCardZoom);
+            cardInteractions.OnPick.RemoveListener(OnCardPick);
+            cardInteractions.OnZoom.RemoveListener(OnCardZoom);
         }
 
         void OnCardPick(CardView card)

@@ -31,6 +31,6 @@ namespace MIMELIO.Card {
             this.CardId = targetState.CardId;
         }
 
-        public virtual void Finish(List<int> diecRoll, int diceRollTotal) { }
+        public virtual void Finish(List<int> diceRoll, int diceRollTotal) { }
     }
 }

@@ -24,24 +24,24 @@ namespace MIMELIO.UI
 
         public virtual void RegisterAllCardEvents()
         {
-            var crdInts = GetComponentsInChildren<CardInteractions>();
-            for (var i = 0; i < crdInts.Length; ++i)
+            var cardInteractions = GetComponentsInChildren<CardInteractions>();
+            for (var i = 0; i < cardInteractions.Length; ++i)
             {
-                RegisterOneCardEvents(crdInts[i]);
+                RegisterOneCardEvents(cardInteractions[i]);
             }
         }
 
         public virtual void UnregisterAllCardEvents()
         {
-            var crdInts = GetComponentsInChildren<CardInteractions>();
-            for (var i = 0; i < crdInts.Length; ++i)
+            var cardInteractions = GetComponentsInChildren<CardInteractions>();
+            for (var i = 0; i < cardInteractions.Length; ++i)
             {
-                UnregisterOneCardEvents(crdInts[i]);
+                UnregisterOneCardEvents(cardInteractions[i]);
             }
         }
 
-        protected abstract void RegisterOneCardEvents(CardInteractions crdInts);
-        protected abstract void UnregisterOneCardEvents(CardInteractions crdInts);
+        protected abstract void RegisterOneCardEvents(CardInteractions cardInteractions);
+        protected abstract void UnregisterOneCardEvents(CardInteractions cardInteractions);
         
         protected Dictionary<CardInteractions.CardEvent, UnityAction<CardView>> _cardEvents =
             new Dictionary<CardInteractions.CardEvent, UnityAction<CardView>>();
@@ -91,8 +91,8 @@ namespace MIMELIO.UI
                 }
 
                 IsZooming = false;
-                var aic = AnyInputCatcher.Instance;
-                aic.RegisterListener(OnCardUnzoom);
+                var inputCatcher = AnyInputCatcher.Instance;
+                inputCatcher.RegisterListener(OnCardUnzoom);
             });
         }
 
@@ -108,8 +108,8 @@ namespace MIMELIO.UI
                 return;
             }
 
-            var aic = AnyInputCatcher.Instance;
-            aic.UnregisterListener(OnCardUnzoom);
+            var inputCatcher = AnyInputCatcher.Instance;
+            inputCatcher.UnregisterListener(OnCardUnzoom);
             IsZooming = true;
             _zoomedCard.Unzoom(() =>
             {

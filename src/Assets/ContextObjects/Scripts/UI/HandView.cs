@@ -196,18 +196,18 @@ namespace MIMELIO.UI {
             RegisterAllCardEvents();
         }
 
-        protected override void RegisterOneCardEvents(CardInteractions crdInts) {
-            crdInts.OnPick.AddListener(OnCardPick);
-            crdInts.OnZoom.AddListener(OnCardZoom);
-            crdInts.OnEnter.AddListener(OnCardEnter);
-            crdInts.OnExit.AddListener(OnCardExit);
+        protected override void RegisterOneCardEvents(CardInteractions cardInteractions) {
+            cardInteractions.OnPick.AddListener(OnCardPick);
+            cardInteractions.OnZoom.AddListener(OnCardZoom);
+            cardInteractions.OnEnter.AddListener(OnCardEnter);
+            cardInteractions.OnExit.AddListener(OnCardExit);
         }
 
-        protected override void UnregisterOneCardEvents(CardInteractions crdInts) {
-            crdInts.OnPick.RemoveListener(OnCardPick);
-            crdInts.OnZoom.RemoveListener(OnCardZoom);
-            crdInts.OnEnter.RemoveListener(OnCardEnter);
-            crdInts.OnExit.RemoveListener(OnCardExit);
+        protected override void UnregisterOneCardEvents(CardInteractions cardInteractions) {
+            cardInteractions.OnPick.RemoveListener(OnCardPick);
+            cardInteractions.OnZoom.RemoveListener(OnCardZoom);
+            cardInteractions.OnEnter.RemoveListener(OnCardEnter);
+            cardInteractions.OnExit.RemoveListener(OnCardExit);
         }
 
 

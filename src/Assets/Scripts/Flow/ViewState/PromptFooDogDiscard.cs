@@ -26,8 +26,8 @@ namespace MIMELIO.Flow.ViewState
             table.HandView.CanZoom = true;
             table.HandView.CanPick = true;
 
-            var junkieDeck = StaticData.CharacterDecks[(int) _playingCharacterId];
-            var nickName = LocalizationManager.GetString(StringDomain.CharDeck, junkieDeck.StringKey + "-Nickname");
+            var characterDeck = StaticData.CharacterDecks[(int) _playingCharacterId];
+            var nickName = LocalizationManager.GetString(StringDomain.CharDeck, characterDeck.StringKey + "-Nickname");
 
             var promptString = LocalizationManager.GetString(StringDomain.UI, "Play-Discard-FooDog-Card");
             table.PromptDiscardOneCard( ActionType.Any, true, string.Format(promptString, nickName) );

@@ -89,8 +89,8 @@ namespace MIMELIO.Flow.ViewState
                 var targetState = gameState.FindTargetState(message.CardId);
                 _damage = targetState.Damage;
                     
-                var foedef = _firstCardType == TargetType.Foe ? "Foe" : "Case";
-                var promptKey = "Play-Pick-" + foedef + "-For-Move-Damage-Prompt";
+                var typeKey = _firstCardType == TargetType.Foe ? "Foe" : "Case";
+                var promptKey = "Play-Pick-" + typeKey + "-For-Move-Damage-Prompt";
                 var prompt = LocalizationManager.GetString(StringDomain.UI, promptKey);
                 var keyString = Session.Instance.GameState.BookDeck.StringKey + "-Card-" + _firstTargetCard + "-Title";
                 Debug.LogFormat("Card title key: {0}", keyString);

@@ -60,9 +60,9 @@ public class ShowTurnChange : ViewStateNode {
         if (state.NumberOfPlayers == 2) {
             // 2 player game; show armed talent for all characters (no way to hide it since "pass" has enabled talent skipping)
             for (int i = 0; i < player.Characters.Length; i++) {
-                Character peon = player.Characters[i];
-                if (peon != null && peon.TalentReady) {
-                    table.EnableTalentArmedIcon(peon.Id, true, false, null);
+                Character character = player.Characters[i];
+                if (character != null && character.TalentReady) {
+                    table.EnableTalentArmedIcon(character.Id, true, false, null);
                 }
             }
         } else {
@@ -93,9 +93,9 @@ public class ShowTurnChange : ViewStateNode {
         if (state.NumberOfPlayers == 2) {
             // 2 player game; show armed talent for local characters
             for (int i = 0; i < player.Characters.Length; i++) {
-                Character peon = player.Characters[i];
-                if (peon != null && peon.TalentReady) {
-                    table.EnableTalentArmedIcon(peon.Id, true, false, null);
+                Character character = player.Characters[i];
+                if (character != null && character.TalentReady) {
+                    table.EnableTalentArmedIcon(character.Id, true, false, null);
                 }
             }
         } else {
