@@ -146,7 +146,7 @@ namespace UnityEngine
 			}
 			if (s_imageExtensions.Contains(ext))
 			{
-				return type == typeof(Sprite) ? new Sprite(name) : (Object)new Texture2D(0, 0) { name = name };
+				return type == typeof(Sprite) ? new Sprite(name) : new Texture2D(0, 0) { name = name };
 			}
 			return null;
 		}

@@ -72,7 +72,7 @@ namespace MIMELIO.UI
 			}
 
 			// NOTE: Shift for sizing of screens images
-			if ((float)Screen.width / (float)Screen.height >= 2.0f)
+			if ((float)Screen.width / Screen.height >= 2.0f)
 			{
 				// NOTE: Shift over far right
 				Vector2 pivot = _optionsButton.pivot;

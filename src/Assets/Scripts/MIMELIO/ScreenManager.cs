@@ -628,7 +628,7 @@ namespace MIMELIO.StagingOnlineDirectScreen
         CharacterDeck characterInfo = StaticData.CharacterDecks[(int)characterId];
 
         // Pre-clear the toggle array
-        ToggleWithLabel[] toggles = new ToggleWithLabel[(int)Math.Max(characterInfo.Variants.Length, _variantToggles.Toggles == null ? 0 : _variantToggles.Toggles.Length)];
+        ToggleWithLabel[] toggles = new ToggleWithLabel[Math.Max(characterInfo.Variants.Length, _variantToggles.Toggles == null ? 0 : _variantToggles.Toggles.Length)];
 
         if (_variantToggles.Toggles != null)
         {

@@ -314,7 +314,7 @@ namespace MIMELIO.Net {
 		private void OnServerReceiveData(IAsyncResult result) {
 			var client = (ClientState)result.AsyncState;
 
-			SocketError err = (SocketError)0;
+			SocketError err = SocketError.Success;
 			int read;
 			try {
 				read = client.stream.EndRead(result);
@@ -337,7 +337,7 @@ namespace MIMELIO.Net {
 				err = SocketError.Fault;
 			}
 
-			if(err == (SocketError)0 && read > 0) {
+			if(err == SocketError.Success && read > 0) {
 				// socket read success
 				client.LastReceive = _lastUpdateTime;
 				client.collector.Write(client.buffer, 0, read);
@@ -404,7 +404,7 @@ namespace MIMELIO.Net {
 		private void OnUnauthenticatedReceiveData(IAsyncResult result) {
 			var client = (ClientState)result.AsyncState;
 
-			SocketError err = (SocketError)0;
+			SocketError err = SocketError.Success;
 			int read = 0;
 			try {
 				read = client.stream.EndRead(result);
@@ -424,7 +424,7 @@ namespace MIMELIO.Net {
 				err = SocketError.Fault;
 			}
 
-			if(err != (SocketError)0 || read <= 0) {
+			if(err != SocketError.Success || read <= 0) {
 				if(Log != null && client.status != ClientStatus.Disconnected)
 					this.Log("Socket or read error from client at {0}", client.client.Client.RemoteEndPoint.ToString());
 				if(client.client.Connected)
@@ -506,7 +506,7 @@ namespace MIMELIO.Net {
 		private void OnSendAuthConfirmComplete(IAsyncResult result) {
 
 			var client = (ClientState)result.AsyncState;
-			SocketError err = (SocketError)0;
+			SocketError err = SocketError.Success;
 			try {
 				client.stream.EndWrite(result);
 			} catch(ObjectDisposedException) {
@@ -522,7 +522,7 @@ namespace MIMELIO.Net {
 				err = SocketError.Fault;
 			}
 
-			if(err == (SocketError)0) {
+			if(err == SocketError.Success) {
 				// send any queued messages
 				byte[] message;
 				lock(client.sendLock) {
@@ -550,7 +550,7 @@ namespace MIMELIO.Net {
 		private void OnSendComplete(IAsyncResult result) {
 			var client = (ClientState)result.AsyncState;
 
-			SocketError err = (SocketError)0;
+			SocketError err = SocketError.Success;
 			try {
 				client.stream.EndWrite(result);
 			} catch(ObjectDisposedException) {
@@ -566,7 +566,7 @@ namespace MIMELIO.Net {
 				err = SocketError.Fault;
 			}
 
-			if(err != (SocketError)0) {
+			if(err != SocketError.Success) {
 				if(client.status == ClientStatus.Authenticated) {
 					OnInetPlayerDisconnected(client.clientId, string.Empty);
 				}
@@ -601,7 +601,7 @@ namespace MIMELIO.Net {
 		private void OnSendCompleteCloseConnection(IAsyncResult result) {
 			var client = (ClientState)result.AsyncState;
 
-			SocketError err = (SocketError)0;
+			SocketError err = SocketError.Success;
 			try {
 				client.stream.EndWrite(result);
 			} catch(ObjectDisposedException) {

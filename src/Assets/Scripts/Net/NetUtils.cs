@@ -78,14 +78,14 @@ namespace MIMELIO.Net
                 var messageLen = Encoding.UTF8.GetByteCount(messageSerialized);
 
                 Byte ver = 0x01;
-                Byte flags = (Byte)0x0000000;
+                Byte flags = 0;
                 byte[] buffer = new byte[messageLen + 4];
                 // write message into position 4 in buffer
                 Encoding.UTF8.GetBytes(messageSerialized, 0, messageSerialized.Length, buffer, 4);
 
                 // write header
                 buffer[0] = ver;
-                buffer[1] = (byte)((messageLen >> 16) | (Int32)flags);
+                buffer[1] = (byte)((messageLen >> 16) | flags);
                 var lenBytes = BitConverter.GetBytes((UInt16)(messageLen & MAX_PACKET_SIZE)); 
                 buffer[2] = lenBytes[0];
                 buffer[3] = lenBytes[1];

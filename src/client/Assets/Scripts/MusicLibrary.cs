@@ -111,7 +111,7 @@ namespace MIMELIO.Core
 
         private IEnumerator LoadAndPlay(MusicTrackSpec spec, bool shouldLoop)
         {
-            var req = Resources.LoadAsync(spec.audioResource) as ResourceRequest;
+            var req = Resources.LoadAsync(spec.audioResource);
             yield return req;
 
             if (req.isDone && req.asset != null)

@@ -46,7 +46,7 @@ namespace MIMELIO.UI {
                 RectTransform labelTransform = (RectTransform) _labels[i].transform;
                 labelTransform.anchoredPosition = new Vector2(0,0);
                 labelTransform.anchorMin = new Vector2(((float) i) / _options.Length, 0);
-                labelTransform.anchorMax = new Vector2(((float) i + 1.0f) / _options.Length, 1);
+                labelTransform.anchorMax = new Vector2((i + 1.0f) / _options.Length, 1);
             }
 
             _leftButton.interactable = _selectedIndex != 0;

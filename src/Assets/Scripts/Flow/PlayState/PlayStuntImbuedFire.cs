@@ -85,7 +85,7 @@ namespace MIMELIO.Flow.PlayState
         {
             var game = Session.Instance.GameState;
 
-            var actionCard = StaticData.CharacterDecks[(int)playerCard.DeckId].Cards[playerCard.CardId] as ActionCard;
+            var actionCard = StaticData.CharacterDecks[(int)playerCard.DeckId].Cards[playerCard.CardId];
 
             bool result = actionCard is AttackCard && actionCard.Range > 0;
 

@@ -46,7 +46,7 @@ public class ShowFateChange : ViewStateNode {
         }
 
         LeanTween.cancel(display.gameObject, true);
-        LeanTween.value(display.gameObject, (float) oldValue, (float) _newValue, 0.6f * AppManager.Instance.AnimationScale).setOnUpdate((float val) => {
+        LeanTween.value(display.gameObject, oldValue, _newValue, 0.6f * AppManager.Instance.AnimationScale).setOnUpdate((float val) => {
             int roundedVal = Mathf.RoundToInt(val);
             if (roundedVal != oldValue) {
                 oldValue = roundedVal;
