@@ -159,8 +159,6 @@ namespace MIMELIO.UI
 			}
 
 			Player commanderPlayer = gameState.GetPlayerForCharacterId(_characterId);
-			int playerIdx = session.CurrentLocalPlayerIdx;
-			int characterIdx = session.CurrentLocalCharacterIdx;
 
 			//Find the other character
 			for(int i=0; i< commanderPlayer.Characters.Length; i++)

@@ -169,27 +169,21 @@ namespace MIMELIO.UI
             _rangeRollReadout.gameObject.SetActive(false);
             _targetRollReadout.gameObject.SetActive(false);
 
-            var showBounce = false;
-
             switch (_card.DiceRollType)
             {
                 case DiceRollType.Fate:
                     if (!ignoreFate)
                     {
-                        showBounce = true;
                         ShowDiceRoll(gameState.LockedActionCardFateRoll, _fateRollReadout);
                     }
                     break;
                 case DiceRollType.Damage:
-                    showBounce = true;
                     ShowDiceRoll(gameState.LockedActionCardDamageRoll, _valueRollReadout);
                     break;
                 case DiceRollType.Range:
-                    showBounce = true;
                     ShowDiceRoll(gameState.LockedActionCardRangeRoll, _rangeRollReadout);
                     break;
                 case DiceRollType.Targets:
-                    showBounce = true;
                     ShowDiceRoll(gameState.LockedActionCardTargetRoll, _targetRollReadout);
                     break;
                 default:

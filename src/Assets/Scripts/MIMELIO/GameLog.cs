@@ -297,7 +297,6 @@ namespace MIMELIO
 
         public void LogMoveCard(CharacterId actorId, int targetCardId, int rangeStart, int rangeEnd)
         {
-            BookDeck deck = Session.Instance.GameState.BookDeck;
             string logFormatString = GetLogFormatString(actorId, "GameLog-MoveTarget");
             string actorString = GetActorString(actorId);
             string cardName = GetTargetString(targetCardId);
@@ -306,7 +305,6 @@ namespace MIMELIO
 
         public void LogSwapCards(CharacterId actorId, int slot)
         {
-            BookDeck deck = Session.Instance.GameState.BookDeck;
             string logFormatString = GetLogFormatString(actorId, "GameLog-SwapTargetRow");
             string actorString = GetActorString(actorId);
             Log(logFormatString, actorString, slot + 1);

@@ -162,7 +162,6 @@ namespace MIMELIO.UI
 
             _suppressTabChanges = true;
 
-            CharacterDeck deck = StaticData.CharacterDecks[(int)_characterId];
             var gameState = Session.Instance.GameState;
 
             string key = StaticData.CharacterDecks[(int)_characterId].StringKey;

@@ -9,9 +9,6 @@ namespace MIMELIO.Card {
         public int Ghouls { private get; set; }
 
         public override void OnRemove() {
-            Session session = Session.Instance;
-            Data.GameState gameState = session.GameState;
-
             MIMELIO.Flow.PlaySequencer.Instance.EnqueueState(new MIMELIO.Flow.PlayState.AssignCardDraw(3, false));
             MIMELIO.Flow.PlaySequencer.Instance.StageState(new Flow.PlayState.ApplyEffectDamage(this.VittorioMalvora, 2));
             MIMELIO.Flow.PlaySequencer.Instance.StageState(new Flow.PlayState.ApplyEffectDamage(this.Ghouls, 2));

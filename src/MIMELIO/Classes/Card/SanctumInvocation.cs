@@ -9,9 +9,6 @@ namespace MIMELIO.Card {
         public int Naagloshii { private get; set; }
 
         public override void OnRemove() {
-            Session session = Session.Instance;
-            Data.GameState gameState = session.GameState;
-
             Flow.PlaySequencer.Instance.StageState(new Flow.PlayState.DrawCards(CharacterId.HarryDresden, 2));
             Flow.PlaySequencer.Instance.StageState(new Flow.PlayState.ApplyEffectDamage(this.Naagloshii, 4));
         }

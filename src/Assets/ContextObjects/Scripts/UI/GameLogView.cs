@@ -34,12 +34,10 @@ namespace MIMELIO.UI {
         // We must delay applying layout updates so that new items can be sized
         void Update() {
             if (_itemsAdded) {
-                float oldContentHeight = _content.rect.height;
                 float oldScrollPos = _scroller.verticalNormalizedPosition;
 
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_content);
 
-                float newContentHeight = _content.rect.height;
                 _scroller.verticalNormalizedPosition = oldScrollPos;
                 _itemsAdded = false;
             }

@@ -167,7 +167,6 @@ namespace MIMELIO.UI {
         public void SwitchCharacter(int playerIdx, int characterIdx) {
             Session session = Session.Instance;
             GameState gameState = session.GameState;
-            FocusLayer focusLayer = Table.Instance.FocusLayer;
 
             StashCards();
 

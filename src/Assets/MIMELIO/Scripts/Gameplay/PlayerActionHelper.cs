@@ -441,7 +441,6 @@ namespace MIMELIO.Gameplay
 
         public static void Passed(Passed message)
         {
-            var gameState = Session.Instance.GameState;
             ViewSequencer.Instance.EnqueueState(new ViewState.ShowPass(message.CharacterId));
             PlaySequencer.Instance.EnqueueState(new PlayState.AdjustAvailableFate(-1));
             PlaySequencer.Instance.EnqueueState(new PlayState.AdvanceTurn());

@@ -19,7 +19,6 @@ namespace MIMELIO.Card
 		{
 			get
 			{
-				Data.GameState gameState = Session.Instance.GameState;
 				bool result = true;
 				Data.TargetState targetState, adjacentTargetState;
 				result &= Flow.PlayState.UseOneDamageTalent.FindTargets(TargetType.Case, true, CharacterId.SusanRodriguez, 1, out targetState, out adjacentTargetState);

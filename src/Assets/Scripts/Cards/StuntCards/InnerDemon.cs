@@ -12,9 +12,6 @@ namespace MIMELIO.Card
 		
 		public bool CanBePlayedBy(CharacterId characterId)
 		{
-			Session global = Session.Instance;
-			Data.GameState gameState = Session.Instance.GameState;
-			
 			return Gameplay.PlayerActionHelper.CanDrawCards(characterId);
 		}
 		

@@ -96,7 +96,6 @@ namespace MIMELIO.Flow.PlayState
 
         private void DistributeCards(List<Turn> turns)
         {
-            GameState gameState = Session.Instance.GameState;
             for(int i = 0; i < turns.Count; i++)
             {
                 PlaySequencer.Instance.StageState(new DrawCards(turns[i].PlayerIdx, turns[i].CharacterIdx, 1));

@@ -210,9 +210,6 @@ namespace MIMELIO.Flow.PlayState
 
         public void HandleMessage(OptionSelected message)
         {
-            Session session = Session.Instance;
-            GameState gameState = session.GameState;
-
             if(message.SelectedOptionIdx == 0)
             {
                 DrawPileSelected();
@@ -225,9 +222,6 @@ namespace MIMELIO.Flow.PlayState
 
         public void HandleMessage(CardsSelected message)
         {
-            Session session = Session.Instance;
-            GameState gameState = session.GameState;
-
             if(message.Cards.Count > 0)
             {
                 PlayerActionHelper.DrawFromDiscardsToHand(_drawCharacterId, message.Cards);

@@ -114,7 +114,6 @@ namespace MIMELIO.Flow.PlayState
 
         private void FateSelected()
         {
-            GameState gameState = Session.Instance.GameState;
             PlaySequencer.Instance.StageState(new AdjustAvailableFate(_fps, false));
             if(_promptOrWaitState != null)
             {
@@ -127,9 +126,6 @@ namespace MIMELIO.Flow.PlayState
 
         public void HandleMessage(OptionSelected message)
         {
-            Session session = Session.Instance;
-            GameState gameState = session.GameState;
-
             if(message.SelectedOptionIdx == 0)
             {
                 DrawPileSelected();

@@ -103,8 +103,6 @@ namespace MIMELIO.Flow.PlayState {
             }
         }
         public void HandleMessage(CardsSelected message) {
-            var session = Session.Instance;
-            var gameState = session.GameState;
             if (message.Cards.Count > 0) {
                 PlayerActionHelper.DrawFromDiscardsToHand(_characterId, message.Cards);
                 if (_promptOrWaitState != null) {

@@ -18,7 +18,6 @@ namespace MIMELIO.Flow.PlayState {
 
         public override void Start() {
             this.RegisterHandlers(this);
-            var session = Session.Instance;
             var gameState = Session.Instance.GameState;
             for (int i = 0; i < gameState.NumberOfPlayers; i++) {
                 _responses[i] = false;

@@ -20,7 +20,6 @@ namespace MIMELIO.Flow.PlayState
 		{
 			this.RegisterHandlers(this);
 			Session session = Session.Instance;
-			GameState gameState = session.GameState;
 			if (session.ActivePlayerIsLocal)
 			{
 				this._promptOrWaitState = new PromptMoveAllDamageSelect(this._characterId);

@@ -129,8 +129,6 @@ namespace MIMELIO.Flow.PlayState
 
 		public void HandleMessage(CardsSelected message)
 		{
-			Session session = Session.Instance;
-			GameState gameState = session.GameState;
 			if (message.Cards.Count > 0)
 			{
 				PlayerActionHelper.DrawFromDiscardsToHand(this._drawTurn, message.Cards);

@@ -35,7 +35,6 @@ namespace MIMELIO.Flow.PlayState
 
             _isLocalTurn = Session.Instance.ActivePlayerIsLocal;
 
-            var session = Session.Instance;
             var game = Session.Instance.GameState;
 
             var character = game.GetCharacterForId(_characterId);

@@ -83,8 +83,6 @@ namespace MIMELIO.Flow.PlayState
 
         public static bool FilterAttackCardsWithNonInfiniteRange(PlayerCardId playerCard)
         {
-            var game = Session.Instance.GameState;
-
             var actionCard = StaticData.CharacterDecks[(int)playerCard.DeckId].Cards[playerCard.CardId];
 
             bool result = actionCard is AttackCard && actionCard.Range > 0;

@@ -24,7 +24,6 @@ namespace MIMELIO.Flow.PlayState
             this.RegisterHandlers(this);
 
             var session = Session.Instance;
-            var game = Session.Instance.GameState;
 
             if (session.ActivePlayerIsLocal)
             {
@@ -59,7 +58,6 @@ namespace MIMELIO.Flow.PlayState
 
         public void HandleMessage(CharactersSelected message)
         {
-            var session = Session.Instance;
             var game = Session.Instance.GameState;
 
             if (message.Characters.Count > 0)

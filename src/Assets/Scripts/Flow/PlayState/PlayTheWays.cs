@@ -29,7 +29,6 @@ namespace MIMELIO.Flow.PlayState
             this.RegisterHandlers(this);
 
             var session = Session.Instance;
-            var game = Session.Instance.GameState;
 
             if (session.ActivePlayerIsLocal)
             {
@@ -47,7 +46,6 @@ namespace MIMELIO.Flow.PlayState
             this.RegisterHandlers(this);
 
             var session = Session.Instance;
-            var game = Session.Instance.GameState;
 
             if (session.ActivePlayerIsLocal)
             {
@@ -85,7 +83,6 @@ namespace MIMELIO.Flow.PlayState
 
         bool FilterAnySource(TargetState targetState)
         {
-            var game = Session.Instance.GameState;
             return true;
         }
 

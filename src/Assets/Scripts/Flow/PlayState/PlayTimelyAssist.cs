@@ -24,7 +24,6 @@ namespace MIMELIO.Flow.PlayState
             this.RegisterHandlers(this);
 
             var session = Session.Instance;
-            var game = Session.Instance.GameState;
 
             if (session.ActivePlayerIsLocal)
             {

@@ -27,7 +27,6 @@ namespace MIMELIO.Flow.PlayState
         {
             this.RegisterHandlers(this);
 
-            var session = Session.Instance;
             var game = Session.Instance.GameState;
 
             PlayerActionHelper.RemoveTarget(game.BookDeck.Cards[_targetCardId]);
@@ -37,9 +36,6 @@ namespace MIMELIO.Flow.PlayState
         protected override void Restart()
         {
             this.RegisterHandlers(this);
-
-            var session = Session.Instance;
-            var game = Session.Instance.GameState;
         }
     }
 }

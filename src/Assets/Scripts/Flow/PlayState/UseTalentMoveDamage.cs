@@ -52,7 +52,6 @@ namespace MIMELIO.Flow.PlayState
             this.RegisterHandlers<UseTalentMoveDamage>(this);
 
             Session session = Session.Instance;
-            GameState gameState = session.GameState;
           
             if (session.ActivePlayerIsLocal)
             {

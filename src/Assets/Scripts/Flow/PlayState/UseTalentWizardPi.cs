@@ -22,7 +22,6 @@ namespace MIMELIO.Flow.PlayState
             this.RegisterHandlers<UseTalentWizardPi>(this);
 
             Session session = Session.Instance;
-            GameState gameState = session.GameState;
 
             if (session.ActivePlayerIsLocal)
             {

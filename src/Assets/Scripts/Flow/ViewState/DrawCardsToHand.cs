@@ -25,8 +25,6 @@ namespace MIMELIO.Flow.ViewState
         
         public override void Start()
         {
-            Session session = Session.Instance;
-            
             HeroButton mainButton = FindMainButton();
             bool toMain = mainButton.PlayerIdx == _playerIdx && mainButton.CharacterIdx == _characterIdx;
 

@@ -38,7 +38,6 @@ namespace MIMELIO.Flow.ViewState
 
         private void Finish( List<Turn> turns )
         {
-            var gameState = Session.Instance.GameState;
             Session.Instance.Bridge.BroadcastMessage( new CharactersSelected( turns ) );
             End();
         }

@@ -19,9 +19,6 @@ namespace MIMELIO.Flow.ViewState
         {
             this.RegisterHandlers( this );
             
-            var session = Session.Instance;
-            var gameState = session.GameState;
-
             var table = Table.Instance;
             table.HandView.CanZoom = true;
             table.HandView.CanPick = true;

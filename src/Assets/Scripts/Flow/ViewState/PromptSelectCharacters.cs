@@ -57,16 +57,12 @@ namespace MIMELIO.Flow.ViewState
 
         private void Finish(List<Turn> turns)
         {
-            var gameState = Session.Instance.GameState;
-
             Session.Instance.Bridge.BroadcastMessage(new CharactersSelected(turns));
             End();
         }
 
         private void Cancel()
         {
-            var gameState = Session.Instance.GameState;
-
             Session.Instance.Bridge.BroadcastMessage(new CharactersSelected(new List<Turn>()));
             End();
         }

@@ -40,7 +40,6 @@ namespace MIMELIO.Flow.ViewState
 
         private void OnOptionSelected(int selectedIdx)
         {
-            var gameState = Session.Instance.GameState;
             Session.Instance.Bridge.BroadcastMessage(new OptionSelected(selectedIdx));
             End();
         }

@@ -32,7 +32,6 @@ namespace MIMELIO.Flow.ViewState
 
         private void Finish(Turn turn)
         {
-            var gameState = Session.Instance.GameState;
             List<Turn> turns = new List<Turn>() { turn };
 
             Session.Instance.Bridge.BroadcastMessage(new CharactersSelected(turns));
@@ -41,8 +40,6 @@ namespace MIMELIO.Flow.ViewState
 
         private void Cancel()
         {
-            var gameState = Session.Instance.GameState;
-
             Session.Instance.Bridge.BroadcastMessage(new CharactersSelected(new List<Turn>()));
             End();
         }

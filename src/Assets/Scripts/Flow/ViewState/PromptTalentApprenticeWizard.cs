@@ -17,7 +17,6 @@ namespace MIMELIO.Flow.ViewState {
         private List<int> _originalRoll;
 
         public PromptTalentApprenticeWizard(ActionCard actionCard) {
-            var gameState = Session.Instance.GameState;
             _actionCard = actionCard;
             _rollType   = _actionCard.DiceRollType;
         }

@@ -164,9 +164,6 @@ namespace MIMELIO.Flow.PlayState
 
 		private void PlayerDiscarded(CharacterId deckId, int cardId)
 		{
-			Session session = Session.Instance;
-			GameState gameState = session.GameState;
-
 			PlayerActionHelper.DiscardPlayerCard(_discardCharacterId, deckId, cardId);
 			PromptSelectDrawer();
 		}

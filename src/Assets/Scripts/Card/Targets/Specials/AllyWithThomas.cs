@@ -25,9 +25,6 @@ namespace MIMELIO.Card
 
         public override void Finish(List<int> diceRoll, int diceRollTotal)
         {
-            Session s = Session.Instance;
-            Data.GameState gameState = s.GameState;
-
             Flow.PlaySequencer.Instance.StageState(new Flow.PlayState.AdjustAvailableFate(3 + diceRollTotal, false));
             Flow.PlaySequencer.Instance.StageState(new Flow.PlayState.ApplyEffectDamage(Bianca, 2));
         }

@@ -21,8 +21,6 @@ namespace MIMELIO.Card
 
         public override void Finish(List<int> diceRoll, int diceRollTotal)
         {
-            Data.GameState gameState = Session.Instance.GameState;
-
             // Add X + Dx to mission score
             Flow.PlaySequencer.Instance.StageState(new Flow.PlayState.AdjustAvailableFate(BaseAmount + diceRollTotal, false));
             // Increase the value of Case cards by Y for this showdown

@@ -151,7 +151,6 @@ namespace MIMELIO.GameDebug
                 // success request came with data
                 if (webReq.responseCode >= 200 && webReq.responseCode <= 299)
                 {
-                    var responseData = webReq.downloadHandler.text;
                     return;
                 }
             }
