@@ -106,8 +106,7 @@ namespace MIMELIO.Gameplay
 		/// </summary>
 		public static int GetRollFromChar(char dieChar)
 		{
-			int diceNumber = dieChar - FirstDieFace;
-			return diceNumber;
+			return dieChar - FirstDieFace;
 		}
 
 		/// <summary>
@@ -116,8 +115,7 @@ namespace MIMELIO.Gameplay
 		/// <param name="dice">Dice.</param>
 		public static char GetDieChar(int dice)
 		{
-			char diceChar = (char)(FirstDieFace + dice - 1);
-			return diceChar;
+			return (char)(FirstDieFace + dice - 1);
 		}
 
 		/// <summary>

@@ -302,8 +302,7 @@ namespace MIMELIO.View
             var rootPos = rootRT.position;
             var targetPos = target.position;
             var rootScale = rootRT.lossyScale;
-            var newPos = new Vector3((targetPos.x - rootPos.x) / rootScale.x, (targetPos.y - rootPos.y) / rootScale.y);
-            return newPos;
+            return new Vector3((targetPos.x - rootPos.x) / rootScale.x, (targetPos.y - rootPos.y) / rootScale.y);
         }
 
         private Vector3 FitScaleToDestination(RectTransform target)

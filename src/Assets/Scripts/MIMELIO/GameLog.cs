@@ -106,8 +106,7 @@ namespace MIMELIO
         {
             CharacterDeck actor = StaticData.CharacterDecks[(int)actorId];
 
-            string logFormatString = LocalizationManager.GetString(StringDomain.UI, baseMessage + (actor.Number < 2 ? string.Empty : "-Plural"));
-            return logFormatString;
+            return LocalizationManager.GetString(StringDomain.UI, baseMessage + (actor.Number < 2 ? string.Empty : "-Plural"));
         }
 
         string GetTargetString(int target)

@@ -96,8 +96,7 @@ namespace MIMELIO.Net
             if (protoVersion == 0x7b)
             {
                 var messageSerialized = UnityEngine.JsonUtility.ToJson(message);
-                var buffer = Encoding.UTF8.GetBytes(messageSerialized);
-                return buffer;
+                return Encoding.UTF8.GetBytes(messageSerialized);
             }
 
             throw new ArgumentOutOfRangeException(nameof(protoVersion), "Invalid protocol");

@@ -130,8 +130,7 @@ namespace MIMELIO.GameDebug
                 data.ActiveTutorialElements = mgr.ActiveTutorialElements;
             }
 
-            var jsonData = JsonUtility.ToJson(data);
-            return jsonData;
+            return JsonUtility.ToJson(data);
         }
 
         public void TransmitReport(string whatHappened, string contactInfo)
