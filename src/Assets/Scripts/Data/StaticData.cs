@@ -94,7 +94,7 @@ namespace MIMELIO.Data
 
         static StaticData()
         {
-            var beginnersMind
+            BeginnersMind
                 = new Achievement
                 {
                     Id = AchievementId.BeginnersMind,
@@ -108,9 +108,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 8}
                     }
                 };
-            BeginnersMind = beginnersMind;
 
-            var bloodIsThickerThanWater
+            BloodIsThickerThanWater
                 = new Achievement
                 {
                     Id = AchievementId.BloodIsThickerThanWater,
@@ -125,9 +124,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 8}
                     }
                 };
-            BloodIsThickerThanWater = bloodIsThickerThanWater;
 
-            var crossedSwords
+            CrossedSwords
                 = new Achievement
                 {
                     Id = AchievementId.CrossedSwords,
@@ -142,9 +140,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.Sanya}
                     }
                 };
-            CrossedSwords = crossedSwords;
 
-            var hetching
+            HowFetching
                 = new Achievement
                 {
                     Id = AchievementId.HowFetching,
@@ -160,9 +157,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 10}
                     }
                 };
-            HowFetching = hetching;
 
-            var itsAMiracle
+            ItsAMiracle
                 = new Achievement
                 {
                     Id = AchievementId.ItsAMiracle,
@@ -177,9 +173,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireTakeAtLeastNumAdvantages {NumAdvantages = -1}
                     }
                 };
-            ItsAMiracle = itsAMiracle;
 
-            var iWantToBeAlone
+            IWantToBeAlone
                 = new Achievement
                 {
                     Id = AchievementId.IWantToBeAlone,
@@ -192,9 +187,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireNumberOfPlayers {NumberOfPlayers = 1}
                     }
                 };
-            IWantToBeAlone = iWantToBeAlone;
 
-            var joinThePack
+            JoinThePack
                 = new Achievement
                 {
                     Id = AchievementId.JoinThePack,
@@ -211,9 +205,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireSolvedCase {Case = 3}
                     }
                 };
-            JoinThePack = joinThePack;
 
-            var justTheTwoOfUs
+            JustTheTwoOfUs
                 = new Achievement
                 {
                     Id = AchievementId.JustTheTwoOfUs,
@@ -229,9 +222,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireCharacterPair {Character1 = CharacterId.HarryDresden, Character2 = CharacterId.KarrinMurphy}
                     }
                 };
-            JustTheTwoOfUs = justTheTwoOfUs;
 
-            var mutualRespect
+            MutualRespect
                 = new Achievement
                 {
                     Id = AchievementId.MutualRespect,
@@ -246,9 +238,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.WaldoButters}
                     }
                 };
-            MutualRespect = mutualRespect;
 
-            var newFallLineup
+            NewFallLineup
                 = new Achievement
                 {
                     Id = AchievementId.NewFallLineup,
@@ -265,9 +256,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.CarlosRamirez}
                     }
                 };
-            NewFallLineup = newFallLineup;
 
-            var oneHonestCop
+            OneHonestCop
                 = new Achievement
                 {
                     Id = AchievementId.OneHonestCop,
@@ -285,9 +275,8 @@ namespace MIMELIO.Data
                         }
                     }
                 };
-            OneHonestCop = oneHonestCop;
 
-            var overachiever
+            Overachiever
                 = new Achievement
                 {
                     Id = AchievementId.Overachiever,
@@ -300,9 +289,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireBeforeShowdown()
                     }
                 };
-            Overachiever = overachiever;
 
-            var psychicLink
+            PsychicLink
                 = new Achievement
                 {
                     Id = AchievementId.PsychicLink,
@@ -316,9 +304,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireNoTabletalk()
                     }
                 };
-            PsychicLink = psychicLink;
 
-            var pulitzerPrize
+            PulitzerPrize
                 = new Achievement
                 {
                     Id = AchievementId.PulitzerPrize,
@@ -332,9 +319,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireSolveAtLeastCases {NumCases = -1}
                     }
                 };
-            PulitzerPrize = pulitzerPrize;
 
-            var smilesOfASummerKnight
+            SmilesOfASummerKnight
                 = new Achievement
                 {
                     Id = AchievementId.SmilesOfASummerKnight,
@@ -348,9 +334,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 7}
                     }
                 };
-            SmilesOfASummerKnight = smilesOfASummerKnight;
 
-            var theGangIsAllHere
+            TheGangIsAllHere
                 = new Achievement
                 {
                     Id = AchievementId.TheGangIsAllHere,
@@ -368,9 +353,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireCharacter {CharacterId = CharacterId.BillyAndGeorgia}
                     }
                 };
-            TheGangIsAllHere = theGangIsAllHere;
 
-            var theOnlyWayToBeSure
+            TheOnlyWayToBeSure
                 = new Achievement
                 {
                     Id = AchievementId.TheOnlyWayToBeSure,
@@ -383,9 +367,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireDefeatAtLeastFoes {NumFoes = -1}
                     }
                 };
-            TheOnlyWayToBeSure = theOnlyWayToBeSure;
 
-            var theSorcerersApprentice
+            TheSorcerersApprentice
                 = new Achievement
                 {
                     Id = AchievementId.TheSorcerersApprentice,
@@ -400,9 +383,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireSolveAtLeastCases {NumCases = -1}
                     }
                 };
-            TheSorcerersApprentice = theSorcerersApprentice;
 
-            var toTheDeath
+            ToTheDeath
                 = new Achievement
                 {
                     Id = AchievementId.ToTheDeath,
@@ -416,9 +398,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireDefeatedFoe {Foe = 6}
                     }
                 };
-            ToTheDeath = toTheDeath;
 
-            var wellThatWasRandom
+            WellThatWasRandom
                 = new Achievement
                 {
                     Id = AchievementId.WellThatWasRandom,
@@ -431,9 +412,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireBook {BookId = BookId.SideJobs}
                     }
                 };
-            WellThatWasRandom = wellThatWasRandom;
 
-            var weShallOvercome
+            WeShallOvercome
                 = new Achievement
                 {
                     Id = AchievementId.WeShallOvercome,
@@ -446,9 +426,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireOvercomeNumObstacles {NumObstacles = 3}
                     }
                 };
-            WeShallOvercome = weShallOvercome;
 
-            var whatIsToCome
+            YouAreReadyForWhatsToCome
                 = new Achievement
                 {
                     Id = AchievementId.YouAreReadyForWhatsToCome,
@@ -462,9 +441,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireBeforeShowdown()
                     }
                 };
-            YouAreReadyForWhatsToCome = whatIsToCome;
 
-            var youDontKnowTheThingsIHaveSeen
+            YouDontKnowTheThingsIHaveSeen
                 = new Achievement
                 {
                     Id = AchievementId.YouDontKnowTheThingsIHaveSeen,
@@ -485,9 +463,8 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireNumBookWins {BookId = BookId.DeathMasks, NumWins = 1}
                     }
                 };
-            YouDontKnowTheThingsIHaveSeen = youDontKnowTheThingsIHaveSeen;
 
-            var youveHadEveryAdvantageInLife
+            YouveHadEveryAdvantageInLife
                 = new Achievement
                 {
                     Id = AchievementId.YouveHadEveryAdvantageInLife,
@@ -502,7 +479,6 @@ namespace MIMELIO.Data
                         new MIMELIO.Achievement.RequireTakeAtLeastNumAdvantages {NumAdvantages = -1}
                     }
                 };
-            YouveHadEveryAdvantageInLife = youveHadEveryAdvantageInLife;
 
             BloodRites = new BookDeck
             {
