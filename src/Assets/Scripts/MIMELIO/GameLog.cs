@@ -106,8 +106,7 @@ namespace MIMELIO
         {
             CharacterDeck actor = StaticData.CharacterDecks[(int)actorId];
 
-            string logFormatString = LocalizationManager.GetString(StringDomain.UI, baseMessage + (actor.Number < 2 ? string.Empty : "-Plural"));
-            return logFormatString;
+            return LocalizationManager.GetString(StringDomain.UI, baseMessage + (actor.Number < 2 ? string.Empty : "-Plural"));
         }
 
         string GetTargetString(int target)
@@ -297,7 +296,6 @@ namespace MIMELIO
 
         public void LogMoveCard(CharacterId actorId, int targetCardId, int rangeStart, int rangeEnd)
         {
-            BookDeck deck = Session.Instance.GameState.BookDeck;
             string logFormatString = GetLogFormatString(actorId, "GameLog-MoveTarget");
             string actorString = GetActorString(actorId);
             string cardName = GetTargetString(targetCardId);
@@ -306,7 +304,6 @@ namespace MIMELIO
 
         public void LogSwapCards(CharacterId actorId, int slot)
         {
-            BookDeck deck = Session.Instance.GameState.BookDeck;
             string logFormatString = GetLogFormatString(actorId, "GameLog-SwapTargetRow");
             string actorString = GetActorString(actorId);
             Log(logFormatString, actorString, slot + 1);

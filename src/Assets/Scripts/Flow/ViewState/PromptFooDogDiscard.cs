@@ -19,15 +19,12 @@ namespace MIMELIO.Flow.ViewState
         {
             this.RegisterHandlers( this );
             
-            var session = Session.Instance;
-            var gameState = session.GameState;
-
             var table = Table.Instance;
             table.HandView.CanZoom = true;
             table.HandView.CanPick = true;
 
-            var junkieDeck = StaticData.CharacterDecks[(int) _playingCharacterId];
-            var nickName = LocalizationManager.GetString(StringDomain.CharDeck, junkieDeck.StringKey + "-Nickname");
+            var characterDeck = StaticData.CharacterDecks[(int) _playingCharacterId];
+            var nickName = LocalizationManager.GetString(StringDomain.CharDeck, characterDeck.StringKey + "-Nickname");
 
             var promptString = LocalizationManager.GetString(StringDomain.UI, "Play-Discard-FooDog-Card");
             table.PromptDiscardOneCard( ActionType.Any, true, string.Format(promptString, nickName) );

@@ -130,8 +130,7 @@ namespace MIMELIO.GameDebug
                 data.ActiveTutorialElements = mgr.ActiveTutorialElements;
             }
 
-            var jsonData = JsonUtility.ToJson(data);
-            return jsonData;
+            return JsonUtility.ToJson(data);
         }
 
         public void TransmitReport(string whatHappened, string contactInfo)
@@ -151,7 +150,6 @@ namespace MIMELIO.GameDebug
                 // success request came with data
                 if (webReq.responseCode >= 200 && webReq.responseCode <= 299)
                 {
-                    var responseData = webReq.downloadHandler.text;
                     return;
                 }
             }
