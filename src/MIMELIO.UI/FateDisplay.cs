@@ -16,7 +16,7 @@ namespace MIMELIO.UI
 			{
 				_available = value;
 				_availableLabel.text = value.ToString();
-				_spentLabel.text = (13 - value).ToString();
+				_spentLabel.text = (Constants.TotalFate - value).ToString();
 			}
 		}
 	}

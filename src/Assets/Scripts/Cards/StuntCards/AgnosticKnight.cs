@@ -20,7 +20,7 @@ namespace MIMELIO.Card
 			get
 			{
 				Data.GameState gameState = Session.Instance.GameState;
-				return gameState.AvailableFate < 13;
+				return gameState.AvailableFate < Constants.TotalFate;
 			}
 		}
 		

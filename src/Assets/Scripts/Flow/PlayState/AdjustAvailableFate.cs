@@ -9,7 +9,7 @@ namespace MIMELIO.Flow.PlayState
 	[Serializable]
 	public class AdjustAvailableFate : PlayStateNode
 	{
-		private const int MaxFate = 13;
+		private const int MaxFate = Constants.TotalFate;
 
 		[SerializeField]
 		private int _amount;

@@ -97,7 +97,7 @@ namespace MIMELIO.Flow.PlayState
 
 			if (_ignoreFate == false) {
 				gameState.AvailableFate -= gameState.LockedActionCardTotalFateCost;
-				gameState.SpentFate = 13 - gameState.AvailableFate;
+				gameState.SpentFate = Constants.TotalFate - gameState.AvailableFate;
 
 				ViewSequencer.Instance.EnqueueState (new ShowFateChange (gameState.AvailableFate, false));			
 			}

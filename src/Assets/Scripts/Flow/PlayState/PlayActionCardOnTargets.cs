@@ -84,7 +84,7 @@ namespace MIMELIO.Flow.PlayState
 
 			if (_ignoreFate == false ) {
 				gameState.AvailableFate -= totalFateCost ;
-				gameState.SpentFate = 13 - gameState.AvailableFate;
+				gameState.SpentFate = Constants.TotalFate - gameState.AvailableFate;
 				ViewSequencer.Instance.EnqueueState (new ShowFateChange (gameState.AvailableFate, false));			
 			}
 

@@ -80,7 +80,7 @@ namespace MIMELIO.Flow.PlayState
 			{
 				fateCost = state.LockedActionCardTotalFateCost;
 				state.AvailableFate -= fateCost;
-				state.SpentFate = 13 - state.AvailableFate;
+				state.SpentFate = Constants.TotalFate - state.AvailableFate;
 				ViewSequencer.Instance.EnqueueState(new ShowFateChange(state.AvailableFate, false));
 			}
 
@@ -253,7 +253,7 @@ namespace MIMELIO.Flow.PlayState
 			{
 				fateCost = state.LockedActionCardTotalFateCost;
 			state.AvailableFate -= fateCost;
-			state.SpentFate = 13 - state.AvailableFate;
+			state.SpentFate = Constants.TotalFate - state.AvailableFate;
 			ViewSequencer.Instance.EnqueueState(new ShowFateChange(state.AvailableFate, false));
 			}
 

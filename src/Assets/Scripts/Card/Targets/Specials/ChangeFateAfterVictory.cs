@@ -31,10 +31,10 @@ namespace MIMELIO.Card
 
             int fate = BaseAmount + diceRollTotal;
             int newFate = gameState.AvailableFate + fate;
-            newFate = System.Math.Min(newFate, 13);
+            newFate = System.Math.Min(newFate, Constants.TotalFate);
             newFate = System.Math.Max(0, newFate);
             gameState.AvailableFate = newFate;
-            gameState.SpentFate = 13 - newFate;
+            gameState.SpentFate = Constants.TotalFate - newFate;
             Flow.ViewSequencer.Instance.EnqueueState(new Flow.ViewState.ShowFateChange(newFate, false));
         }
     }
