@@ -7,8 +7,8 @@ namespace MIMELIO.Gameplay
 {
 	public static class RuleCalculator
 	{
-		private static readonly TargetValidity[] _upperRowTargetValidity = new TargetValidity[6];
-		private static readonly TargetValidity[] _lowerRowTargetValidity = new TargetValidity[6];
+		private static readonly TargetValidity[] _upperRowTargetValidity = new TargetValidity[GameState.MaxTargetSlots];
+		private static readonly TargetValidity[] _lowerRowTargetValidity = new TargetValidity[GameState.MaxTargetSlots];
 
 		/// <summary>
 		/// If true, at least one card is valid to apply the selected action to. Set by CalculateValidTargets method.
@@ -94,7 +94,7 @@ namespace MIMELIO.Gameplay
 			HasValidTargets = false;
 			var locked = gameState.ActionCardLocked;
 
-			for (int i = 0; i < 6; ++i)
+			for (int i = 0; i < GameState.MaxTargetSlots; ++i)
 			{
 				int targetRange = i + 1;
 				int adjustedBonus = bonusRange;

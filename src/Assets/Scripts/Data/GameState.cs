@@ -68,9 +68,9 @@ namespace MIMELIO.Data
         public const int MaxTargetSlots = 6;
 
         [SerializeField]
-        List<TargetState> TargetRow0 = new List<TargetState>(6);
+        List<TargetState> TargetRow0 = new List<TargetState>(MaxTargetSlots);
         [SerializeField]
-        List<TargetState> TargetRow1 = new List<TargetState>(6);
+        List<TargetState> TargetRow1 = new List<TargetState>(MaxTargetSlots);
 
         public bool IsMollyUsingStunt;
         public bool EarlyVictoryCheck;
@@ -1173,7 +1173,7 @@ namespace MIMELIO.Data
         {
             int count = 0;
 
-            for (int slot = 0; slot < 6; ++slot)
+            for (int slot = 0; slot < MaxTargetSlots; ++slot)
             {
                 var upperState = GetTargetState(TargetRow.Upper, slot);
                 if (upperState != null

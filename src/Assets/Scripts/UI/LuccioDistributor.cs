@@ -59,7 +59,7 @@ namespace MIMELIO.UI
 
 			for (int i = 0; i < 2; ++i)
 			{
-				for (int j = 0; j < 6; ++j)
+				for (int j = 0; j < GameState.MaxTargetSlots; ++j)
 				{
 					TargetState targetState = gameState.GetTargetState(i, j);
 

@@ -380,7 +380,7 @@ namespace MIMELIO.UI
 
         public void ShowShowdownCardOptions(bool interactable)
         {
-            for (int slot = 0; slot < 6; ++slot )
+            for (int slot = 0; slot < GameState.MaxTargetSlots; ++slot )
             {
                 ShowShowdownCardOptions(TargetRow.Upper, slot, interactable);
                 ShowShowdownCardOptions(TargetRow.Lower, slot, interactable);

@@ -200,8 +200,8 @@ namespace MIMELIO
             var oppositions = new int[2][];
             for (int side = 0; side < 2; side++)
             {
-                oppositions[side] = new int[6];
-                for (int i = 0; i < 6; i++)
+                oppositions[side] = new int[GameState.MaxTargetSlots];
+                for (int i = 0; i < GameState.MaxTargetSlots; i++)
                 {
                     var targetState = GameState.GetTargetState(side, i);
                     oppositions[side][i] = targetState == null ? -1 : targetState.CardId;
@@ -211,7 +211,7 @@ namespace MIMELIO
 
             for (int side = 0; side < 2; side++)
             {
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < GameState.MaxTargetSlots; i++)
                 {
                     var targetState = GameState.GetTargetState(side, i);
                     if (targetState != null && targetState.Damage > 0)

@@ -13,7 +13,7 @@ namespace MIMELIO.Card
 		public bool CanBePlayedBy(CharacterId characterId)
 		{
 			Data.GameState gameState = Session.Instance.GameState;
-			for (int i = 0; i < 6; i++)
+			for (int i = 0; i < Data.GameState.MaxTargetSlots; i++)
 			{
 				if (IsValidTarget(characterId, gameState.GetTargetState(TargetRow.Upper, i)))
 				{

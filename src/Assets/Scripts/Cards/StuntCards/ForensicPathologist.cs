@@ -25,7 +25,7 @@ namespace MIMELIO.Card
 				
 				int highestHealed = 0;
 				result = false;
-				for (int i = 0; i < 6; i++)
+				for (int i = 0; i < Data.GameState.MaxTargetSlots; i++)
 				{
 					Data.TargetState targetState = gameState.GetTargetState(TargetRow.Upper, i);
 					if (targetState != null && targetState.Damage >= 1)
@@ -66,7 +66,7 @@ namespace MIMELIO.Card
 				
 				if (result)
 				{
-					for (int i = 0; i < 6; i++)
+					for (int i = 0; i < Data.GameState.MaxTargetSlots; i++)
 					{
 						Data.TargetState targetState = gameState.GetTargetState(TargetRow.Upper, i);
 						if (IsValidTarget(targetState))

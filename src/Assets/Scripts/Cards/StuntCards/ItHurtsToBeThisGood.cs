@@ -26,7 +26,7 @@ namespace MIMELIO.Card
 				if (!result) return false;
 				
 				result = false;
-				for (int i = 0; i < 6; i++)
+				for (int i = 0; i < Data.GameState.MaxTargetSlots; i++)
 				{
 					Data.TargetState targetState = gameState.GetTargetState(TargetRow.Upper, i);
 					if (targetState != null && !targetState.Inactive)
@@ -55,7 +55,7 @@ namespace MIMELIO.Card
 					//the talent on, but there's no valid destination yet.
 					int highestHealed = 0;
 					result = false;
-					for (int i = 0; i < 6; i++)
+					for (int i = 0; i < Data.GameState.MaxTargetSlots; i++)
 					{
 						Data.TargetState targetState = gameState.GetTargetState(TargetRow.Upper, i);
 						if (targetState != null)

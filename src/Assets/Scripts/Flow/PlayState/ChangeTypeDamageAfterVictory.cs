@@ -36,7 +36,7 @@ namespace MIMELIO.Flow.PlayState
                 if(_all)
                 {
                     GameState gameState = Session.Instance.GameState;
-                    for(int i = 0; i < 6; ++i)
+                    for(int i = 0; i < GameState.MaxTargetSlots; ++i)
                     {
                         if(IsValidTarget(gameState.GetTargetState(TargetRow.Upper, i), _targetType))
                         {
@@ -101,7 +101,7 @@ namespace MIMELIO.Flow.PlayState
         {
             GameState gameState = Session.Instance.GameState;
 
-            for(int i = 0; i < 6; ++i)
+            for(int i = 0; i < GameState.MaxTargetSlots; ++i)
             {
                 if(IsValidTarget(gameState.GetTargetState(TargetRow.Upper, i), _targetType) || IsValidTarget(gameState.GetTargetState(TargetRow.Lower, i), _targetType))
                 {

@@ -34,7 +34,7 @@ namespace MIMELIO.Flow.PlayState
 			}
 
 			List<TargetState> targetStates = new List<TargetState>(12);
-			for (int i = 0; i < 6; i++)
+			for (int i = 0; i < GameState.MaxTargetSlots; i++)
 			{
 				TargetState targetState = gameState.GetTargetState(TargetRow.Upper, i);
 				if (AlphaPackAttack.IsValidTarget(_characterId, targetState))

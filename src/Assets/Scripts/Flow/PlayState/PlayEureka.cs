@@ -26,7 +26,7 @@ namespace MIMELIO.Flow.PlayState
 				ViewSequencer.Instance.EnqueueState(new FlipStuntCard(CharacterId.WaldoButters, true));
 			}
 			List<TargetState> validTargets = new List<TargetState>(12);
-			for (int column = 0; column < 6; column++)
+			for (int column = 0; column < GameState.MaxTargetSlots; column++)
 			{
 				TargetState targetState = gameState.GetTargetState(TargetRow.Upper, column);
 				if (Eureka.IsValidTarget(targetState))

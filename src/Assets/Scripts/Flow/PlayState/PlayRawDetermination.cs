@@ -34,7 +34,7 @@ namespace MIMELIO.Flow.PlayState
             var upperSlots = new List<int>();
             var lowerSlots = new List<int>();
 
-            for (var slotIdx = 0; slotIdx < 6; ++slotIdx)
+            for (var slotIdx = 0; slotIdx < GameState.MaxTargetSlots; ++slotIdx)
             {
                 var targetState = game.GetTargetState(TargetRow.Upper, slotIdx);
                 if (RawDetermination.IsValidTarget(targetState))

@@ -23,7 +23,7 @@ namespace MIMELIO.Flow.PlayState
             var game = Session.Instance.GameState;
 
             var upperLen = 0;
-            for (var slotIdx = 0; slotIdx < 6; ++slotIdx)
+            for (var slotIdx = 0; slotIdx < GameState.MaxTargetSlots; ++slotIdx)
             {
                 var targetState = game.GetTargetState(TargetRow.Upper, slotIdx);
                 if (targetState == null || targetState.Inactive)
@@ -35,7 +35,7 @@ namespace MIMELIO.Flow.PlayState
             }
 
             var lowerLen = 0;
-            for (var slotIdx = 0; slotIdx < 6; ++slotIdx)
+            for (var slotIdx = 0; slotIdx < GameState.MaxTargetSlots; ++slotIdx)
             {
                 var targetState = game.GetTargetState(TargetRow.Lower, slotIdx);
                 if (targetState == null || targetState.Inactive)

@@ -98,7 +98,7 @@ namespace MIMELIO.Flow.PlayState
 
             if (forward)
             {
-                for (int i = 0; i < 6 && !atLeastOneTypeMatch; i++)
+                for (int i = 0; i < GameState.MaxTargetSlots && !atLeastOneTypeMatch; i++)
                 {
                     // Look for an upper and/or lower target in this slot
                     atLeastOneTypeMatch = FindColumnTargets(i, type, characterId, out upperTargetState, out lowerTargetState);

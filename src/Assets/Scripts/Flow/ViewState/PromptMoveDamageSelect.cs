@@ -92,7 +92,7 @@ namespace MIMELIO.Flow.ViewState
     
             if (priorConditionsMet)
             {
-                for (int i=0; i < 6; i++)
+                for (int i=0; i < GameState.MaxTargetSlots; i++)
                 {
                     TargetState current = gameState.GetTargetState(TargetRow.Upper, i);
     

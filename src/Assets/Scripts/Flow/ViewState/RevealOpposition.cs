@@ -30,7 +30,7 @@ namespace MIMELIO.Flow.ViewState {
             var targetBoard = table.TargetBoard;
 
             _totalCards = 12;
-            for (int slot = 0; slot < 6; slot++) {
+            for (int slot = 0; slot < GameState.MaxTargetSlots; slot++) {
                 RevealCard(_upperRow[slot], table.UpperTargetStart, targetBoard.UpperCardSlots[slot], targetBoard.UpperCards);
                 RevealCard(_lowerRow[slot], table.LowerTargetStart, targetBoard.LowerCardSlots[slot], targetBoard.LowerCards);
             }

@@ -181,7 +181,7 @@ namespace MIMELIO.Flow.ViewState
             {
                 int count = 0;
                 TargetRow otherRow = row == TargetRow.Upper ? TargetRow.Lower : TargetRow.Upper;
-                for (int i = 0; i < 6; ++i)
+                for (int i = 0; i < GameState.MaxTargetSlots; ++i)
                 {
                     TargetState otherTarget = state.GetTargetState(otherRow, i);
                     if (otherTarget != null && !otherTarget.Inactive)

@@ -96,7 +96,7 @@ namespace MIMELIO.Flow.ViewState
             bool valid = false;
             if (forward)
             {
-                for (int column = 0; column < 6 && !found; found = FindColumnTargets(column, targetType, characterId, out upperTargetState, out lowerTargetState), ++column)
+                for (int column = 0; column < GameState.MaxTargetSlots && !found; found = FindColumnTargets(column, targetType, characterId, out upperTargetState, out lowerTargetState), ++column)
                 {
                     // empty
                 }

@@ -106,7 +106,7 @@ namespace MIMELIO.Flow.ViewState
 
             _validTargets.Clear();
             // each column is a max of 2 cards
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < GameState.MaxTargetSlots; ++i)
             {
                 TargetState target = state.GetTargetState(TargetRow.Upper, i);
                 if (IsValidTarget(target) != TargetValidity.Invalid)
@@ -114,7 +114,7 @@ namespace MIMELIO.Flow.ViewState
                     _validTargets.Add(target.CardId);
                 }
             }
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < GameState.MaxTargetSlots; ++i)
             {
                 TargetState target = state.GetTargetState(TargetRow.Lower, i);
                 if (IsValidTarget(target) != TargetValidity.Invalid)

@@ -188,7 +188,7 @@ namespace MIMELIO.Flow.ViewState
                     }
                 }
 
-                if (slot + 1 < 6)
+                if (slot + 1 < GameState.MaxTargetSlots)
                 {
                     TargetState leftState = state.GetTargetState(row, slot + 1);
                     if (leftState != null && !leftState.Inactive && IsValidTarget(leftState) != TargetValidity.Invalid)

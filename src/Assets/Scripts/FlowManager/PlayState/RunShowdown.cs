@@ -23,7 +23,7 @@ namespace MIMELIO.Flow.PlayState
 			Showdown showdown = gameState.BookDeck.Showdowns[gameState.ShowdownIdx];
 
 			bool hasRollableTargets = false;
-			for(int i = 0; i < 6; ++i)
+			for(int i = 0; i < GameState.MaxTargetSlots; ++i)
 			{
 				TargetState ts = gameState.GetTargetState(TargetRow.Upper, i);
 				if(ts != null && showdown.DetermineRollableStatus(ts) == RollableStatus.Rollable)

@@ -29,7 +29,7 @@ namespace MIMELIO.Flow.PlayState
 
 				// flip cards
 				ViewSequencer.Instance.EnqueueState(new ShowDetailCard(ts, true));
-				for(int i = 0; i < 6; ++i)
+				for(int i = 0; i < GameState.MaxTargetSlots; ++i)
 				{
 					TargetState card = gameState.GetTargetState(emptyRow, i);
 					card.Inactive = true;

@@ -71,7 +71,7 @@ namespace MIMELIO.Flow.PlayState
 		{
 			validTargets = new List<TargetState>();
 			bool validTarget = false;
-			for(int col = 0; col < 6; ++col)
+			for(int col = 0; col < GameState.MaxTargetSlots; ++col)
 			{
 				TargetState ts = FindColumnTarget(TargetRow.Upper, col, type, characterId);
 				if(ts != null)

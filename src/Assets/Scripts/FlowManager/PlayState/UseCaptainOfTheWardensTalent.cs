@@ -75,7 +75,7 @@ namespace MIMELIO.Flow.PlayState
 			List<TargetState> validFoes = new List<TargetState>();
 			List<TargetState> validCases = new List<TargetState>();
 
-			for(int i = 0; i < 6; ++i)
+			for(int i = 0; i < GameState.MaxTargetSlots; ++i)
 			{
 				TargetState ts = gameState.GetTargetState(TargetRow.Upper, i);
 				if(ts != null && !ts.Inactive)

@@ -115,19 +115,19 @@ namespace MIMELIO.Flow.PlayState
 			List<int> random_order = new List<int>(card_selection.Count);
 			session.GetRandomPermutation(card_selection.Count, ref random_order);
 
-			for (int ii = 0; ii < 6; ii++)
+			for (int ii = 0; ii < GameState.MaxTargetSlots; ii++)
 			{
 				int selection = random_order[ii];
 				state.AddTargetState(TargetRow.Upper, card_selection[selection]);
-				selection = random_order[6 + ii];
+				selection = random_order[GameState.MaxTargetSlots + ii];
 				state.AddTargetState(TargetRow.Lower, card_selection[selection]);
 			}
 			state.CountFoes();
 			state.RegisterObstacles();
 
-			int[] upper = new int[6];
-			int[] lower = new int[6];
-			for (int ii = 0; ii < 6; ii++)
+			int[] upper = new int[GameState.MaxTargetSlots];
+			int[] lower = new int[GameState.MaxTargetSlots];
+			for (int ii = 0; ii < GameState.MaxTargetSlots; ii++)
 			{
 				upper[ii] = state.GetTargetState(TargetRow.Upper, ii).CardId;
 				lower[ii] = state.GetTargetState(TargetRow.Lower, ii).CardId;

@@ -35,7 +35,7 @@ namespace MIMELIO.Flow.PlayState
 				if(_all)
 				{
 					GameState state = Session.Instance.GameState;
-					for(int ii = 0; ii < 6; ii++)
+					for(int ii = 0; ii < GameState.MaxTargetSlots; ii++)
 					{
 						if(IsValidTarget(state.GetTargetState(TargetRow.Upper, ii), _targetType))
 							ApplyEffect(state.GetTargetState(TargetRow.Upper, ii).CardId);
@@ -98,7 +98,7 @@ namespace MIMELIO.Flow.PlayState
 		private bool ValidTargetsRemaining()
 		{
 			GameState state = Session.Instance.GameState;
-			for (int ii = 0; ii < 6; ii++)
+			for (int ii = 0; ii < GameState.MaxTargetSlots; ii++)
 			{
 				if (IsValidTarget(state.GetTargetState(TargetRow.Upper, ii), _targetType))
 					return true;

@@ -205,7 +205,7 @@ namespace MIMELIO.Flow.PlayState
 
 			List<int> viableTargets = new List<int>();
 
-			for (int ii = 0; ii < 6; ii++)
+			for (int ii = 0; ii < GameState.MaxTargetSlots; ii++)
 			{
 				TargetState targetCard = state.GetTargetState(targetRow, ii);
 				if (targetCard == null || targetCard.Inactive)

@@ -13,7 +13,7 @@ namespace MIMELIO.Achievement
 			{
 				for (int i = 0; i < 2; i++)
 				{
-					for (int j = 0; j < 6; j++)
+					for (int j = 0; j < GameState.MaxTargetSlots; j++)
 					{
 						TargetState targetState = gameState.GetTargetState(i, j);
 						if (targetState != null)

@@ -23,7 +23,7 @@ namespace MIMELIO.Card
             Session s = Session.Instance;
             Data.GameState gameState = s.GameState;
 
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < Data.GameState.MaxTargetSlots; i++)
             {
                 AddOneHitToFoe(gameState.GetTargetState(TargetRow.Upper, i));
                 AddOneHitToFoe(gameState.GetTargetState(TargetRow.Lower, i));

@@ -23,7 +23,7 @@ namespace MIMELIO.Card
             GameState gameState = s.GameState;
 
             gameState.EnableRow(_rowToFlip);
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < GameState.MaxTargetSlots; i++)
             {
                 TargetState ts = gameState.GetTargetState(_rowToFlip, i);
                 if (ts != null)
