@@ -181,7 +181,7 @@ namespace MIMELIO.Data
         {
             _obstacles.Clear();
             BookDeck bookDeck = BookDeck;
-            for (int rowIdx = 0; rowIdx < 2; ++rowIdx)
+            for (int rowIdx = 0; rowIdx < Constants.TargetRows; ++rowIdx)
             {
                 List<TargetState> row = GetRow(rowIdx);
                 for (int states = 0; states < row.Count; ++states)
@@ -926,7 +926,7 @@ namespace MIMELIO.Data
         public bool TargetsRemainOfType(TargetType targetType)
         {
             TargetCard[] cards = BookDeck.Cards;
-            for (int rowIdx = 0; rowIdx < 2; ++rowIdx)
+            for (int rowIdx = 0; rowIdx < Constants.TargetRows; ++rowIdx)
             {
                 List<TargetState> row = GetRow(rowIdx);
                 for (int slotIdx = 0; slotIdx < row.Count; ++slotIdx)
@@ -947,7 +947,7 @@ namespace MIMELIO.Data
                 return false;
             }
 
-            for (int rowIdx = 0; rowIdx < 2; ++rowIdx)
+            for (int rowIdx = 0; rowIdx < Constants.TargetRows; ++rowIdx)
             {
                 List<TargetState> row = GetRow(rowIdx);
                 for (int slotIdx = 0; slotIdx < row.Count; ++slotIdx)
@@ -964,7 +964,7 @@ namespace MIMELIO.Data
 
         public TargetState FindTargetCard(int cardId, out TargetRow row, out int slot)
         {
-            for (int rowIdx = 0; rowIdx < 2; ++rowIdx)
+            for (int rowIdx = 0; rowIdx < Constants.TargetRows; ++rowIdx)
             {
                 List<TargetState> rowStates = GetRow(rowIdx);
                 for (int slotIdx = 0; slotIdx < rowStates.Count; ++slotIdx)
@@ -985,7 +985,7 @@ namespace MIMELIO.Data
 
         public TargetState FindTargetState(int cardId)
         {
-            for (int rowIdx = 0; rowIdx < 2; ++rowIdx)
+            for (int rowIdx = 0; rowIdx < Constants.TargetRows; ++rowIdx)
             {
                 List<TargetState> rowStates = GetRow(rowIdx);
                 for (int slotIdx = 0; slotIdx < rowStates.Count; ++slotIdx)
@@ -1115,7 +1115,7 @@ namespace MIMELIO.Data
 
         public void CountFoes()
         {
-            for (int rowIdx = 0; rowIdx < 2; ++rowIdx)
+            for (int rowIdx = 0; rowIdx < Constants.TargetRows; ++rowIdx)
             {
                 var row = GetRow(rowIdx);
                 for (int slotIdx = 0; slotIdx < row.Count; ++slotIdx)

@@ -57,7 +57,7 @@ namespace MIMELIO.UI
 
 			List<EligibleTarget> thresholdTargets = new List<EligibleTarget>();
 
-			for (int i = 0; i < 2; ++i)
+			for (int i = 0; i < Constants.TargetRows; ++i)
 			{
 				for (int j = 0; j < GameState.MaxTargetSlots; ++j)
 				{

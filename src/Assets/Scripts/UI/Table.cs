@@ -663,7 +663,7 @@ namespace MIMELIO.UI
             }
 
             // Setting the target slots to their appropriate colors based off validity.
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < Constants.TargetRows; i++)
             {
                 List<TargetCardView> targetCardViews = _targetBoard.GetCardsForRow(i);
                 TargetValidity[] validity = RuleCalculator.TargetValidityForRow(i);
@@ -685,7 +685,7 @@ namespace MIMELIO.UI
             GameState gameState = Session.Instance.GameState;
             int totalTargetCount = 0;
 
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < Constants.TargetRows; i++)
             {
                 List<TargetCardView> targetCardViews = _targetBoard.GetCardsForRow(i);
 

@@ -197,8 +197,8 @@ namespace MIMELIO
                 CurrentLocalCharacterIdx = GameState.ActiveCharacterIdx;
             }
 
-            var oppositions = new int[2][];
-            for (int side = 0; side < 2; side++)
+            var oppositions = new int[Constants.TargetRows][];
+            for (int side = 0; side < Constants.TargetRows; side++)
             {
                 oppositions[side] = new int[GameState.MaxTargetSlots];
                 for (int i = 0; i < GameState.MaxTargetSlots; i++)
@@ -209,7 +209,7 @@ namespace MIMELIO
             }
             viewSequencer.EnqueueState(new ViewState.RevealOpposition(oppositions[0], oppositions[1], GameState.FoesRemaining,true));
 
-            for (int side = 0; side < 2; side++)
+            for (int side = 0; side < Constants.TargetRows; side++)
             {
                 for (int i = 0; i < GameState.MaxTargetSlots; i++)
                 {

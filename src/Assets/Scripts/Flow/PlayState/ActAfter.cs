@@ -156,7 +156,7 @@ namespace MIMELIO.Flow.PlayState
 		private bool ValidTargetsRemaining()
 		{
 			GameState gameState = Session.Instance.GameState;
-			for (int row = 0; row < 2; ++row)
+			for (int row = 0; row < Constants.TargetRows; ++row)
 			{
 				for (int slot = 0; slot < GameState.MaxTargetSlots; ++slot)
 				{

@@ -11,7 +11,7 @@ namespace MIMELIO.Achievement
 			GameState gameState = Session.Instance.GameState;
 			if (this.NumCases < 0)
 			{
-				for (int i = 0; i < 2; i++)
+				for (int i = 0; i < Constants.TargetRows; i++)
 				{
 					for (int j = 0; j < GameState.MaxTargetSlots; j++)
 					{
