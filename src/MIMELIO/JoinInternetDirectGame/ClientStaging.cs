@@ -85,8 +85,8 @@ namespace MIMELIO.JoinInternetDirectGame {
     ConcurrentQueue<NetworkEvent> _netEvents = new ConcurrentQueue<NetworkEvent>();
 
     // Maintain our own list of player names.
-    string[] _playerNames = new string[5];
-    bool[][] _characterPermissions = new bool[5][];
+    string[] _playerNames = new string[Constants.MaxPlayers];
+    bool[][] _characterPermissions = new bool[Constants.MaxPlayers][];
     string _password = string.Empty;
 
     void OnEnable() {

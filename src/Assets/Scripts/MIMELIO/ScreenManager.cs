@@ -15,8 +15,8 @@ namespace MIMELIO.StagingOnlineDirectScreen
     private ServerStaging _staging = new ServerStaging();
 
     // Player readiness, join status
-    private bool[] _readyPlayers = new bool[5];
-    private bool[] _joinedPlayers = new bool[5];
+    private bool[] _readyPlayers = new bool[Constants.MaxPlayers];
+    private bool[] _joinedPlayers = new bool[Constants.MaxPlayers];
 
     // Various player index tracking
     private int _currentPlayer = 0;

@@ -29,7 +29,7 @@ namespace MIMELIO.Net
         bool _serverMode = false;
         Dictionary<string, int> _clientToPlayer;
         int _localPlayerIdx = 0;
-        public string[] _playerNames = new string[5];
+        public string[] _playerNames = new string[Constants.MaxPlayers];
 
         private class ReceivedMessage
         {

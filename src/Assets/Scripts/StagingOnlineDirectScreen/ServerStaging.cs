@@ -19,7 +19,7 @@ namespace MIMELIO.StagingOnlineDirectScreen
     /// </summary>
     public class ServerStaging
     {
-		protected bool[][] _characterPermissions = new bool[5][];
+		protected bool[][] _characterPermissions = new bool[Constants.MaxPlayers][];
 
 		/// <summary>
 		/// The current number of players acquired for this game (less than or equal to the number
@@ -36,7 +36,7 @@ namespace MIMELIO.StagingOnlineDirectScreen
 		/// <summary>
 		/// Tracks which player IDs are already used, so that they can be re-used after being cleared.
 		/// </summary>
-		private bool[] _usedPlayerIds = new bool[5];
+		private bool[] _usedPlayerIds = new bool[Constants.MaxPlayers];
 
 		/// <summary>
 		/// Convenience for mapping client connection IDs to their player name they send along with the
@@ -47,13 +47,13 @@ namespace MIMELIO.StagingOnlineDirectScreen
 		/// <summary>
 		/// The name of each assigned player
 		/// </summary>
-		public string[] _playerNames = new string[5];
+		public string[] _playerNames = new string[Constants.MaxPlayers];
 
 		/// <summary>
 		/// Which players are marked as ready to go (start the game). Note that this is not meaningful until all
 		/// player slots are taken.
 		/// </summary>
-		private bool[] _readyPlayers = new bool[5];
+		private bool[] _readyPlayers = new bool[Constants.MaxPlayers];
 
 		/// <summary>
 		/// The authorative resulting game state for this game
@@ -224,7 +224,7 @@ namespace MIMELIO.StagingOnlineDirectScreen
 
 			Session session = Session.Instance;
 
-			for (var i = 0; i < 5; i++)
+			for (var i = 0; i < Constants.MaxPlayers; i++)
 			{
 				_usedPlayerIds[i] = false;
 				_readyPlayers[i] = false;
@@ -459,7 +459,7 @@ namespace MIMELIO.StagingOnlineDirectScreen
             }
 			_isHosting = true;
 
-			for (var i = 0; i < 5; i++)
+			for (var i = 0; i < Constants.MaxPlayers; i++)
 			{
 				_usedPlayerIds[i] = false;
 				_readyPlayers[i] = false;
@@ -496,7 +496,7 @@ namespace MIMELIO.StagingOnlineDirectScreen
 					InetDirectServer.Instance.OnInetPlayerDisconnected -= OnInetPlayerDisconnected;
 					InetDirectServer.Instance.OnReceiveFromClient -= OnReceiveFromClient;
 					_currentPlayerCount = 0;
-					for (var i = 0; i < 5; i++)
+					for (var i = 0; i < Constants.MaxPlayers; i++)
 					{
 						_usedPlayerIds[i] = false;
 						_readyPlayers[i] = false;

@@ -25,7 +25,7 @@ namespace MIMELIO.UI
         [SerializeField] private Button _okButton = null;
 
         private Action _okCallback;
-        private bool[] _responses = new bool[5];
+        private bool[] _responses = new bool[Constants.MaxPlayers];
         private int _responseCount = 0;
 
         public void Initialize(string title, string body, Action okCallback)

@@ -11,8 +11,8 @@ namespace MIMELIO.Flow.PlayState {
     public class EnterShowdownPoll : PlayStateNode {
         private PromptPollEnterShowdown _promptState;
 
-        [SerializeField] private bool[] _responses = new bool[5];
-        [SerializeField] private bool[] _receivedResponse = new bool[5];
+        [SerializeField] private bool[] _responses = new bool[Constants.MaxPlayers];
+        [SerializeField] private bool[] _receivedResponse = new bool[Constants.MaxPlayers];
 
         public EnterShowdownPoll() { }
 

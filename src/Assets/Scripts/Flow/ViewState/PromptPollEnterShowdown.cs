@@ -6,14 +6,14 @@ namespace MIMELIO.Flow.ViewState
 {
     public class PromptPollEnterShowdown : ViewStateNode
     {
-        bool[] _receivedResponses = new bool[5];
-        bool[] _responses = new bool[5];
+        bool[] _receivedResponses = new bool[Constants.MaxPlayers];
+        bool[] _responses = new bool[Constants.MaxPlayers];
 
         public PromptPollEnterShowdown()
         {
             var gameState = Session.Instance.GameState;
 
-            for (var i=0; i<5; i++)
+            for (var i=0; i<Constants.MaxPlayers; i++)
             {
                 _responses[i] = gameState.ActivePlayerIdx == i;
                 _receivedResponses[i] = gameState.ActivePlayerIdx == i;
