@@ -91,7 +91,7 @@ namespace MIMELIO.UI
         {
             if(eventData.IsScrolling())
             {
-                if(Time.unscaledTime - _lastScrollUpdate > 0.2f ||
+                if(Time.unscaledTime - _lastScrollUpdate > Constants.ScrollDelay ||
                    Mathf.Abs(Mathf.Sign(_netScroll.y) - Mathf.Sign(eventData.scrollDelta.y)) > Mathf.Epsilon)
                 {
                     _netScroll = Vector2.zero;
@@ -102,7 +102,7 @@ namespace MIMELIO.UI
 
                 _netScroll += eventData.scrollDelta;
 
-                if (Mathf.Abs(_netScroll.y) < 2.5f)
+                if (Mathf.Abs(_netScroll.y) < Constants.MinScrollThreshold)
                 {
                     return;
                 }

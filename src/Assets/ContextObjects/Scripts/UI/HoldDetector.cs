@@ -22,7 +22,7 @@ namespace MIMELIO.UI {
         }
 
         public void Update() {
-            if (Time.unscaledTime - _holdStart >= 0.3f) {
+            if (Time.unscaledTime - _holdStart >= Constants.HoldInterval) {
                 OnHold.Invoke();
                 enabled = false;
             }
