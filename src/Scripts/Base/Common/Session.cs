@@ -197,11 +197,11 @@ namespace MIMELIO
                 CurrentLocalCharacterIdx = GameState.ActiveCharacterIdx;
             }
 
-            var oppositions = new int[2][];
-            for (int side = 0; side < 2; side++)
+            var oppositions = new int[Constants.TargetRows][];
+            for (int side = 0; side < Constants.TargetRows; side++)
             {
-                oppositions[side] = new int[6];
-                for (int i = 0; i < 6; i++)
+                oppositions[side] = new int[GameState.MaxTargetSlots];
+                for (int i = 0; i < GameState.MaxTargetSlots; i++)
                 {
                     var targetState = GameState.GetTargetState(side, i);
                     oppositions[side][i] = targetState == null ? -1 : targetState.CardId;
@@ -209,9 +209,9 @@ namespace MIMELIO
             }
             viewSequencer.EnqueueState(new ViewState.RevealOpposition(oppositions[0], oppositions[1], GameState.FoesRemaining,true));
 
-            for (int side = 0; side < 2; side++)
+            for (int side = 0; side < Constants.TargetRows; side++)
             {
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < GameState.MaxTargetSlots; i++)
                 {
                     var targetState = GameState.GetTargetState(side, i);
                     if (targetState != null && targetState.Damage > 0)

@@ -80,7 +80,7 @@ namespace MIMELIO.Flow.PlayState
 			{
 				fateCost = state.LockedActionCardTotalFateCost;
 				state.AvailableFate -= fateCost;
-				state.SpentFate = 13 - state.AvailableFate;
+				state.SpentFate = Constants.TotalFate - state.AvailableFate;
 				ViewSequencer.Instance.EnqueueState(new ShowFateChange(state.AvailableFate, false));
 			}
 
@@ -205,7 +205,7 @@ namespace MIMELIO.Flow.PlayState
 
 			List<int> viableTargets = new List<int>();
 
-			for (int ii = 0; ii < 6; ii++)
+			for (int ii = 0; ii < GameState.MaxTargetSlots; ii++)
 			{
 				TargetState targetCard = state.GetTargetState(targetRow, ii);
 				if (targetCard == null || targetCard.Inactive)
@@ -253,7 +253,7 @@ namespace MIMELIO.Flow.PlayState
 			{
 				fateCost = state.LockedActionCardTotalFateCost;
 			state.AvailableFate -= fateCost;
-			state.SpentFate = 13 - state.AvailableFate;
+			state.SpentFate = Constants.TotalFate - state.AvailableFate;
 			ViewSequencer.Instance.EnqueueState(new ShowFateChange(state.AvailableFate, false));
 			}
 

@@ -11,9 +11,9 @@ namespace MIMELIO.Achievement
 			GameState gameState = Session.Instance.GameState;
 			if (this.NumCases < 0)
 			{
-				for (int i = 0; i < 2; i++)
+				for (int i = 0; i < Constants.TargetRows; i++)
 				{
-					for (int j = 0; j < 6; j++)
+					for (int j = 0; j < GameState.MaxTargetSlots; j++)
 					{
 						TargetState targetState = gameState.GetTargetState(i, j);
 						if (targetState != null)
