@@ -147,11 +147,7 @@ namespace MIMELIO.Tests
 			AppManager.Instance.ResumeGame(GameToLoad.Resume);
 			Assert.True(EngineLoop.RunUntil(() => ScreenWrangler.Instance.ActiveScreen == GameScreen.Id.Play, 2000) >= 0);
 			Session session = Session.Instance;
-			var tableView = new GameObject("Table", typeof(RectTransform)).AddComponent<Table>();
-			Widget<TMPro.TextMeshProUGUI>(tableView, "_solvedCaseCounter");
-			Widget<TMPro.TextMeshProUGUI>(tableView, "_defeatedFoeCounter");
-			new ViewSequencer();
-			session.StartGame();
+			StartResumedGame(session);
 
 			Assert.IsType<MoveCard>(PlaySequencer.Instance.CurrentState);
 			var prompt = ViewSequencer.Instance.CurrentQueue.OfType<Flow.ViewState.PromptMoveCard>().Single();
@@ -175,14 +171,9 @@ namespace MIMELIO.Tests
 			Assert.True(state.InProgress);
 			Assert.Equal(BookId.StormFront, state.BookId);
 
-			// The play screen starts the resumed game, with the table's counters that recovery sets (its view states are not
-			// run here). Started as the dialog's Ready button sends it, the showdown then waits for a roll against each foe
+			// Started as the dialog's Ready button sends it, the showdown then waits for a roll against each foe
 			// left, and the rolls win it.
-			var table = new GameObject("Table", typeof(RectTransform)).AddComponent<Table>();
-			Widget<TMPro.TextMeshProUGUI>(table, "_solvedCaseCounter");
-			Widget<TMPro.TextMeshProUGUI>(table, "_defeatedFoeCounter");
-			new ViewSequencer();
-			session.StartGame();
+			StartResumedGame(session);
 			Assert.True(Program.RunUntilState<PlayerTurn>(session));
 			Send(session, new StartShowdown());
 			foreach (int foe in new[] { 8, 9 })
@@ -194,6 +185,16 @@ namespace MIMELIO.Tests
 			Assert.False(state.InProgress);
 			Assert.Single(ViewSequencer.Instance.CurrentQueue.OfType<Flow.ViewState.TransitionToVictoryScreen>());
 			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		// The play screen starts the resumed game, with the table's counters that recovery sets (its view states are not run here).
+		private static void StartResumedGame(Session session)
+		{
+			var table = new GameObject("Table", typeof(RectTransform)).AddComponent<Table>();
+			Widget<TMPro.TextMeshProUGUI>(table, "_solvedCaseCounter");
+			Widget<TMPro.TextMeshProUGUI>(table, "_defeatedFoeCounter");
+			new ViewSequencer();
+			session.StartGame();
 		}
 	}
 }
