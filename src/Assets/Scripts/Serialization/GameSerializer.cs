@@ -102,7 +102,7 @@ namespace MIMELIO.Serialization
 			PlaySequencer sequencer = PlaySequencer.Instance;
 			
 			int pos = 0;
-			int gameStateSize = int.Parse(ExtractString(data, ref pos, GameStateSizeDigits));
+			int gameStateSize = ExtractLength(data, ref pos, GameStateSizeDigits);
 			JsonUtility.FromJsonOverwrite(ExtractString(data, ref pos, gameStateSize), Session.Instance.GameState);
 
 			Debug.Log("Loaded GameState");
@@ -157,9 +157,9 @@ namespace MIMELIO.Serialization
 
 		private static PlayStateNode ExtractPlayState(string data, ref int pos)
 		{
-			int nodeNameSize = int.Parse(ExtractString(data, ref pos, StateNameLengthDigits));
+			int nodeNameSize = ExtractLength(data, ref pos, StateNameLengthDigits);
 			var nodeName = "MIMELIO.Flow.PlayState." + ExtractString(data, ref pos, nodeNameSize);
-			int nodeSize = int.Parse(ExtractString(data, ref pos, StateBodyLengthDigits));
+			int nodeSize = ExtractLength(data, ref pos, StateBodyLengthDigits);
 			var nodeType = System.Type.GetType(nodeName);
 			var nodeJson = ExtractString(data, ref pos, nodeSize);
 
@@ -167,6 +167,16 @@ namespace MIMELIO.Serialization
 			Debug.Log("BODY: " + nodeJson);
 
 			return JsonUtility.FromJson(nodeJson, nodeType) as PlayStateNode;
+		}
+
+		// A length is written with at least its digits, and with more when it is longer; what follows it never starts with a digit.
+		private static int ExtractLength(string data, ref int pos, int digits)
+		{
+			while (pos + digits < data.Length && char.IsDigit(data[pos + digits]))
+			{
+				digits++;
+			}
+			return int.Parse(ExtractString(data, ref pos, digits));
 		}
 
 		private static string ExtractString(string data, ref int pos, int length)
