@@ -15,6 +15,6 @@ namespace MIMELIO.Net.Payload
             set => playerIdx = value;
         }
         
-        public MessageId MessageId => MessageId.StartGame;
+        public MessageId MessageId => MessageId.GameCanceled;
     }
 }
