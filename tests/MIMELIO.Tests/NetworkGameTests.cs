@@ -31,6 +31,7 @@ namespace MIMELIO.Tests
 		public void ADirectGameIsJoinedAfterARefusedConnectionStagedAndPlayedInStepAndTheGuestLeavingIsShownToTheHost()
 		{
 			PlayToTheGuestsTurnAndBack(GameType.Direct);
+			Assert.Equal("GUEST ADDRESS localhos False", GuestLine("ADDRESS"));
 			Assert.Equal("GUEST REFUSED No game is being hosted at that address and port.", GuestLine("REFUSED"));
 
 			// The guest has ended: the host is told who left, as the play screen shows it.

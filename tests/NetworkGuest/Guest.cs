@@ -48,9 +48,18 @@ namespace MIMELIO.Tests.Network
 			{
 				ScreenWrangler.Instance.FadeToScreen(GameScreen.Id.JoinDirectGame);
 				JoinScreen connect = Until(() => ScreenWrangler.Instance.TransitioningScreen ? null : Find<JoinScreen>());
-				Get<TMP_InputField>(connect, "_hostAddressField").text = "127.0.0.1";
 				Get<TMP_InputField>(connect, "_playerNameField").text = "Guest";
 				Get<TMP_InputField>(connect, "_gamePortField").text = args[2];
+				// The last letter of a valid host name deleted within the address check's interval is checked once it is over.
+				foreach (string typed in new[] { "localhost", "localhos" })
+				{
+					Get<TMP_InputField>(connect, "_hostAddressField").text = typed;
+					connect.OnConnectValueChanged(typed);
+				}
+				Stopwatch typing = Stopwatch.StartNew();
+				Until(() => typing.Elapsed.TotalSeconds > 2.5 ? "" : null);
+				Report("ADDRESS localhos " + Get<Button>(connect, "_connectDisconnectButton").interactable);
+				Get<TMP_InputField>(connect, "_hostAddressField").text = "127.0.0.1";
 				connect.ConnectDisconnect();
 				ConnectFailedDialog failed = Get<ConnectFailedDialog>(connect, "_connectFailedDialog");
 				Report("REFUSED " + Until(() => failed.gameObject.activeSelf ? failed.Content.text : null));

@@ -640,6 +640,12 @@ namespace MIMELIO.JoinInternetDirectGame
 				}
 				_lastCheck = Time.time;
 			}
+			else
+			{
+				// Check again once the interval is over, for what has been typed since.
+				CancelInvoke("CheckInputFields");
+				Invoke("CheckInputFields", INPUT_CHECK_INTERVAL);
+			}
 		}
 	
 		private const float INPUT_CHECK_INTERVAL = 2.0f;
