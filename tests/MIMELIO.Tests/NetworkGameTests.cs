@@ -73,6 +73,9 @@ namespace MIMELIO.Tests
 			ScreenWrangler.Instance.FadeToScreen(GameScreen.Id.StagingOnlineDirect);
 			StagingScreen staging = Until(() => ScreenWrangler.Instance.TransitioningScreen ? null : Guest.Find<StagingScreen>());
 			staging.StartHosting();
+			// The host leaves the game it hosts and joins it again, as the join toggle does; the guest still fills the game.
+			staging.OnToggleJoinGame();
+			staging.OnToggleJoinGame();
 
 			StartGuest(type == GameType.Lan ? "lan" : "direct", network.HostedGamePort);
 			InetPlayerRow guestRow = Get<InetPlayerRow[]>(staging, "_playerRows")[Guest.Seat];

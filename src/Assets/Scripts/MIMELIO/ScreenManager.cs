@@ -442,6 +442,12 @@ namespace MIMELIO.StagingOnlineDirectScreen
         _characterPickList.gameObject.SetActive(false);
         _playerRows[0].gameObject.SetActive(true);
         _currentPlayer = -1;
+        if (_hostPlayerIdx >= 0)
+        {
+          _staging.LocalUser_CancelJoin();
+          _currentPlayerCount--;
+          _hostPlayerIdx = -1;
+        }
       }
     }
 

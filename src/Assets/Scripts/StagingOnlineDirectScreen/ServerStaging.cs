@@ -552,6 +552,14 @@ namespace MIMELIO.StagingOnlineDirectScreen
 		}
 
 		/// <summary>
+		/// Invoked when the host user themselves opts out of a hosted game they joined; their player slot is freed as a guest's is when it leaves.
+		/// </summary>
+		public void LocalUser_CancelJoin()
+		{
+			OnPlayerDisconnectedEvent("HOST", null);
+		}
+
+		/// <summary>
 		/// Invoked when the host player is marked as ready 
 		/// </summary>
 		public void LocalUser_Ready()
